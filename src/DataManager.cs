@@ -59,7 +59,7 @@ public class DataManager
 		_isSoundEnabled = !PlayerPrefs.HasKey("SoundEnabled") || PlayerPrefs.GetInt("SoundEnabled") == 1;
 		_isMusicEnabled = !PlayerPrefs.HasKey("MusicEnabled") || PlayerPrefs.GetInt("MusicEnabled") == 1;
 		// Debug output can only be on in DEV builds, whatever the stored preference says.
-		_isDebugOutputEnabled = Config.BUILD_TYPE == AppBuildType.DEV && 
+		_isDebugOutputEnabled = Config.BUILD_TYPE == Config.BuildType.InternalTest && 
 			(!PlayerPrefs.HasKey("DebugOutputEnabled") || PlayerPrefs.GetInt("DebugOutputEnabled") == 1);
 
 		_currentPlayerId = PlayerPrefs.HasKey(currentPlayerIdStoreKey) ? PlayerPrefs.GetString(currentPlayerIdStoreKey) : UserData.guestPlayerName;

@@ -267,7 +267,7 @@ public class DynamicShape : MonoBehaviour
             }
         }
 
-        if (targetIndex > 0)
+        if (tmpDistances != null)
         {
             tmpDistances.Clear();
         }

@@ -225,7 +225,7 @@ public class Flamethrower : MoveableObject
 					// only subtracted when loose.
 					Vector2 boundaryShapePosition = _boundaryShape != null
 						? Vector2.zero
-						: boundaryShape.transform.position;
+						: (Vector2)boundaryShape.transform.position;
 					for (int i = 0; i < flameHitPointsCount; i++)
 					{
 						p1 = flameHitPoints[i] - boundaryShapePosition;

@@ -1,7 +1,5 @@
 using UnityEngine;
 
-using UI.ScaleAssist;
-
 public class FullScreenPopup : Popup 
 {	
 	#region init

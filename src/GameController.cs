@@ -1569,9 +1569,9 @@ public class GameController : MonoBehaviour
     public ElectricPod AddElectricPod(LevelElectricPodData data, Vector2 formationOffset, int formationId)
     {
         float angle = 0;
-        // Full picks any angle. Range picks from angleStart to angleStart + angle. Otherwise the
+        // Random picks any angle. Range picks from angleStart to angleStart + angle. Otherwise the
         // fixed angle is used.
-        if (data.angleType == ElectricPod.ElectricPodAngleType.Full) {
+        if (data.angleType == ElectricPod.ElectricPodAngleType.Random) {
             angle = Random.Range(0f, 360f);
         } else if (data.angleType == ElectricPod.ElectricPodAngleType.Range) {
             angle = Random.Range(data.angleStart, data.angleStart + data.angle);

@@ -80,7 +80,7 @@ public class NotEnoughCoinContent : PopupContent {
 		
 		freeCoinLabel.text = string.Format(LocalizationManager.GetTermTranslation("NEED_MORE_COINS/X_FREE_COINS"), DataManager.Instance.storeSettings.rewardedVideoReward);
 		freeCoinButton.text = LocalizationManager.GetTermTranslation("BUTTON/WATCH");
-		freeCoinButton.SetButtonType(IsRewardedVideoReady() ? StandardButton.ButtonType.GREEN : StandardButton.ButtonType.GREEN_DISABLED);
+		freeCoinButton.SetButtonType(IsRewardedVideoReady() ? StandardButton.ButtonType.Green : StandardButton.ButtonType.Gray);
 		
 		moreOptionLabel.text = LocalizationManager.GetTermTranslation("NEED_MORE_COINS/MORE_OPTIONS");
 		moreOptionButton.text = LocalizationManager.GetTermTranslation("NEED_MORE_COINS/MORE_OPTIONS_BUTTON");
@@ -264,7 +264,7 @@ public class NotEnoughCoinContent : PopupContent {
 	private void OnRewardedVideoDidFinish (AdManager.RewardedVideoStatus status) {
 		_isRewardedVideoPlaying = false;
 		
-		if (status == AdManager.RewardedVideoStatus.FINISHED) {
+		if (status == AdManager.RewardedVideoStatus.Finished) {
 			// The true argument passes through to VGoodManager. Only a positive reward triggers
 			// the coin animation.
 			int coinReecived = VGoodManager.Instance.PlayerWatchedRewardedVideo(AdManager.RewardedVideoLocation.FreeCoins, true);

@@ -86,7 +86,7 @@ public class ObjectOnShape : MonoBehaviour
 		{
 			// A shadow is built only at Best quality with a sprite assigned, and never for
 			// unbinded objects.
-			if (QualityManager.qualitySettings.gameQuality == Quality.Best && shadowSprite != null) 
+			if (QualityManager.qualitySettings.gameQuality == QualityManager.QualityLevel.High && shadowSprite != null) 
 			{
 				shadow = new GameObject ("Shadow");
 

@@ -2,7 +2,6 @@ using UnityEngine;
 using Ixtefen;
 using iSlash;
 using System.Collections.Generic;
-using Ixtefen.EasyColliders;
 
 /// <summary>
 /// Obstacle that may get a stand and checks whether it can be kicked away.

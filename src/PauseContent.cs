@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.UI;
 using Holoville.HOTween;
 using iSlash;
 
@@ -58,7 +57,7 @@ public class PauseContent : PopupContent
 
 		// Debug buttons are only faded in development builds. In other builds they are
 		// deactivated, and the show and hide animations skip them under the same check.
-		if (Config.BUILD_TYPE == BUILD_TYPE.DEVELOPMENT)
+		if (Config.BUILD_TYPE == Config.BuildType.InternalTest)
 		{
 			buttonDebugShowLogs.color = new Color(1.0f, 1.0f, 1.0f, 0.0f);
 			buttonDebugRemoveSettings.color = new Color(1.0f, 1.0f, 1.0f, 0.0f);
@@ -216,7 +215,7 @@ public class PauseContent : PopupContent
 		HOTween.From(buttonSound.transform, 0.3f, new TweenParms().Delay(0.5f).Prop("localPosition", buttonSound.transform.localPosition - new Vector3(0.0f, 0.5f, 0.0f)));
 		HOTween.To(buttonSound, 0.3f, new TweenParms().Delay(0.5f).Prop("color", Color.white).OnComplete(OnShowAnimationComplete));
 
-		if (Config.BUILD_TYPE == BUILD_TYPE.DEVELOPMENT)
+		if (Config.BUILD_TYPE == Config.BuildType.InternalTest)
 		{
 			HOTween.From(buttonDebugShowLogs.transform, 0.3f, new TweenParms().Delay(0.55f).Prop("localPosition", buttonDebugShowLogs.transform.localPosition - new Vector3(0.0f, 0.5f, 0.0f)));
 			HOTween.To(buttonDebugShowLogs, 0.3f, new TweenParms().Delay(0.55f).Prop("color", Color.white));
@@ -267,7 +266,7 @@ public class PauseContent : PopupContent
 		HOTween.To(buttonSound, 0.25f, new TweenParms().Delay(0.2f).Prop("color", new Color(1.0f, 1.0f, 1.0f, 0.0f)));
 		HOTween.To(buttonSound.transform, 0.25f, new TweenParms().Delay(0.2f).Prop("localPosition", buttonSound.transform.localPosition - new Vector3(0.0f, 0.5f, 0.0f)).Ease(EaseType.EaseInSine));
 
-		if (Config.BUILD_TYPE == BUILD_TYPE.DEVELOPMENT)
+		if (Config.BUILD_TYPE == Config.BuildType.InternalTest)
 		{
 			HOTween.To(buttonDebugShowLogs, 0.25f, new TweenParms().Delay(0.15f).Prop("color", new Color(1.0f, 1.0f, 1.0f, 0.0f)));
 			HOTween.To(buttonDebugShowLogs.transform, 0.25f, new TweenParms().Delay(0.15f).Prop("localPosition", buttonDebugShowLogs.transform.localPosition - new Vector3(0.0f, 0.5f, 0.0f)).Ease(EaseType.EaseInSine));

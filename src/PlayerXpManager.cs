@@ -82,7 +82,7 @@ public class PlayerXpManager {
 		long newXp = _userData.playerXp;
 		// The score is scaled by the multiplier from the settings; a zero score or multiplier
 		// changes nothing and returns false.
-		long xp = newXp + (score * _playerLevelSettings.scoreMultiplierForPlayerXp);
+		long xp = newXp + (long)(score * _playerLevelSettings.scoreMultiplierForPlayerXp);
 		if (newXp != xp) {
 			_userData.SetPlayerXp(xp, false);
 			UpdatePlayerLevel(false);

@@ -1,6 +1,5 @@
 using UnityEngine;
 using iSlash;
-using Anima2D;
 
 public class PodElectricity : MonoBehaviour {
 	private float _z;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using iSlash;
 using Ixtefen;
-using Ixtefen.EasyColliders;
 
 /// <summary>
 /// Cut-off piece that falls and is removed after getting a kick.

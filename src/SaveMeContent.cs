@@ -307,7 +307,7 @@ public class SaveMeContent : PopupContent {
 	private void OnRewardedVideoDidFinish (AdManager.RewardedVideoStatus status) {
 		_isRewardedVideoPlaying = false;
 		
-		if (status == AdManager.RewardedVideoStatus.FINISHED) {
+		if (status == AdManager.RewardedVideoStatus.Finished) {
 			_gameController.OnSaveMeUsedOnHelperPopup(popup);
 			// Close the popup
 			AdManager.Instance.ResetIntersitialAdShowTime();

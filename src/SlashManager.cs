@@ -46,7 +46,7 @@ public class SlashManager {
 		if (!vGoods.ContainsKey(DEFAULT_SLASH_ID) ||
 			vGoods[DEFAULT_SLASH_ID] == 0) {
 			needToSave = true;
-			userData.SetVGood(DEFAULT_SLASH_ID, 1);
+			userData.SetVGood(DEFAULT_SLASH_ID, 1, false);
 		}
 
 		if (string.IsNullOrEmpty(userData.selectedSlashId)) {

@@ -3,7 +3,6 @@ using Duello;
 using Holoville.HOTween;
 using Holoville.HOTween.Core;
 using TMPro;
-using UnityEngine.UI;
 
 /// <summary>
 /// Standard game button supports different style and size.

@@ -72,7 +72,7 @@ public class StoreCoinContent : StoreSubContent
 		bool isRewardVideoReady = IsRewardedVideoReady();
 		// Video readiness is checked once, when the tab is built. UpdateItems only touches the
 		// remove-ads tile.
-		rewardedVideoItem.SetButton(I2.Loc.LocalizationManager.GetTermTranslation("BUTTON/WATCH", true, 0, true, false, null, null), (!isRewardVideoReady) ? (StandardButton.ButtonType.Inactive) : (StandardButton.ButtonType.Active), isRewardVideoReady);
+		rewardedVideoItem.SetButton(I2.Loc.LocalizationManager.GetTermTranslation("BUTTON/WATCH", true, 0, true, false, null, null), (!isRewardVideoReady) ? (StandardButton.ButtonType.Gray) : (StandardButton.ButtonType.Green), isRewardVideoReady);
 		_items.Add(rewardedVideoItem);
 
 		// Coin items

@@ -1,7 +1,5 @@
 using UnityEngine;
 
-using UI.ScaleAssist;
-
 public class StoreSlashesContent : StoreVGoodContent
 {	
     SlashManager _slashManager;

@@ -1,7 +1,5 @@
 using UnityEngine;
 
-using UI.ScaleAssist;
-
 /// <summary>
 /// Store part to display a certain VGood group (Once a week, previous weeks, currency bundles, 
 /// </summary>

@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-using UI.ScaleAssist;
-
 public class StoreVGoodContent : StoreSubContent
 {	
 	#region members
@@ -231,7 +229,7 @@ public class StoreVGoodContent : StoreSubContent
 		{
 			VGoodManager.VGoodPurchaseStatus result = _vGoodManager.TryToPurchaseVGood( item.id );
 
-			if ( result == VGoodManager.VGoodPurchaseStatus.Success )		// BUY BUTTON SUCCESS
+			if ( result == VGoodManager.VGoodPurchaseStatus.Completed )		// BUY BUTTON SUCCESS
 			{
 				item.SetPurchased( true, true );
 				LogEvent( "Purchased", item.id );

@@ -24,7 +24,7 @@ public class ThemeData : GameAssetData
         _gameAssets.Add(new GameAssetData.AssetItem("damage_off_sprite", _data.gameDamageIconOffSpriteFilename, DownloadManager.ResourceType.Sprite));
     }
 
-    public bool LoadGameAssets(bool loadAsync, bool loadBalloonFullSprite, GameAssetData.GameAssetAction onComplete)
+    public bool LoadGameAssets(bool loadAsync, bool loadBalloonFullSprite, GameAssetData.GameAssetAction onComplete = null)
     {
         // Skipping the full balloon sprite passes its key as an exclusion list; null means load
         // everything.

@@ -78,7 +78,7 @@ public class ThemeManager {
 			userData.SetVGood(DEFAULT_THEME_ID, 1, false);
 		}
 
-		if (string.IsNullOrEmpty(userData.selectedSlashId)) {
+		if (string.IsNullOrEmpty(userData.selectedThemeId)) {
 			needToSaveChanges = true;
 			userData.SetSelectedThemeId(DEFAULT_THEME_ID, false);
 		}

@@ -1187,7 +1187,7 @@ public class UserData
 				foreach (XmlNode bonusCountNode in child.ChildNodes)
 				{
 					BonusType bonusType = Bonus.GetType (bonusCountNode.Name);
-					if (bonusType != BonusType.NONE)
+					if (bonusType != BonusType.None)
 					{
 						// Add throws if the same bonus element appears twice in the file. Names
 						// that map to NONE are skipped.
