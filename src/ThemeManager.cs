@@ -183,7 +183,7 @@ public class ThemeManager {
 			return null;
 		}
 
-		return null;
+		return _themeSettings[UnityEngine.Random.Range(0, _themeSettings.Length)];
 	}
 
 	public void ClearCache()
