@@ -144,7 +144,7 @@ public class DownloadManager : MonoBehaviour
 			
 			try
 			{
-				File.WriteAllBytes(downloadPath, www.bytes);
+				File.WriteAllBytes(FileUtils.GetFullPath(downloadPath), www.bytes);
 			}
 			catch
 			{
@@ -212,7 +212,7 @@ public class DownloadManager : MonoBehaviour
 		{
 			File.WriteAllBytes(FileUtils.GetFullPath(path), bytes);
 		}
-		catch (FieldAccessException)
+		catch (Exception)
 		{
 			return false;
 		}

@@ -30,7 +30,7 @@ public class NotificationManager {
 	}
 
 	public void RegisterRemoteNotification() {
-		GoogleCloudMessaging.register(string.Empty);
+		GoogleCloudMessaging.register(gcmSenderId);
 		GoogleCloudMessaging.checkForNotifications();
 		DataManager.Instance.notificationPermissionAsked = true;
 	}

@@ -56,11 +56,11 @@ public class QualityManager {
 			return;
 		_init = true;
 
+		_batterySaveMode = PlayerPrefs.GetString(batterySaveModeKey) == Utils.ConvertToShortString(true);
+
 		if (PlayerPrefs.HasKey(qualityPresetKey)) {
 			QualityPreset presetLevel = GetQualitySettings(PlayerPrefs.GetString(qualityPresetKey));
 		
-			// _batterySaveMode is not read back from PlayerPrefs here, so it keeps its current
-			// in-memory value.
 			SetQuality(presetLevel, _batterySaveMode, false);
 		}
 	}

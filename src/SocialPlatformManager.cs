@@ -7,7 +7,7 @@ public class SocialPlatformManager : MonoBehaviour {
 	[Header("Settings")]
 	public bool showDebugLogs = false;
 
-	private string _leaderboardID = "YOUR_LEADERBOARD_ID";
+	private string _leaderboardID = GPGSIds.leaderboard_best_ninjas;
 
 	private static SocialPlatformManager _instance;
 	public static SocialPlatformManager Instance {

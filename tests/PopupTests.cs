@@ -104,6 +104,9 @@ public class PopupTests : IDisposable
     public void WaitIndicatorShowsOnScreenLockAndTellsMainControllerOnceHidden()
     {
         TestData.NewPersistentFolder();
+        GameObject camera = new GameObject("Main Camera");
+        camera.tag = "MainCamera";
+        camera.AddComponent<Camera>().orthographicSize = 5f;
         MainController main = new GameObject("Main").AddComponent<MainController>();
         main.waitIndicatorPrefab = BuildWaitIndicatorPrefab();
         FrameLoop.Step();

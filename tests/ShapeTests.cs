@@ -115,7 +115,10 @@ public class ShapeTests : IDisposable
             field.SetValue(assets, Activator.CreateInstance(field.FieldType));
         }
 
+        // The scene has no transparent shape material, so cut pieces are not faded (the debug
+        // panel's switch).
         GameController game = new GameObject("Game").AddComponent<GameController>();
+        game.reduceAlphaForRemovingPiece = false;
 
         LevelShapeData shapeData = new LevelShapeData();
         shapeData.position = position;

@@ -13,6 +13,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
+// A camera touches are picked through (EasyTouch.AddCamera makes one).
 public class ECamera
 {
     public Camera camera;

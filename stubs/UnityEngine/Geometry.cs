@@ -1,6 +1,5 @@
 // Stand-in for Unity's Rect, Bounds, Plane and Matrix4x4 (UnityEngine). They compute for real.
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
@@ -80,10 +79,10 @@ namespace UnityEngine
     // A 4x4 matrix, mRowColumn; points are column vectors, so M * p transforms p.
     public struct Matrix4x4
     {
-        public float m00, m01, m02, m03;
-        public float m10, m11, m12, m13;
-        public float m20, m21, m22, m23;
-        public float m30, m31, m32, m33;
+        float m00, m01, m02, m03;
+        float m10, m11, m12, m13;
+        float m20, m21, m22, m23;
+        float m30, m31, m32, m33;
 
         public static Matrix4x4 identity
         {

@@ -12,7 +12,7 @@ namespace UnityEngine
         public float z;
         public float w;
 
-        Quaternion(float x, float y, float z, float w)
+        public Quaternion(float x, float y, float z, float w)
         {
             this.x = x;
             this.y = y;

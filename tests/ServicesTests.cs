@@ -1,0 +1,152 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using Prime31;
+using UnityEngine;
+using UnityEngine.Purchasing;
+using UnityEngine.SocialPlatforms;
+using Xunit;
+
+/// <summary>
+/// Services (NOTES.md jobs 6, 16, 17, 19, 20): coin packs through IAPManager, score reporting,
+/// local notifications on pause, downloads, quality and battery save.
+/// </summary>
+[Collection("Game singletons")]
+public class ServicesTests : IDisposable
+{
+    public ServicesTests()
+    {
+        FrameLoop.Reset();
+        TestData.NewPersistentFolder();
+    }
+
+    public void Dispose()
+    {
+        FrameLoop.Reset();
+    }
+
+    [Fact]
+    public void CoinPackPaysItsCoinsOnlyWhenTheStoreConfirmsThePurchase()
+    {
+        VGoodManager.Instance.SetCoinPackSettings(TestData.Xml(
+            "<coinPack id=\"SmallCoinPack\"><name>Small</name><coinAmount>500</coinAmount></coinPack>"));
+        UserData user = DataManager.Instance.userData;
+        user.SetHardCoin(10);
+        new GameObject("IAP").AddComponent<IAPManager>();
+        FrameLoop.Step();
+
+        List<string> failed = new List<string>();
+        IAPManager.IAPProductAction onFailed = failed.Add;
+        IAPManager.OnProductPurchasedFailed += onFailed;
+        try
+        {
+            IAPManager.Instance.MakeIAP("SmallCoinPack");
+            Assert.Equal(new[] { "SmallCoinPack" }, failed);
+            Assert.Equal(10, user.hardCoin);
+
+            StandInStore.MarkNextPurchasePaid();
+            IAPManager.Instance.MakeIAP("SmallCoinPack");
+            Assert.Equal(510, user.hardCoin);
+            Assert.Single(failed);
+        }
+        finally
+        {
+            IAPManager.OnProductPurchasedFailed -= onFailed;
+        }
+    }
+
+    [Fact]
+    public void ScoreIsSentToTheLeaderboardOnlyOnceSignedIn()
+    {
+        SocialPlatformManager social = new GameObject("Social").AddComponent<SocialPlatformManager>();
+        FrameLoop.Step();
+
+        social.ReportScore(120);
+        Assert.Empty(Local.ReportedScores);
+
+        Local.AcceptSignIn(true);
+        social.GameInittedToHomeScreen();
+        Assert.True(social.IsAuthenticated());
+        social.ReportScore(340);
+        Assert.Equal(new KeyValuePair<string, long>(GPGSIds.leaderboard_best_ninjas, 340), Assert.Single(Local.ReportedScores));
+    }
+
+    [Fact]
+    public void NotificationsAreScheduledOnPauseAndClearedOnResume()
+    {
+        new GameObject("Main").AddComponent<MainController>();
+        FrameLoop.Step();
+        // As the game-over popup does once the permission question is due.
+        NotificationManager.Instance.RegisterRemoteNotification();
+
+        FrameLoop.Pause(true);
+        Assert.Equal(new[] { 4501, 4502, 4503 }, new List<int>(EtceteraAndroid.scheduledNotifications.Keys).ToArray());
+        Assert.Equal(2 * 24 * 3600, EtceteraAndroid.scheduledNotifications[4501].secondsFromNow, 1f);
+
+        FrameLoop.Pause(false);
+        Assert.Empty(EtceteraAndroid.scheduledNotifications);
+    }
+
+    [Fact]
+    public void LocalFilesDownloadIntoThePersistentFolderAndAMissingOneFails()
+    {
+        string source = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".png");
+        File.WriteAllBytes(source, new byte[] { 1, 2, 3 });
+        DownloadManager downloads = new GameObject("Downloads").AddComponent<DownloadManager>();
+        List<string> done = new List<string>();
+        List<string> failed = new List<string>();
+
+        downloads.DownloadFile("file://" + source, "bundles/data.bin", done.Add, failed.Add);
+        downloads.DownloadImage(source, "thumb.png", done.Add, failed.Add);
+        downloads.DownloadFile(source + ".missing", "missing.bin", done.Add, failed.Add);
+        FrameLoop.Run(2);
+
+        Assert.Equal(new[] { "data.bin", "thumb.png" }, done);
+        Assert.Equal(new[] { "missing.bin" }, failed);
+        Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Duello.FileUtils.GetFullPath("bundles/data.bin")));
+        Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Duello.FileUtils.GetFullPath("thumb.png")));
+        Assert.False(File.Exists(Duello.FileUtils.GetFullPath("missing.bin")));
+        File.Delete(source);
+    }
+
+    [Fact]
+    public void BatterySaveLowersTheHighPresetRaisesTheChangeAndIsKeptForTheNextRun()
+    {
+        List<QualityManager.QualityLevelSettings> published = new List<QualityManager.QualityLevelSettings>();
+        EventManager.QualitySettingsAction onChanged = published.Add;
+        EventManager.OnQualitySettingsChanged += onChanged;
+        try
+        {
+            QualityManager.SetQuality("High");
+            Assert.Equal(QualityManager.QualityLevel.Medium, QualityManager.qualitySettings.gameQuality);
+
+            QualityManager.SetBatterySaveMode(true, true);
+            Assert.Equal(QualityManager.QualityLevel.Low, QualityManager.qualitySettings.gameQuality);
+            Assert.Equal(QualityManager.QualityLevel.Medium, QualityManager.qualitySettings.particleQuality);
+            Assert.Equal(QualityManager.qualitySettings, published[published.Count - 1]);
+
+            // Next run: Init reads both the preset and battery save back from the preferences.
+            PlayerPrefs.Save();
+            Application.SetPersistentDataPath(Application.persistentDataPath);
+            SetQualityManagerField("_init", false);
+            SetQualityManagerField("_batterySaveMode", false);
+            QualityManager.Init();
+            Assert.True(QualityManager.batterySaveMode);
+            Assert.Equal(QualityManager.QualityPreset.High, QualityManager.selectedQualityPreset);
+            Assert.Equal(QualityManager.QualityLevel.Low, QualityManager.qualitySettings.gameQuality);
+        }
+        finally
+        {
+            EventManager.OnQualitySettingsChanged -= onChanged;
+            // Back to the settings the other tests start from.
+            QualityManager.SetBatterySaveMode(false, false);
+            QualityManager.SetQuality("Low");
+        }
+    }
+
+    static void SetQualityManagerField(string name, object value)
+    {
+        typeof(QualityManager).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, value);
+    }
+}
