@@ -1,0 +1,307 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Play, bonuses, tutorials and scene flow (NOTES.md jobs 7, 8, 9, 13) through GameController and
+/// the controllers it joins. No scene exists here, so GameScene builds the objects the Game scene
+/// would hold and links them as the scene's serialized fields would.
+/// </summary>
+public class GameplayTests : IDisposable
+{
+    // A 2 x 2 square formation (id, category, objects on it); StarOnShape puts a standard star in its middle.
+    const string SquareLevel = "<lvl><id>{0}</id><dif>{1}</dif><rw>1</rw><nb/><h>2</h><shps><shp><pos>0,0</pos>{2}" +
+                               "<shp><ps>-1,-1,0,1,-1,0,1,1,0,-1,1,0</ps></shp></shp></shps></lvl>";
+    const string StarOnShape = "<strs><str><p>0,0</p><t>1</t><at>2</at><a1>90</a1></str></strs>";
+
+    public GameplayTests()
+    {
+        FrameLoop.Reset();
+    }
+
+    public void Dispose()
+    {
+        FrameLoop.Reset();
+    }
+
+    [Fact]
+    public void SlashAcrossAShapeAddsScoreAndRaisesShapeSliced()
+    {
+        GameController game = GameScene.Build(1, string.Format(SquareLevel, 1, 0, ""));
+        float sliced = 0;
+        EventManager.ShapeSliceAction onSliced = (shape, percentage) => sliced = percentage;
+        EventManager.OnShapeSliced += onSliced;
+        try
+        {
+            BoundaryShape shape = GameScene.RunUntilShapeAt(game, 1f);
+            GameScene.Swipe(shape.transform.position + new Vector3(-3, 0.3f, 0), shape.transform.position + new Vector3(3, 0.3f, 0));
+        }
+        finally
+        {
+            EventManager.OnShapeSliced -= onSliced;
+        }
+
+        Assert.True(sliced > 0);
+        Assert.True(game.score > 0);
+    }
+
+    [Fact]
+    public void TouchingAStarCostsALifeAndTheLastLifeEndsTheGame()
+    {
+        GameController game = GameScene.Build(2, string.Format(SquareLevel, 1, 0, StarOnShape));
+        Transform star = GameScene.RunUntilShapeAt(game, 1f).stars[0].transform;
+
+        GameScene.Swipe(star.position + new Vector3(0, -3, 0), star.position + new Vector3(0, 3, 0));
+        Assert.Equal(1, game.damageCount);
+        Assert.Equal(GameStatus.Playing, GameScene.Status(game));
+
+        // Past the one second in which a further hit is ignored; the swipe crosses where the star
+        // is halfway through it, as the shape moves on meanwhile.
+        FrameLoop.Run(70);
+        Vector3 aim = star.position + game.formationVelocity * (5f / 60f);
+        GameScene.Swipe(aim + new Vector3(-3, 0, 0), aim + new Vector3(3, 0, 0));
+        FrameLoop.Run(300);
+
+        Assert.Equal(2, game.damageCount);
+        Assert.Equal(GameStatus.GameOver, GameScene.Status(game));
+    }
+
+    [Fact]
+    public void CoinBonusCaughtAddsACoin()
+    {
+        GameController game = GameScene.Build(1);
+        game.bonusCtrl.minSecToGenerateFallingBonus = game.bonusCtrl.maxSecToGenerateFallingBonus = 0.5f;
+        FrameLoop.Run(90);
+        Bonus coin = (Bonus)UnityEngine.Object.FindObjectOfType(typeof(Bonus));
+
+        GameScene.Swipe(coin.transform.position, coin.transform.position);
+        FrameLoop.Run(180);
+
+        Assert.Equal(1, game.coinCount);
+    }
+
+    [Fact]
+    public void FormationIsChosenForTheMetersReachedFromLevelsAndDifficulty()
+    {
+        GameScene.SetData(1, string.Format(SquareLevel, 1, 0, ""), string.Format(SquareLevel, 2, 1, ""));
+        FormationController formations = new FormationController(Level.mainLevelKey);
+
+        Assert.Equal(1, formations.GetFormation(50, 50).id);
+        Assert.Equal(2, formations.GetFormation(150, 150).id);
+        Assert.Equal(1, formations.GetCurrentDifficulty(150));
+    }
+
+    [Fact]
+    public void CompletedTutorialIsStoredAndNotShownAgain()
+    {
+        GameScene.SetData(1);
+        TutorialManager tutorials = new GameObject("Tutorials").AddComponent<TutorialManager>();
+
+        Assert.True(tutorials.SetTutorial(Tutorial.TUTORIAL_SLASH));
+        tutorials.StartTutorial();
+        Assert.True(tutorials.IsCorrectSlice(new Vector3(-1, 0, 0), new Vector3(1, 0.2f, 0)));
+        EventManager.ShapeSliced(null, 0.5f);
+        Assert.False(tutorials.hasActiveTutorial);
+
+        // The profile is read again from disk, as on the next launch.
+        TestData.SetDataManagerField("_instance", null);
+        TestData.SetDataManagerField("_tutorialsData", GameScene.Tutorials());
+        Assert.True(DataManager.Instance.userData.IsTutorialCompleted(Tutorial.TUTORIAL_SLASH));
+        Assert.False(tutorials.SetTutorial(Tutorial.TUTORIAL_SLASH));
+    }
+
+    [Fact]
+    public void LoadGameRaisesGameWillStartAndLoadsTheLoaderWithGameNext()
+    {
+        SceneController.LoadScene("Menu");
+        List<string> events = new List<string>();
+        EventManager.SimpleAction onWillStart = () => events.Add("GameWillStart");
+        EventManager.SceneAction onScene = name => events.Add(name);
+        EventManager.OnGameWillStart += onWillStart;
+        EventManager.OnSceneChanged += onScene;
+        try
+        {
+            SceneController.LoadGame();
+        }
+        finally
+        {
+            EventManager.OnGameWillStart -= onWillStart;
+            EventManager.OnSceneChanged -= onScene;
+        }
+
+        Assert.Equal(new[] { "GameWillStart", "Loader" }, events);
+        Assert.Equal("Game", SceneController.GetSceneNameToLoad());
+    }
+}
+
+/// <summary>
+/// The Game scene's objects: cameras, touch input, assets (a coin and a star prefab) and the
+/// GameController with every linked object, each serialized field filled as the scene would.
+/// </summary>
+static class GameScene
+{
+    public static void SetData(int damageCountForGameOver, params string[] levels)
+    {
+        TestData.NewPersistentFolder();
+        TestData.SetDataManagerField("_instance", null);
+        LevelData[] levelData = Array.ConvertAll(levels, xml => new LevelData(TestData.Xml(xml)[0].ChildNodes));
+        TestData.SetDataManagerField("_levels", new Dictionary<string, LevelData[]> { { Level.mainLevelKey, levelData } });
+        TestData.SetDataManagerField("_basicSettings", new BasicGameSettings(TestData.Xml(
+            "<damageCountForGameOver>" + damageCountForGameOver + "</damageCountForGameOver>")));
+        TestData.SetDataManagerField("_difficultySettings", new DifficultySettings(TestData.Xml(
+            "<difficultyMeters><meter level=\"1\" meters=\"100\"/></difficultyMeters><formationOrders>" +
+            "<order difficulty=\"0\"><formation cId=\"0\" min=\"1\" max=\"2\"/></order>" +
+            "<order difficulty=\"1\"><formation cId=\"1\" min=\"1\" max=\"2\"/></order></formationOrders>")));
+        TestData.SetDataManagerField("_saveMeSettings", new SaveMeSettings(TestData.Xml("<enabled>0</enabled>")));
+        TestData.SetDataManagerField("_powerUpSettings", new PowerUpSettings(TestData.Xml("<maxShieldCount>3</maxShieldCount>")));
+        TestData.SetDataManagerField("_tutorialsData", Tutorials());
+    }
+
+    public static TutorialData[] Tutorials()
+    {
+        return new[] { new TutorialData(TestData.Xml("<tutorial name=\"" + Tutorial.TUTORIAL_SLASH + "\"/>")[0]) };
+    }
+
+    public static GameController Build(int damageCountForGameOver, params string[] levels)
+    {
+        SetData(damageCountForGameOver, levels);
+        QualityManager.SetQuality("High");
+        ThemeManager.Instance.SetSettings(TestData.Xml(
+            "<theme id=\"theme_default\"><name>Default</name><assets>" + string.Concat(Array.ConvertAll(new[] { "shapeTexture", "gameBg",
+            "gameBalloonSprite", "gameBalloonFullSprite", "gameBalloonBgSprite", "gameScoreBgSprite", "gameCoinBgSprite", "gameCoinIconSprite",
+            "gameDamageIconOnSprite", "gameDamageIconOffSprite" }, name => "<" + name + ">Themes/" + name + "</" + name + ">")) +
+            "</assets><shape><mesh><upperHeight>0.1</upperHeight><upperInset>0.05</upperInset><baseHeight>0.2</baseHeight></mesh></shape></theme>"));
+        ThemeManager.Instance.SelectTheme("theme_default");
+
+        Camera main = new GameObject("Main Camera").AddComponent<Camera>();
+        main.gameObject.tag = "MainCamera";
+        main.orthographic = true;
+        main.gameObject.AddComponent<CameraFade>();
+        Camera perspective = new GameObject("Perspective Camera").AddComponent<Camera>();
+        perspective.gameObject.tag = "PerspectiveCamera";
+        perspective.transform.position = new Vector3(0, 0, -9.865f);
+        Device.InitDeviceData();
+
+        GameObject scene = new GameObject("Game Scene");
+        scene.SetActive(false);
+
+        Link(Add<AudioSource>(scene, "Music").gameObject.AddComponent<MusicManager>(), new Dictionary<Type, Component>(), 4);
+        Add<EasyTouch>(scene, "EasyTouch").touchCameras.Add(new ECamera(perspective, false));
+        GameObject prefabs = new GameObject("Prefabs");
+        prefabs.SetActive(false);
+        AssetManager assets = Add<AssetManager>(scene, "Assets");
+        Link(assets, new Dictionary<Type, Component>(), 4);
+        GameObject coin = Prefab<Bonus>(prefabs);
+        coin.GetComponent<Bonus>().type = BonusType.Coin;
+        Set(assets, "bonuses", new List<AssetManager.BonusAsset> { new AssetManager.BonusAsset { type = BonusType.Coin, obj = coin } });
+        Set(assets, "gameObjects", new List<AssetManager.GameObjectAsset> {
+            new AssetManager.GameObjectAsset { name = "Damage Animation", obj = Prefab<DamageAnimation>(prefabs) },
+            new AssetManager.GameObjectAsset { name = "Star Hit Anim", obj = Prefab<StartHitAnimation>(prefabs) },
+            new AssetManager.GameObjectAsset { name = "Bonus Reminder Hand", obj = Prefab<Animator>(prefabs) },
+            new AssetManager.GameObjectAsset { name = "Bonus Select Animation", obj = Prefab<Transform>(prefabs) } });
+        GameObject star = Prefab<StandardStar>(prefabs);
+        GameObject model = new GameObject("model");
+        model.transform.parent = star.transform;
+        Mesh mesh = new Mesh { vertices = new[] { new Vector3(-0.3f, -0.3f, -0.1f), new Vector3(0.3f, 0.3f, 0.1f) } };
+        mesh.RecalculateBounds();
+        model.AddComponent<MeshFilter>().sharedMesh = mesh;
+        model.AddComponent<MeshRenderer>();
+        Set(star.GetComponent<StandardStar>(), "_parts", new GameObject[1]);
+        Set(assets, "stars", new List<AssetManager.StarAsset> { new AssetManager.StarAsset { type = Star.StarType.Standard, obj = star } });
+
+        GameController game = Add<GameController>(scene, "Game");
+        Link(game, new Dictionary<Type, Component> { { typeof(GameController), game } }, 0);
+        game.slashLineCtrl.normalSlashPrefab = Prefab<SlashRay>(prefabs);
+        game.gameHud.topDegrade.gameObject.AddComponent<SpriteRenderer>();
+        // The scene's assets hold no materials here, so a removed piece keeps its own.
+        game.reduceAlphaForRemovingPiece = false;
+        scene.SetActive(true);
+        return game;
+    }
+
+    // The GameController's status, which the scene shows only through its screens.
+    public static GameStatus Status(GameController game)
+    {
+        return (GameStatus)typeof(GameController).GetField("_status", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game);
+    }
+
+    // Runs frames until the first formation's shape has come down to the given height.
+    public static BoundaryShape RunUntilShapeAt(GameController game, float y)
+    {
+        for (int frame = 0; frame < 1200; frame++)
+        {
+            FrameLoop.Step();
+            if (game.boundaryShapes.Count > 0 && game.boundaryShapes[0].transform.position.y <= y)
+                return game.boundaryShapes[0];
+        }
+        throw new InvalidOperationException("No shape came down");
+    }
+
+    // A finger down at one world point, moved in ten frames to the other and lifted.
+    public static void Swipe(Vector3 from, Vector3 to)
+    {
+        for (int i = 0; i <= 10; i++)
+        {
+            Vector3 screen = GameController.cameraPerspective.WorldToScreenPoint(Vector3.Lerp(from, to, i / 10f));
+            Input.SetTouches(new Touch { fingerId = 1, position = screen, phase = i == 0 ? TouchPhase.Began : TouchPhase.Moved });
+            FrameLoop.Step();
+        }
+        Input.SetTouches();
+        FrameLoop.Step();
+    }
+
+    static T Add<T>(GameObject parent, string name) where T : Component
+    {
+        GameObject go = new GameObject(name);
+        go.transform.parent = parent.transform;
+        return go.AddComponent<T>();
+    }
+
+    // An object to instantiate from, kept under an inactive holder so it never runs itself, its
+    // fields linked as a prefab's would be; a body and a box to be touched and moved, as a bonus has.
+    static GameObject Prefab<T>(GameObject holder) where T : Component
+    {
+        GameObject prefab = new GameObject(typeof(T).Name);
+        prefab.transform.parent = holder.transform;
+        prefab.AddComponent<Rigidbody>();
+        prefab.AddComponent<BoxCollider>();
+        Link(prefab.GetComponent<T>() ?? prefab.AddComponent<T>(), new Dictionary<Type, Component>(), 2);
+        return prefab;
+    }
+
+    static void Set(object target, string field, object value)
+    {
+        FieldInfo info = target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance) ?? typeof(ObjectOnShape).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance);
+        info.SetValue(target, value);
+    }
+
+    // Fills each empty serialized field of a component type with a child holding that component
+    // (one of a type per scene), and links that child's fields in turn.
+    static void Link(Component owner, Dictionary<Type, Component> made, int depth)
+    {
+        foreach (FieldInfo field in owner.GetType().GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance))
+        {
+            Type type = field.FieldType;
+            bool serialized = field.IsPublic ? !field.IsNotSerialized : field.IsDefined(typeof(SerializeField), true);
+            if (serialized && field.GetValue(owner) == null && (type.IsArray || (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))))
+                field.SetValue(owner, type.IsArray ? Array.CreateInstance(type.GetElementType(), 0) : Activator.CreateInstance(type));
+            if (!serialized || !typeof(Component).IsAssignableFrom(type) || type.IsAbstract || (field.GetValue(owner) as UnityEngine.Object) != null)
+                continue;
+
+            Component value;
+            if (!made.TryGetValue(type, out value))
+            {
+                GameObject child = new GameObject(field.Name);
+                child.transform.parent = owner.transform;
+                value = type == typeof(Transform) ? child.transform : (Component)typeof(GameObject).GetMethod("AddComponent", Type.EmptyTypes).MakeGenericMethod(type).Invoke(child, null);
+                if (type != typeof(Transform))
+                    made[type] = value;
+                if (depth < 4)
+                    Link(value, made, depth + 1);
+            }
+            field.SetValue(owner, value);
+        }
+    }
+}
