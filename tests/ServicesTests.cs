@@ -75,6 +75,10 @@ public class ServicesTests : IDisposable
     [Fact]
     public void NotificationsAreScheduledOnPauseAndClearedOnResume()
     {
+        // The first scene's camera, which the device data is read from
+        GameObject cameraObject = new GameObject("Main Camera");
+        cameraObject.tag = "MainCamera";
+        cameraObject.AddComponent<Camera>();
         new GameObject("Main").AddComponent<MainController>();
         FrameLoop.Step();
         // As the game-over popup does once the permission question is due.
