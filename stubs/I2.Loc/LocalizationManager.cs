@@ -39,15 +39,6 @@ namespace I2.Loc
                 _currentLanguageCode = languageCode;
         }
 
-        /// <summary>
-        /// Test hook: forgets every language and the current language code.
-        /// </summary>
-        public static void ClearLanguageData()
-        {
-            _languages.Clear();
-            _currentLanguageCode = null;
-        }
-
         // The right-to-left and parameter options change nothing for the languages given here.
         public static string GetTermTranslation(string Term, bool FixForRTL = true, int maxLineLengthForRTL = 0,
             bool ignoreRTLnumbers = true, bool applyParameters = false, GameObject localParametersRoot = null,

@@ -13,15 +13,11 @@ namespace UnityEngine
     public static class Application
     {
         static string s_PersistentDataPath;
-        static RuntimePlatform s_Platform = RuntimePlatform.LinuxPlayer;
 
         public static int targetFrameRate = -1;
 
-        // The player runs on a desktop: LinuxPlayer unless a test sets another platform.
-        public static RuntimePlatform platform { get { return s_Platform; } }
-
-        // Test hook: the platform the game believes it runs on.
-        public static void SetPlatform(RuntimePlatform platform) { s_Platform = platform; }
+        // The player runs on a desktop.
+        public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
 
         // A folder "iSlash" under the system's temp folder unless a host or test set another one.
         public static string persistentDataPath

@@ -1,5 +1,6 @@
 // Stand-in for Unity's input (UnityEngine.Input, Touch, TouchPhase, KeyCode). No device is read:
-// a host program or a test sets the keys, touches and tilt through the Set* hooks below.
+// a host program or a test sets the keys and touches through the Set* hooks below; the device lies
+// flat (no tilt).
 // A key pressed with SetKey is held until it is released with SetKey.
 using System.Collections.Generic;
 
@@ -31,7 +32,6 @@ namespace UnityEngine
     {
         static readonly HashSet<KeyCode> s_Held = new HashSet<KeyCode>();
         static Touch[] s_Touches = new Touch[0];
-        static Vector3 s_Acceleration;
 
         public static bool multiTouchEnabled = true;
 
@@ -58,10 +58,7 @@ namespace UnityEngine
             s_Touches = touches != null ? (Touch[])touches.Clone() : new Touch[0];
         }
 
-        public static Vector3 acceleration { get { return s_Acceleration; } }
-
-        // Test hook: the device's tilt, as the accelerometer reports it.
-        public static void SetAcceleration(Vector3 acceleration) { s_Acceleration = acceleration; }
+        public static Vector3 acceleration { get { return new Vector3(0f, 0f, 0f); } }
 
         #endregion
 
@@ -71,7 +68,6 @@ namespace UnityEngine
         {
             s_Held.Clear();
             s_Touches = new Touch[0];
-            s_Acceleration = new Vector3(0f, 0f, 0f);
             multiTouchEnabled = true;
         }
 
