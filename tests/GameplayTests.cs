@@ -48,6 +48,21 @@ public class GameplayTests : IDisposable
     }
 
     [Fact]
+    public void StarOnTheCutOffSideGoesWithIt()
+    {
+        GameController game = GameScene.Build(1, string.Format(SquareLevel, 1, 0, StarOnShape.Replace("<p>0,0</p>", "<p>0,0.7</p>")));
+        BoundaryShape shape = GameScene.RunUntilShapeAt(game, 1f);
+
+        // Above the middle, so the smaller top piece with the star is cut off.
+        Vector3 aim = shape.transform.position + game.formationVelocity * (5f / 60f);
+        GameScene.Swipe(aim + new Vector3(-3, 0.3f, 0), aim + new Vector3(3, 0.3f, 0));
+
+        Assert.Empty(shape.stars);
+        Assert.Equal(0, game.damageCount);
+        Assert.True(shape.areaPercentage < 1f);
+    }
+
+    [Fact]
     public void TouchingAStarCostsALifeAndTheLastLifeEndsTheGame()
     {
         GameController game = GameScene.Build(2, string.Format(SquareLevel, 1, 0, StarOnShape));
