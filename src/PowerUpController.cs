@@ -29,11 +29,6 @@ public class PowerUpController : MonoBehaviour
         get { return _shieldCount; }
     }
 
-    public bool isBuddhaActive
-    {
-        get { return _isBuddhaActive; }
-    }
-
     /// <summary>
     /// Starts the buddha power-up, or rewinds its timer when it is already active.
     /// </summary>

@@ -11,11 +11,6 @@ public class SlashTrail : MonoBehaviour
 
     private bool _isVisible;
 
-    public bool isVisible
-    {
-        get { return _isVisible; }
-    }
-
     public void Draw(Vector3 worldPosition)
     {
         transform.position = worldPosition;
