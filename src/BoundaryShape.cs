@@ -161,7 +161,7 @@ public class BoundaryShape : DynamicShape
         ThemeData themeData = ThemeManager.Instance.currentThemeData;
         _meshSettings = themeData.meshSettings;
 
-        Material material = AssetManager.Instance.GetMaterial(defaultShapeMaterialName + GetMaterialSuffixForQualitySettings());
+        Material material = AssetManager.Instance.GetMaterial(defaultShapeMaterialName + RemovedShapeAlphaController.GetTextureSubFixForQuailtySettings());
 
         Init(points, new Material[] { material, material, material }, _meshSettings);
 
@@ -195,16 +195,6 @@ public class BoundaryShape : DynamicShape
         container.localRotation = Quaternion.identity;
 
         return container;
-    }
-
-    string GetMaterialSuffixForQualitySettings()
-    {
-        if (QualityManager.qualitySettings.materialQuality == QualityManager.QualityLevel.High)
-            return string.Empty;
-        else if (QualityManager.qualitySettings.materialQuality == QualityManager.QualityLevel.Medium)
-            return "-Mid";
-        else
-            return "-Low";
     }
 
     /// <summary>

@@ -40,7 +40,7 @@ public class RemovedShapeAlphaController : MonoBehaviour
 		Renderer shapeRenderer = _shape.shape.GetComponent<Renderer>();
 		Material[] originalMaterials = shapeRenderer.materials;
 
-		string textureSubFixForQuailtySettings = this.GetTextureSubFixForQuailtySettings ();
+		string textureSubFixForQuailtySettings = GetTextureSubFixForQuailtySettings ();
 		// Material names end in a quality suffix: none for High, "-Mid" or "-Low" otherwise.
 		Material transparentBaseMaterial = assetManager.GetMaterial (BoundaryShape.defaultShapeMaterialName + "-Transparent" + textureSubFixForQuailtySettings);
 
@@ -72,7 +72,7 @@ public class RemovedShapeAlphaController : MonoBehaviour
 		usesTransparentMaterials = true;
 	}
 
-	private string GetTextureSubFixForQuailtySettings ()
+	public static string GetTextureSubFixForQuailtySettings ()
 	{
 		if (QualityManager.qualitySettings.materialQuality == QualityManager.QualityLevel.High)
 			return string.Empty;
