@@ -1,6 +1,6 @@
 // The engine's part in starting the game, and no more: it makes the first scene's objects (the main
-// camera, and the object holding MainController), runs frames through the engine stand-in's loop,
-// presses Escape once, and quits. The game's own log goes to the console; the lines marked [host]
+// camera, and the object holding MainController and the persistent managers), runs frames through the
+// engine stand-in's loop, presses Escape once, and quits. The game's own log goes to the console; the lines marked [host]
 // say what the run left behind.
 using System.IO;
 using UnityEngine;
@@ -11,14 +11,7 @@ public static class Program
 
     public static void Main(string[] args)
     {
-        GameObject cameraObject = new GameObject("Main Camera");
-        cameraObject.tag = "MainCamera";
-        Camera camera = cameraObject.AddComponent<Camera>();
-        camera.orthographic = true;
-        camera.orthographicSize = 5f;
-
-        GameObject main = new GameObject("Main Controller");
-        main.AddComponent<MainController>();
+        BuildFirstScene();
 
         int backButtonEvents = 0;
         EventManager.OnPhysicalBackButtonPressed += () => backButtonEvents++;
@@ -37,5 +30,33 @@ public static class Program
             string.Join(", ", Directory.GetFiles(Application.persistentDataPath)));
         Debug.Log("[host] back-button events raised: " + backButtonEvents);
         Debug.Log("[host] local notifications scheduled on quit: " + Prime31.EtceteraAndroid.scheduledNotifications.Count);
+    }
+
+    // The first scene: the main camera, and the object that MainController keeps alive, holding the
+    // managers the game reaches through their Instance. DownloadManager wakes before MainController,
+    // whose Init loads through it; the sound and music players have their own AudioSource and no
+    // clips (there is no art here).
+    public static void BuildFirstScene()
+    {
+        GameObject cameraObject = new GameObject("Main Camera");
+        cameraObject.tag = "MainCamera";
+        Camera camera = cameraObject.AddComponent<Camera>();
+        camera.orthographic = true;
+        camera.orthographicSize = 5f;
+
+        GameObject main = new GameObject("Main Controller");
+        main.AddComponent<DownloadManager>();
+        main.AddComponent<IAPManager>();
+        main.AddComponent<SocialPlatformManager>();
+        main.AddComponent<MainController>();
+        AddChild<AudioSource>(main, "Sounds").gameObject.AddComponent<SoundManager>().sounds = new SoundManager.SoundItem[0];
+        AddChild<AudioSource>(main, "Music").gameObject.AddComponent<MusicManager>().musics = new MusicManager.MusicItem[0];
+    }
+
+    private static T AddChild<T>(GameObject parent, string name) where T : Component
+    {
+        GameObject child = new GameObject(name);
+        child.transform.parent = parent.transform;
+        return child.AddComponent<T>();
     }
 }

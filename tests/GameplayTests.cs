@@ -179,15 +179,21 @@ static class GameScene
         return new[] { new TutorialData(TestData.Xml("<tutorial name=\"" + Tutorial.TUTORIAL_SLASH + "\"/>")[0]) };
     }
 
-    public static GameController Build(int damageCountForGameOver, params string[] levels)
+    // The default theme's settings, every asset named, as the game settings give them.
+    public static void SetThemes()
     {
-        SetData(damageCountForGameOver, levels);
-        QualityManager.SetQuality("High");
         ThemeManager.Instance.SetSettings(TestData.Xml(
             "<theme id=\"theme_default\"><name>Default</name><assets>" + string.Concat(Array.ConvertAll(new[] { "shapeTexture", "gameBg",
             "gameBalloonSprite", "gameBalloonFullSprite", "gameBalloonBgSprite", "gameScoreBgSprite", "gameCoinBgSprite", "gameCoinIconSprite",
             "gameDamageIconOnSprite", "gameDamageIconOffSprite" }, name => "<" + name + ">Themes/" + name + "</" + name + ">")) +
             "</assets><shape><mesh><upperHeight>0.1</upperHeight><upperInset>0.05</upperInset><baseHeight>0.2</baseHeight></mesh></shape></theme>"));
+    }
+
+    public static GameController Build(int damageCountForGameOver, params string[] levels)
+    {
+        SetData(damageCountForGameOver, levels);
+        QualityManager.SetQuality("High");
+        SetThemes();
         ThemeManager.Instance.SelectTheme("theme_default");
 
         Camera main = new GameObject("Main Camera").AddComponent<Camera>();

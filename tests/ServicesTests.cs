@@ -73,16 +73,19 @@ public class ServicesTests : IDisposable
     }
 
     [Fact]
-    public void NotificationsAreScheduledOnPauseAndClearedOnResume()
+    public void OnIPhoneNotificationsAreAskedForAfterTheSetGameOversAndScheduledOnPause()
     {
-        // The first scene's camera, which the device data is read from
-        GameObject cameraObject = new GameObject("Main Camera");
-        cameraObject.tag = "MainCamera";
-        cameraObject.AddComponent<Camera>();
-        new GameObject("Main").AddComponent<MainController>();
+        UserData user = OnIPhone();
+        Program.BuildFirstScene();
         FrameLoop.Step();
+        user.SetGameOverCount(1, false);
+        Assert.False(NotificationManager.Instance.ShouldAskForNotificationPermission());
+
+        user.SetGameOverCount(2, false);
+        Assert.True(NotificationManager.Instance.ShouldAskForNotificationPermission());
         // As the game-over popup does once the permission question is due.
         NotificationManager.Instance.RegisterRemoteNotification();
+        Assert.False(NotificationManager.Instance.ShouldAskForNotificationPermission());
 
         FrameLoop.Pause(true);
         Assert.Equal(new[] { 4501, 4502, 4503 }, new List<int>(EtceteraAndroid.scheduledNotifications.Keys).ToArray());
@@ -90,6 +93,17 @@ public class ServicesTests : IDisposable
 
         FrameLoop.Pause(false);
         Assert.Empty(EtceteraAndroid.scheduledNotifications);
+    }
+
+    [Fact]
+    public void OnIPhoneTheStoreReviewIsDueAtTheSetGameOverCount()
+    {
+        UserData user = OnIPhone();
+        user.SetGameOverCount(2, false);
+        Assert.False(StoreReviewManager.ShouldRequestForReview());
+
+        user.SetGameOverCount(3, false);
+        Assert.True(StoreReviewManager.ShouldRequestForReview());
     }
 
     [Fact]
@@ -147,6 +161,18 @@ public class ServicesTests : IDisposable
             QualityManager.SetBatterySaveMode(false, false);
             QualityManager.SetQuality("Low");
         }
+    }
+
+    // The phone the platform branches are written for, with a new profile and the game-over counts
+    // after which the notification question (2) and the store review (3) are due.
+    static UserData OnIPhone()
+    {
+        Application.SetPlatform(RuntimePlatform.IPhonePlayer);
+        TestData.SetDataManagerField("_instance", null);
+        TestData.SetDataManagerField("_basicSettings", new BasicGameSettings(TestData.Xml(
+            "<askForNotificationRegisterAfterGameCount>2</askForNotificationRegisterAfterGameCount>" +
+            "<askForStoreReviewAfterGameCount>3</askForStoreReviewAfterGameCount>")));
+        return DataManager.Instance.userData;
     }
 
     static void SetQualityManagerField(string name, object value)

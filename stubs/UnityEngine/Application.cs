@@ -13,11 +13,18 @@ namespace UnityEngine
     public static class Application
     {
         static string s_PersistentDataPath;
+        static RuntimePlatform s_Platform = RuntimePlatform.LinuxPlayer;
 
         public static int targetFrameRate = -1;
 
-        // The player runs on a desktop.
-        public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
+        // The player runs on a desktop unless a host or test set another platform.
+        public static RuntimePlatform platform { get { return s_Platform; } }
+
+        // Test hook: the platform the player runs on (a phone's, for its branches); FrameLoop.Reset sets the desktop again.
+        public static void SetPlatform(RuntimePlatform value)
+        {
+            s_Platform = value;
+        }
 
         // A folder "iSlash" under the system's temp folder unless a host or test set another one.
         public static string persistentDataPath

@@ -132,7 +132,7 @@ namespace UnityEngine
             for (int i = 0; i < frames; i++) Step(deltaTime);
         }
 
-        // Destroys every object at once (OnDisable, OnDestroy) and resets Time and Input.
+        // Destroys every object at once (OnDisable, OnDestroy) and resets Time, Input and the platform.
         public static void Reset()
         {
             DestroyAll();
@@ -141,6 +141,7 @@ namespace UnityEngine
             s_Behaviours.Clear();
             Time.Reset();
             Input.Reset();
+            Application.SetPlatform(RuntimePlatform.LinuxPlayer);
             UnityEngine.SceneManagement.SceneManager.Reset();
             Raise(AfterReset);
         }
@@ -189,7 +190,7 @@ namespace UnityEngine
             return list;
         }
 
-        // Start runs once, before the first Update of an enabled, active behaviour.
+        // Start runs once, before the first Update of an enabled, active behaviour not destroyed before it.
         static void RunPendingStarts()
         {
             for (int pass = 0; pass < 100; pass++)
@@ -197,7 +198,7 @@ namespace UnityEngine
                 bool any = false;
                 foreach (MonoBehaviour mb in s_Behaviours.ToArray())
                 {
-                    if (mb.m_Started || !mb.m_Awoken || !mb.isActiveAndEnabled) continue;
+                    if (mb.m_Started || !mb.m_Awoken || !mb.isActiveAndEnabled || mb.m_DestroyPending || mb.gameObject.m_DestroyPending) continue;
                     mb.m_Started = true;
                     any = true;
                     SendLifecycle(mb, "Start");
