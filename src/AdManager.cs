@@ -51,8 +51,9 @@ public class AdManager
 
 	private AdManager()
 	{
-		// The session start counts as the last interstitial, so the first one waits its full time.
-		_lastInterstitialTime = Time.unscaledTime;
+		// The session start (unscaled time 0, the app's start) counts as the last interstitial, so
+		// the first one waits its full time from there.
+		_lastInterstitialTime = 0f;
 
 		AdService.OnAdOpened += OnAdOpened;
 		AdService.OnAdClosed += OnAdClosed;

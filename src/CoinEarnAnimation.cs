@@ -4,8 +4,8 @@ using Holoville.HOTween.Core;
 
 /// <summary>
 /// Coins flying from a point of the screen to the dashboard's coin counter: one coin per coin
-/// earned, up to maxCoinCount, one after the other. When the last coin has arrived the callback
-/// runs and the animation destroys itself.
+/// earned, up to maxCoinCount, one after the other. When the last coin has arrived the counter shows
+/// the profile's coins, the callback runs and the animation destroys itself.
 /// </summary>
 public class CoinEarnAnimation : MonoBehaviour
 {
@@ -47,6 +47,7 @@ public class CoinEarnAnimation : MonoBehaviour
 		_flyingCoinCount--;
 		if (_flyingCoinCount == 0)
 		{
+			Dashboard.Instance.UpdateCoinCount();
 			if (_onComplete != null)
 			{
 				_onComplete();

@@ -37,6 +37,8 @@ public class Dashboard : MonoBehaviour
 	private void Awake()
 	{
 		_instance = this;
+		// Only the store's pages turn the close button on.
+		SetCloseButtonActive(false);
 	}
 
 	private void Start()
@@ -49,7 +51,10 @@ public class Dashboard : MonoBehaviour
 		closeButton.isActive = isActive;
 	}
 
-	private void UpdateCoinCount()
+	/// <summary>
+	/// Shows the profile's coins; a coin animation calls it when its last coin arrives.
+	/// </summary>
+	public void UpdateCoinCount()
 	{
 		coinCountLabel.text = DataManager.Instance.userData.hardCoin.ToString();
 	}

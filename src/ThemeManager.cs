@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Xml;
 using UnityEngine;
 
@@ -183,7 +184,15 @@ public class ThemeManager {
 			return null;
 		}
 
-		return _themeSettings[UnityEngine.Random.Range(0, _themeSettings.Length)];
+		// The draw is among the themes the player owns.
+		List<ThemeSettingsData> owned = new List<ThemeSettingsData>();
+		foreach (ThemeSettingsData settings in _themeSettings) {
+			if (VGoodManager.Instance.GetUserVGoodCount(settings.id) > 0) {
+				owned.Add(settings);
+			}
+		}
+
+		return owned.Count > 0 ? owned[UnityEngine.Random.Range(0, owned.Count)] : null;
 	}
 
 	public void ClearCache()

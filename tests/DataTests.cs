@@ -218,6 +218,23 @@ public class DataTests
     }
 
     [Fact]
+    public void RandomThemeIsDrawnFromTheOwnedThemesOnly()
+    {
+        TestData.NewPersistentFolder();
+        TestData.SetDataManagerField("_instance", null);
+        ThemeManager themes = ThemeManager.Instance;
+        themes.SetSettings(TestData.Xml("<theme id=\"theme_default\"><name>Default</name></theme>" +
+            "<theme id=\"theme_ice\"><name>Ice</name></theme><theme id=\"theme_lava\"><name>Lava</name></theme>"));
+        DataManager.Instance.userData.SetVGood("theme_lava", 1, false);
+
+        for (int i = 0; i < 30; i++)
+        {
+            Assert.True(themes.SelectTheme(ThemeManager.RandomThemeId));
+            Assert.NotEqual("Ice", themes.currentThemeData.name);
+        }
+    }
+
+    [Fact]
     public void XpFromScoreRaisesTheLevelAtTheThresholdsGiven()
     {
         TestData.NewPersistentFolder();

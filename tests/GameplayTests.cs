@@ -273,7 +273,7 @@ static class GameScene
         FrameLoop.Step();
     }
 
-    static T Add<T>(GameObject parent, string name) where T : Component
+    public static T Add<T>(GameObject parent, string name) where T : Component
     {
         GameObject go = new GameObject(name);
         go.transform.parent = parent.transform;
@@ -282,7 +282,7 @@ static class GameScene
 
     // An object to instantiate from, kept under an inactive holder so it never runs itself, its
     // fields linked as a prefab's would be; a body and a box to be touched and moved, as a bonus has.
-    static GameObject Prefab<T>(GameObject holder) where T : Component
+    public static GameObject Prefab<T>(GameObject holder) where T : Component
     {
         GameObject prefab = new GameObject(typeof(T).Name);
         prefab.transform.parent = holder.transform;
@@ -296,6 +296,12 @@ static class GameScene
     {
         FieldInfo info = target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance) ?? typeof(ObjectOnShape).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance);
         info.SetValue(target, value);
+    }
+
+    public static T Link<T>(T owner) where T : Component
+    {
+        Link(owner, new Dictionary<Type, Component>(), 2);
+        return owner;
     }
 
     // Fills each empty serialized field of a component type with a child holding that component

@@ -1,4 +1,5 @@
 using Ads;
+using UnityEngine;
 using Xunit;
 
 /// <summary>
@@ -27,32 +28,70 @@ public class StoreTests
     }
 
     [Fact]
-    public void RewardedVideoForCoinsPaysOnlyWhenTheAdServiceSaysItFinished()
+    public void VideoWatchedFromTheCoinPagePaysOnlyWhenFinishedAndTheCounterFollowsTheFlyingCoins()
     {
+        FrameLoop.Reset();
         TestData.NewPersistentFolder();
+        TestData.SetDataManagerField("_instance", null);
         TestData.SetDataManagerField("_storeSettings", new StoreSettings(TestData.Xml(
             "<general><rewardedVideoReward>25</rewardedVideoReward></general>")));
         UserData user = DataManager.Instance.userData;
         user.SetHardCoin(10);
-
-        // As the store's free-coins button does: pay when the video finished.
-        AdManager.RewardedVideoFinishDelegate onFinish = status =>
-        {
-            if (status == AdManager.RewardedVideoStatus.Finished)
-                VGoodManager.Instance.PlayerWatchedRewardedVideo(AdManager.RewardedVideoLocation.FreeCoins, true);
-        };
-
-        Assert.False(AdManager.Instance.IsRewardedVideoReady(AdManager.RewardedVideoLocation.FreeCoins));
+        VGoodManager.Instance.SetCoinPackSettings(TestData.Xml(""));
+        StoreCoinContent page = BuildCoinPage();
+        Dashboard dashboard = Dashboard.Instance;
+        StoreItem video = page.content.GetComponentsInChildren<StoreSquareItem>(false)[1];
+        Assert.Equal("WatchVideo", video.id);
 
         AdService.SetReady(AdType.RewardedVideo, true);
-        AdManager.Instance.ShowRewardedVideo(AdManager.RewardedVideoLocation.FreeCoins, onFinish);
-        Assert.Equal(10, user.hardCoin);
+        Tap(video);
         AdService.Finish(false);
         Assert.Equal(10, user.hardCoin);
 
         AdService.SetReady(AdType.RewardedVideo, true);
-        AdManager.Instance.ShowRewardedVideo(AdManager.RewardedVideoLocation.FreeCoins, onFinish);
+        Tap(video);
         AdService.Finish(true);
         Assert.Equal(35, user.hardCoin);
+        Assert.Equal("10", dashboard.coinCountLabel.text);
+
+        FrameLoop.Run(120);
+        Assert.Equal("35", dashboard.coinCountLabel.text);
+        FrameLoop.Reset();
+    }
+
+    // The store's coin page as the store opens it, under the scene's camera and dashboard, its
+    // prefabs linked as the scene's would be.
+    static StoreCoinContent BuildCoinPage()
+    {
+        GameObject camera = new GameObject("Main Camera");
+        camera.tag = "MainCamera";
+        camera.AddComponent<Camera>().orthographicSize = 5f;
+        new GameObject("IAP").AddComponent<IAPManager>();
+        GameObject scene = new GameObject("Store Scene");
+        scene.SetActive(false);
+        GameScene.Link(GameScene.Add<AssetManager>(scene, "Assets"));
+        GameScene.Link(GameScene.Add<Dashboard>(scene, "Dashboard"));
+        StoreCoinContent page = GameScene.Link(GameScene.Add<StoreCoinContent>(scene, "Coins"));
+
+        GameObject prefabs = new GameObject("Prefabs");
+        prefabs.SetActive(false);
+        page.squareItemPrefab = GameScene.Prefab<StoreSquareItem>(prefabs);
+        StoreSquareItem item = page.squareItemPrefab.GetComponent<StoreSquareItem>();
+        item.info = new GameObject("Info");
+        item.button.icon = new GameObject("Icon");
+        item.button.icon.AddComponent<SpriteRenderer>();
+        page.coinEarnAnimPrefab = GameScene.Prefab<CoinEarnAnimation>(prefabs);
+        page.coinEarnAnimPrefab.GetComponent<CoinEarnAnimation>().coinPrefab = new GameObject("Coin");
+
+        scene.SetActive(true);
+        FrameLoop.Step();
+        page.Init(null, "Test", new Vector2(6f, 8f));
+        return page;
+    }
+
+    // The button's up event, sent up the hierarchy as Button sends it.
+    static void Tap(StoreItem item)
+    {
+        item.button.SendMessageUpwards("On_ButtonUp", item.button, SendMessageOptions.DontRequireReceiver);
     }
 }
