@@ -2,8 +2,8 @@ using UnityEngine;
 using Holoville.HOTween;
 
 /// <summary>
-/// The mark shown where the balloon was hit: after the delay it pops up and fades out, then it
-/// reports back and removes itself.
+/// The mark shown where the balloon was hit: after the delay it pops up and flies to the HUD's
+/// damage icon for this hit, turns that icon on, reports back and removes itself.
 /// </summary>
 public class DamageAnimation : MonoBehaviour
 {
@@ -12,15 +12,15 @@ public class DamageAnimation : MonoBehaviour
     [Header("Settings")]
     public float duration = 0.6f;
 
-    [Header("Linked Objects")]
-    public SpriteRenderer spriteRenderer;
-
     private GameController _gameController;
+    private int _damageCount;
     private OnAnimationComplete _onAnimationComplete;
 
     public void Init(GameController gameController, float delay, OnAnimationComplete onAnimationComplete)
     {
         _gameController = gameController;
+        // The hit this mark stands for: the game has already counted it.
+        _damageCount = gameController.damageCount;
         _onAnimationComplete = onAnimationComplete;
 
         // Unscaled, as the game slows down after the hit
@@ -30,23 +30,18 @@ public class DamageAnimation : MonoBehaviour
             Ease(EaseType.EaseOutBack).
             UpdateType(UpdateType.TimeScaleIndependentUpdate));
 
-        TweenParms fadeParms = new TweenParms().
+        HOTween.To(transform, duration * 0.5f, new TweenParms().
+            Prop("position", gameController.gameHud.damageHud.DamageIconWorldPosition(_damageCount)).
             Delay(delay + duration * 0.5f).
+            Ease(EaseType.EaseInSine).
             UpdateType(UpdateType.TimeScaleIndependentUpdate).
-            OnComplete(OnAnimationDidFinish);
-
-        if (spriteRenderer != null)
-        {
-            HOTween.To(spriteRenderer, duration * 0.5f, fadeParms.Prop("color", new Color(1f, 1f, 1f, 0f)));
-        }
-        else
-        {
-            HOTween.To(transform, duration * 0.5f, fadeParms.Prop("localScale", Vector3.zero));
-        }
+            OnComplete(OnAnimationDidFinish));
     }
 
     private void OnAnimationDidFinish()
     {
+        _gameController.gameHud.damageHud.SetDamageCount(_damageCount, true);
+
         if (_onAnimationComplete != null)
         {
             _onAnimationComplete();

@@ -47,6 +47,20 @@ public class SlashData : GameAssetData
    }
 
    /// <summary>
+   /// A colour for a new trail or ray: one of the colours given, any colour when random, white
+   /// when none is given.
+   /// </summary>
+   public static Color PickColor(Color[] colors, bool random)
+   {
+       if (random)
+       {
+           return new Color(Random.Range(0f, 1f), Random.Range(0f, 1f), Random.Range(0f, 1f));
+       }
+
+       return (colors != null && colors.Length > 0) ? colors[Random.Range(0, colors.Length)] : Color.white;
+   }
+
+   /// <summary>
    /// Fires the ready event only after the base class has finished its own load handling.
    /// </summary>
    protected override void OnGameAssetLoaded()

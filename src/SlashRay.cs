@@ -3,8 +3,8 @@ using Holoville.HOTween;
 using iSlash;
 
 /// <summary>
-/// Flash drawn along a slice: stretched from one slice point to the other, it fades and then
-/// deactivates itself so SlashLineController can reuse it.
+/// Flash drawn along a slice in the current slash's ray colour: stretched from one slice point to
+/// the other, it fades and then deactivates itself so SlashLineController can reuse it.
 /// </summary>
 public class SlashRay : MonoBehaviour
 {
@@ -29,8 +29,10 @@ public class SlashRay : MonoBehaviour
 
         if (rayRenderer != null)
         {
-            rayRenderer.color = Color.white;
-            HOTween.To(rayRenderer, duration, new TweenParms().Prop("color", new Color(1f, 1f, 1f, 0f)).IntId(Config.tweenIdGame));
+            SlashData slash = SlashManager.Instance.currentSlashData;
+            Color color = SlashData.PickColor(slash.rayColors, slash.randomRayColor);
+            rayRenderer.color = color;
+            HOTween.To(rayRenderer, duration, new TweenParms().Prop("color", new Color(color.r, color.g, color.b, 0f)).IntId(Config.tweenIdGame));
         }
 
         HOTween.To(transform, duration, new TweenParms().Prop("localScale", new Vector3(direction.magnitude, 0f, 1f)).

@@ -27,7 +27,7 @@ public class GameplayTests : IDisposable
     }
 
     [Fact]
-    public void SlashAcrossAShapeAddsScoreAndRaisesShapeSliced()
+    public void SlashAcrossAShapeAddsScoreRaisesShapeSlicedAndDrawsTheSlashRay()
     {
         GameController game = GameScene.Build(1, string.Format(SquareLevel, 1, 0, ""));
         float sliced = 0;
@@ -45,6 +45,9 @@ public class GameplayTests : IDisposable
 
         Assert.True(sliced > 0);
         Assert.True(game.score > 0);
+        // The slice's ray has one of the selected slash's ray colours (red, blue).
+        Assert.Contains(game.slashLineCtrl.rootFxContainer.GetComponentsInChildren<SlashRay>(true), ray =>
+            ray.rayRenderer.color.g == 0 && ray.rayRenderer.color.r + ray.rayRenderer.color.b == 1);
     }
 
     [Fact]
@@ -63,18 +66,33 @@ public class GameplayTests : IDisposable
     }
 
     [Fact]
-    public void TouchingAStarCostsALifeAndTheLastLifeEndsTheGame()
+    public void TouchingAStarCostsALifeShownOnTheHudAndTheLastLifeEndsTheGame()
     {
         GameController game = GameScene.Build(2, string.Format(SquareLevel, 1, 0, StarOnShape));
+        GameplayDamageHud hud = game.gameHud.damageHud;
+        GameObject holder = new GameObject("Prefabs");
+        holder.SetActive(false);
+        GameplayDamageHudIndicator prefab = GameScene.Add<GameplayDamageHudIndicator>(holder, "Damage Indicator");
+        GameObject indicator = prefab.gameObject;
+        prefab.spriteRendererOff = GameScene.Add<SpriteRenderer>(indicator, "Off");
+        prefab.spriteRendererOn = GameScene.Add<SpriteRenderer>(indicator, "On");
+        hud.damageIndicatorPrefab = indicator;
+        // The indicators the HUD makes once the theme's assets are ready (the art is not here).
+        hud.AddIndicator(false);
+        hud.AddIndicator(false);
         Transform star = GameScene.RunUntilShapeAt(game, 1f).stars[0].transform;
 
         GameScene.Swipe(star.position + new Vector3(0, -3, 0), star.position + new Vector3(0, 3, 0));
         Assert.Equal(1, game.damageCount);
         Assert.Equal(GameStatus.Playing, GameScene.Status(game));
 
-        // Past the one second in which a further hit is ignored; the swipe crosses where the star
-        // is halfway through it, as the shape moves on meanwhile.
+        // Past the one second in which a further hit is ignored, and the damage mark's flight to
+        // the HUD; the swipe crosses where the star is halfway through it, as the shape moves on
+        // meanwhile.
         FrameLoop.Run(70);
+        GameplayDamageHudIndicator[] indicators = hud.GetComponentsInChildren<GameplayDamageHudIndicator>(false);
+        Assert.False(indicators[0].spriteRendererOff.gameObject.activeSelf);
+        Assert.True(indicators[1].spriteRendererOff.gameObject.activeSelf);
         Vector3 aim = star.position + game.formationVelocity * (5f / 60f);
         GameScene.Swipe(aim + new Vector3(-3, 0, 0), aim + new Vector3(3, 0, 0));
         FrameLoop.Run(300);
@@ -195,6 +213,9 @@ static class GameScene
         QualityManager.SetQuality("High");
         SetThemes();
         ThemeManager.Instance.SelectTheme("theme_default");
+        SlashManager.Instance.SetSettings(TestData.Xml(
+            "<slash id=\"slash_default\"><name>Default</name><rayColor><c>255,0,0</c><c>0,0,255</c></rayColor></slash>"));
+        SlashManager.Instance.SelectSlash("slash_default");
 
         Camera main = new GameObject("Main Camera").AddComponent<Camera>();
         main.gameObject.tag = "MainCamera";

@@ -289,6 +289,13 @@ namespace UnityEngine
             return list.ToArray();
         }
 
+        // The first on this object or its active children, depth first.
+        public T GetComponentInChildren<T>()
+        {
+            T[] found = GetComponentsInChildren<T>(false);
+            return found.Length > 0 ? found[0] : default(T);
+        }
+
         void CollectInChildren<T>(List<T> list, bool includeInactive)
         {
             if (!includeInactive && !activeInHierarchy) return;
