@@ -3492,6 +3492,9 @@ public class GameController : MonoBehaviour
         cameraOrthographic = null;
 
         UnregisterEvents();
+
+        // The game level is left: the FPS check reports what it measured.
+        EventManager.GameLevelQuited();
     }
 
     private void UnregisterEvents()
