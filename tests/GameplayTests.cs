@@ -146,9 +146,43 @@ public class GameplayTests : IDisposable
     }
 
     [Fact]
-    public void LoadGameRaisesGameWillStartAndLoadsTheLoaderWithGameNext()
+    public void GameOpenedFromTheMenuStartsWhenPlayIsTappedAndNotBefore()
     {
-        SceneController.LoadScene("Menu");
+        // The first scene's downloads (the game loads its theme through them) and sign-in, and the
+        // Menu scene's controller with its Play button.
+        GameObject first = new GameObject("Main Controller");
+        first.AddComponent<DownloadManager>();
+        first.AddComponent<SocialPlatformManager>();
+        MainMenuController menu = new GameObject("Menu").AddComponent<MainMenuController>();
+        menu.playButton = new GameObject("Play").AddComponent<Button>();
+        int started = 0;
+        EventManager.SimpleAction onStart = () => started++;
+        EventManager.OnGameStart += onStart;
+        try
+        {
+            FrameLoop.Step();
+            GameController game = GameScene.Build(1);
+            FrameLoop.Run(120);
+            Assert.Equal(0, started);
+            Assert.Equal(GameStatus.Initializing, GameScene.Status(game));
+
+            menu.gameObject.SendMessage("On_ButtonUp", menu.playButton, SendMessageOptions.RequireReceiver);
+            FrameLoop.Run(120);
+            Assert.Equal(1, started);
+            Assert.Equal(GameStatus.Playing, GameScene.Status(game));
+        }
+        finally
+        {
+            EventManager.OnGameStart -= onStart;
+            // Leaving drops the menu as referer, so the other tests' games start by themselves.
+            SceneController.LoadMenu();
+        }
+    }
+
+    [Fact]
+    public void LoadGameRaisesGameWillStartAndReachesTheGameThroughTheLoaderWithItsArguments()
+    {
+        SceneController.LoadSceneAsync("Game", "Menu", true);
         List<string> events = new List<string>();
         EventManager.SimpleAction onWillStart = () => events.Add("GameWillStart");
         EventManager.SceneAction onScene = name => events.Add(name);
@@ -157,6 +191,11 @@ public class GameplayTests : IDisposable
         try
         {
             SceneController.LoadGame();
+            // The Loader scene's objects.
+            GameObject loader = new GameObject("Loader");
+            loader.AddComponent<Animator>();
+            loader.AddComponent<LoaderController>().loaderAnimation = loader.AddComponent<LoaderAnimation>();
+            FrameLoop.Step();
         }
         finally
         {
@@ -164,8 +203,9 @@ public class GameplayTests : IDisposable
             EventManager.OnSceneChanged -= onScene;
         }
 
-        Assert.Equal(new[] { "GameWillStart", "Loader" }, events);
-        Assert.Equal("Game", SceneController.GetSceneNameToLoad());
+        Assert.Equal(new[] { "GameWillStart", "Loader", "Game" }, events);
+        // LoadGame's arguments (none) replace the menu's: the game starts by itself.
+        Assert.Null(SceneController.GetSceneReferer());
     }
 }
 
@@ -242,7 +282,9 @@ static class GameScene
             new AssetManager.GameObjectAsset { name = "Damage Animation", obj = Prefab<DamageAnimation>(prefabs) },
             new AssetManager.GameObjectAsset { name = "Star Hit Anim", obj = Prefab<StartHitAnimation>(prefabs) },
             new AssetManager.GameObjectAsset { name = "Bonus Reminder Hand", obj = Prefab<Animator>(prefabs) },
-            new AssetManager.GameObjectAsset { name = "Bonus Select Animation", obj = Prefab<Transform>(prefabs) } });
+            new AssetManager.GameObjectAsset { name = "Bonus Select Animation", obj = Prefab<Transform>(prefabs) },
+            new AssetManager.GameObjectAsset { name = "Balloon Appear Animation", obj = Prefab<BalloonAppearAnimation>(prefabs) },
+            new AssetManager.GameObjectAsset { name = "FPS Checker", obj = Prefab<AverageFPSChecker>(prefabs) } });
         GameObject star = Prefab<StandardStar>(prefabs);
         GameObject model = new GameObject("model");
         model.transform.parent = star.transform;

@@ -10,7 +10,7 @@ using Xunit;
 
 /// <summary>
 /// Services (NOTES.md jobs 6, 16, 17, 19, 20): coin packs through IAPManager, score reporting,
-/// local notifications on pause, downloads, quality and battery save.
+/// local notifications on pause, downloads, quality and battery save, the FPS check.
 /// </summary>
 [Collection("Game singletons")]
 public class ServicesTests : IDisposable
@@ -161,6 +161,22 @@ public class ServicesTests : IDisposable
             QualityManager.SetBatterySaveMode(false, false);
             QualityManager.SetQuality("Low");
         }
+    }
+
+    [Fact]
+    public void FpsCheckReportsToQualityManagerWhenTheGameLevelIsLeftAfterEnoughFrames()
+    {
+        GameController game = GameScene.Build(1);
+        // As GameInittedToHomeScreen does on a first run on a phone of SDK level 23 or more (the
+        // stand-in's is 0).
+        typeof(QualityManager).GetMethod("StartToCheckFPS", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+        // More than the 7200 frames of play the check needs, at 30 fps.
+        FrameLoop.Run(7300, 1f / 30);
+        Assert.Equal(QualityManager.QualityPreset.High, QualityManager.selectedQualityPreset);
+
+        UnityEngine.Object.Destroy(game.gameObject);
+        FrameLoop.Step();
+        Assert.Equal(QualityManager.QualityPreset.Low, QualityManager.selectedQualityPreset);
     }
 
     // The phone the platform branches are written for, with a new profile and the game-over counts
