@@ -167,9 +167,11 @@ public class ServicesTests : IDisposable
     public void FpsCheckReportsToQualityManagerWhenTheGameLevelIsLeftAfterEnoughFrames()
     {
         GameController game = GameScene.Build(1);
-        // As GameInittedToHomeScreen does on a first run on a phone of SDK level 23 or more (the
-        // stand-in's is 0).
-        typeof(QualityManager).GetMethod("StartToCheckFPS", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+        // The home screen of a first run (no preset kept) on a phone of SDK level 23, which starts
+        // on High and checks the FPS.
+        PlayerPrefs.DeleteAll();
+        AndroidJavaClass.SetStatic("android.os.Build$VERSION", "SDK_INT", 23);
+        QualityManager.GameInittedToHomeScreen();
         // More than the 7200 frames of play the check needs, at 30 fps.
         FrameLoop.Run(7300, 1f / 30);
         Assert.Equal(QualityManager.QualityPreset.High, QualityManager.selectedQualityPreset);

@@ -142,6 +142,7 @@ namespace UnityEngine
             Time.Reset();
             Input.Reset();
             Application.SetPlatform(RuntimePlatform.LinuxPlayer);
+            AndroidJavaClass.Reset();
             UnityEngine.SceneManagement.SceneManager.Reset();
             Raise(AfterReset);
         }

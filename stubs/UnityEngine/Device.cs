@@ -1,8 +1,9 @@
 // Stand-in for the Unity engine's device and player types: Screen, QualitySettings,
 // RuntimePlatform and AndroidJavaClass. Plain: they keep the values given and change no device.
 // Screen is a fixed 1080x1920 portrait screen.
-// AndroidJavaClass reaches no Java: a static field reads as the type's default.
+// AndroidJavaClass reaches no Java: a static field reads as the type's default, or as a test set it.
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -32,13 +33,29 @@ namespace UnityEngine
 
     public class AndroidJavaClass : IDisposable
     {
+        static readonly Dictionary<string, object> s_Statics = new Dictionary<string, object>();
+        readonly string m_ClassName;
+
         public AndroidJavaClass(string className)
         {
+            m_ClassName = className;
+        }
+
+        // Test hook: what a class's static field answers, as a phone would; FrameLoop.Reset forgets it.
+        public static void SetStatic(string className, string fieldName, object value)
+        {
+            s_Statics[className + "." + fieldName] = value;
+        }
+
+        internal static void Reset()
+        {
+            s_Statics.Clear();
         }
 
         public T GetStatic<T>(string fieldName)
         {
-            return default(T);
+            object value;
+            return s_Statics.TryGetValue(m_ClassName + "." + fieldName, out value) ? (T)value : default(T);
         }
 
         public void Dispose() { }
