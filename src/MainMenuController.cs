@@ -9,13 +9,6 @@ public class MainMenuController : MonoBehaviour
     // Seconds the menu-to-game transition lasts; the game and its HUD animate in over it.
     public const float TRANSACTION_TIME_TO_GAME = 0.5f;
 
-    #region Linked Objects
-
-    [Header("Linked Objects")]
-    public Button playButton;
-
-    #endregion
-
     #region Init
 
     private void Start()
@@ -33,10 +26,10 @@ public class MainMenuController : MonoBehaviour
 
     private void On_ButtonUp(Button button)
     {
-        if (button == playButton)
+        if (button.buttonName == "Play")
         {
             // One transition only: the game it starts is not started again.
-            playButton.isActive = false;
+            button.isActive = false;
             EventManager.MainMenuTransitionStart();
         }
     }

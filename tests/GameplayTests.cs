@@ -154,7 +154,8 @@ public class GameplayTests : IDisposable
         first.AddComponent<DownloadManager>();
         first.AddComponent<SocialPlatformManager>();
         MainMenuController menu = new GameObject("Menu").AddComponent<MainMenuController>();
-        menu.playButton = new GameObject("Play").AddComponent<Button>();
+        Button play = new GameObject("Play").AddComponent<Button>();
+        play.buttonName = "Play";
         int started = 0;
         EventManager.SimpleAction onStart = () => started++;
         EventManager.OnGameStart += onStart;
@@ -166,7 +167,7 @@ public class GameplayTests : IDisposable
             Assert.Equal(0, started);
             Assert.Equal(GameStatus.Initializing, GameScene.Status(game));
 
-            menu.gameObject.SendMessage("On_ButtonUp", menu.playButton, SendMessageOptions.RequireReceiver);
+            menu.gameObject.SendMessage("On_ButtonUp", play, SendMessageOptions.RequireReceiver);
             FrameLoop.Run(120);
             Assert.Equal(1, started);
             Assert.Equal(GameStatus.Playing, GameScene.Status(game));
