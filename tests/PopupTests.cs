@@ -104,10 +104,8 @@ public class PopupTests : IDisposable
     public void WaitIndicatorShowsOnScreenLockAndTellsMainControllerOnceHidden()
     {
         TestData.NewPersistentFolder();
-        GameObject camera = new GameObject("Main Camera");
-        camera.tag = "MainCamera";
-        camera.AddComponent<Camera>().orthographicSize = 5f;
-        MainController main = new GameObject("Main").AddComponent<MainController>();
+        Program.BuildFirstScene();
+        MainController main = MainController.Instance;
         main.waitIndicatorPrefab = BuildWaitIndicatorPrefab();
         FrameLoop.Step();
 
