@@ -492,12 +492,7 @@ namespace UnityEngine
 
         internal void CallOnDestroy()
         {
-            if (m_OnEnableCalled)
-            {
-                m_OnEnableCalled = false;
-                FrameLoop.SendLifecycle(this, "OnDisable");
-            }
-            FrameLoop.StopCoroutines(this, null);
+            Deactivate();
             // OnDestroy only reaches objects that have been active (were awoken).
             if (m_Awoken) FrameLoop.SendLifecycle(this, "OnDestroy");
         }
