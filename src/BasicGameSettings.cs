@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Xml;
+using System.Globalization;
 
 /// <summary>
 /// Tuning values read once from a list of XML elements. Each getter returns the parsed value, or
@@ -32,8 +33,8 @@ public class BasicGameSettings
 
     /// <summary>
     /// Matches on element name. Unknown names are ignored, and a repeated name keeps its last
-    /// value. int.Parse and float.Parse throw on non-numeric text, and float.Parse uses the current
-    /// culture's decimal separator.
+    /// value. int.Parse and float.Parse throw on non-numeric text; decimals take a point whatever the
+    /// device's culture.
     /// </summary>
     public BasicGameSettings(XmlNodeList nodeList)
     {
@@ -45,13 +46,13 @@ public class BasicGameSettings
                     _comboUnlockLevel = int.Parse(basicGameSetting.InnerText);
                     break;
                 case "comboMinSlicePercent":
-                    _comboMinSlicePercent = float.Parse(basicGameSetting.InnerText);
+                    _comboMinSlicePercent = float.Parse(basicGameSetting.InnerText, CultureInfo.InvariantCulture);
                     break;
                 case "comboTimeOutInSeconds":
-                    _comboTimeOutInSeconds = float.Parse(basicGameSetting.InnerText);
+                    _comboTimeOutInSeconds = float.Parse(basicGameSetting.InnerText, CultureInfo.InvariantCulture);
                     break;
                 case "powerComboTimeOutInSeconds":
-                    _powerComboTimeOutInSeconds = float.Parse(basicGameSetting.InnerText);
+                    _powerComboTimeOutInSeconds = float.Parse(basicGameSetting.InnerText, CultureInfo.InvariantCulture);
                     break;
                 // The XML name differs from the property it fills, powerComboMinSlashCount.
                 case "comboPowerSlashMinSlashCount":
@@ -69,10 +70,10 @@ public class BasicGameSettings
                     _defaultObstacleRotationSpeeds = Ixtefen.Utils.ConvertToFloatArray(basicGameSetting.InnerText);
                     break;
                 case "interstitialTimeToFirstShow":
-                    _interstitialNeededTimeToFirstShow = float.Parse(basicGameSetting.InnerText);
+                    _interstitialNeededTimeToFirstShow = float.Parse(basicGameSetting.InnerText, CultureInfo.InvariantCulture);
                     break;
                 case "interstitialTimeToSecondShow":
-                    _interstitialNeededTimeToSecondShow = float.Parse(basicGameSetting.InnerText);
+                    _interstitialNeededTimeToSecondShow = float.Parse(basicGameSetting.InnerText, CultureInfo.InvariantCulture);
                     break;
                 case "askForNotificationRegisterAfterGameCount":
                     _askForNotificationRegisterAfterGameCount = int.Parse(basicGameSetting.InnerText);

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 
 /// <summary>
@@ -73,16 +74,16 @@ public class DifficultySettings
                     switch (node.Name)
                     {
                         case "minMetersForNewbie":
-                            _minMetersForNewbie = float.Parse(node.InnerText);
+                            _minMetersForNewbie = float.Parse(node.InnerText, CultureInfo.InvariantCulture);
                             break;
                         case "maxMetersForNewbie":
-                            _maxMetersForNewbie = float.Parse(node.InnerText);
+                            _maxMetersForNewbie = float.Parse(node.InnerText, CultureInfo.InvariantCulture);
                             break;
                         case "minMetersForWave":
-                            _minMetersForWave = float.Parse(node.InnerText);
+                            _minMetersForWave = float.Parse(node.InnerText, CultureInfo.InvariantCulture);
                             break;
                         case "maxMetersForWave":
-                            _maxMetersForWave = float.Parse(node.InnerText);
+                            _maxMetersForWave = float.Parse(node.InnerText, CultureInfo.InvariantCulture);
                             break;
                     }
                 }
@@ -97,7 +98,7 @@ public class DifficultySettings
                         continue;
 
                     meters.Add(new DifficultyMeter(int.Parse(attr.GetNamedItem("level").Value),
-                                                   float.Parse(attr.GetNamedItem("meters").Value)));
+                                                   float.Parse(attr.GetNamedItem("meters").Value, CultureInfo.InvariantCulture)));
                 }
                 _difficultyMeters = meters.ToArray();
             }

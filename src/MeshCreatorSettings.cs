@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Xml;
 
 /// <summary>
@@ -18,7 +19,7 @@ public class MeshCreatorSettings
 
 	/// <summary>
 	/// Elements are named after the fields. Unknown names are ignored and an absent one keeps 0.
-	/// float.Parse uses the current culture and throws on malformed text.
+	/// float.Parse takes a decimal point whatever the culture and throws on malformed text.
 	/// </summary>
 	public MeshCreatorSettings(XmlNodeList nodeList)
 	{
@@ -27,19 +28,19 @@ public class MeshCreatorSettings
 			switch (node.Name)
 			{
 				case "upperHeight":
-					upperHeight = float.Parse(node.InnerText);
+					upperHeight = float.Parse(node.InnerText, CultureInfo.InvariantCulture);
 					break;
 				case "upperInset":
-					upperInset = float.Parse(node.InnerText);
+					upperInset = float.Parse(node.InnerText, CultureInfo.InvariantCulture);
 					break;
 				case "bevelHeight":
-					bevelHeight = float.Parse(node.InnerText);
+					bevelHeight = float.Parse(node.InnerText, CultureInfo.InvariantCulture);
 					break;
 				case "baseHeight":
-					baseHeight = float.Parse(node.InnerText);
+					baseHeight = float.Parse(node.InnerText, CultureInfo.InvariantCulture);
 					break;
 				case "cornerBevel":
-					cornerBevel = float.Parse(node.InnerText);
+					cornerBevel = float.Parse(node.InnerText, CultureInfo.InvariantCulture);
 					break;
 			}
 		}

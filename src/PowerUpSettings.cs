@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Xml;
 
 /// <summary>
@@ -19,7 +20,7 @@ public class PowerUpSettings
             switch (node.Name)
             {
                 case "buddhaDuration":
-                    _buddhaDuration = float.Parse(node.InnerText);
+                    _buddhaDuration = float.Parse(node.InnerText, CultureInfo.InvariantCulture);
                     break;
                 case "maxShieldCount":
                     _maxShieldCount = int.Parse(node.InnerText);

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Xml;
 
 /// <summary>
@@ -45,7 +46,7 @@ public class PlayerXpSettings
                     {
                         // TryParse writes 0 on failure, so a malformed value turns every score
                         // into zero xp rather than keeping the default.
-                        float.TryParse(node.InnerText, out _scoreMultiplierForPlayerXp);
+                        float.TryParse(node.InnerText, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out _scoreMultiplierForPlayerXp);
                     }
                 }
             }
@@ -140,7 +141,7 @@ public class SaveMeSettings
             else if (nodeName == "showAfterMeters")
             {
                 // Parse throws on empty or malformed text, aborting the whole settings load.
-                _showAfterMeters = double.Parse(node.InnerText);
+                _showAfterMeters = double.Parse(node.InnerText, CultureInfo.InvariantCulture);
             }
             else if (nodeName == "capInTheSameSession")
             {
@@ -161,7 +162,7 @@ public class SaveMeSettings
             }
             else if (nodeName == "closeCountDownInSeconds")
             {
-                _closeCountDownInSeconds = float.Parse(node.InnerText);
+                _closeCountDownInSeconds = float.Parse(node.InnerText, CultureInfo.InvariantCulture);
             }
             else if (nodeName == "showSkipButton")
             {
@@ -169,7 +170,7 @@ public class SaveMeSettings
             }
             else if (nodeName == "showSkipButtonInSeconds")
             {
-                _showSkipButtonInSeconds = float.Parse(node.InnerText);
+                _showSkipButtonInSeconds = float.Parse(node.InnerText, CultureInfo.InvariantCulture);
             }
         }
     }
@@ -255,6 +256,8 @@ public class ScoreSettings
                 for (int i = 0; i < tierNodes.Count; i++)
                 {
                     XmlNode node = tierNodes[i];
+                    if (node.NodeType != XmlNodeType.Element)
+                        continue;
 
                     // Throws if a tier node lacks either attribute; the empty check below only
                     // covers attributes present with empty values.

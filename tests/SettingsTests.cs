@@ -1,3 +1,5 @@
+using System.Globalization;
+using System.Threading;
 using Xunit;
 
 public class SettingsTests
@@ -22,6 +24,8 @@ public class SettingsTests
 
         ScoreSettings score = new ScoreSettings(TestData.Xml("<tiers><tier number=\"1\" minScore=\"0\"/><tier number=\"2\" minScore=\"500\"/></tiers>"));
         Assert.Equal(500, score.tiers[1].minScore);
+        // A comment among the tiers is passed over.
+        Assert.Equal(500, new ScoreSettings(TestData.Xml("<tiers><!-- by score --><tier number=\"2\" minScore=\"500\"/></tiers>")).tiers[1].minScore);
 
         StoreSettings store = new StoreSettings(TestData.Xml(
             "<general><rewardedVideoReward>x</rewardedVideoReward><notEnoughCoinOfferCoinPack>coins_small</notEnoughCoinOfferCoinPack></general>" +
@@ -39,5 +43,38 @@ public class SettingsTests
             "<damageCountForGameOver>3</damageCountForGameOver><comboPowerSlashMinSlashCount>4</comboPowerSlashMinSlashCount>"));
         Assert.Equal(3, basic.damageCountForGameOver);
         Assert.Equal(4, basic.powerComboMinSlashCount);
+    }
+
+    [Fact]
+    public void SettingsWithDecimalPointsReadTheSameOnADeviceWithADecimalComma()
+    {
+        CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+        Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            BasicGameSettings basic = new BasicGameSettings(TestData.Xml(
+                "<comboMinSlicePercent>0.25</comboMinSlicePercent><obstacleSpeed>1.5,2.5</obstacleSpeed>"));
+            Assert.Equal(0.25f, basic.comboMinSlicePercent);
+            Assert.Equal(2.5f, basic.DefaultObstacleSpeed((Obstacle.ObstacleType)2));
+
+            SaveMeSettings saveMe = new SaveMeSettings(TestData.Xml(
+                "<showAfterMeters>12.5</showAfterMeters><closeCountDownInSeconds>2.5</closeCountDownInSeconds>"));
+            Assert.Equal(12.5, saveMe.showAfterMeters);
+            Assert.Equal(2.5f, saveMe.closeCountDownInSeconds);
+            Assert.Equal(0.5f, new PlayerXpSettings(TestData.Xml(
+                "<settings><scoreMultiplierForXp>0.5</scoreMultiplierForXp></settings>")).scoreMultiplierForPlayerXp);
+
+            DifficultySettings difficulty = new DifficultySettings(TestData.Xml(
+                "<settings><minMetersForNewbie>20.5</minMetersForNewbie></settings><difficultyMeters><meter level=\"1\" meters=\"100.5\"/></difficultyMeters>"));
+            Assert.Equal(20.5f, difficulty.minMetersForNewbie);
+            Assert.Equal(100.5f, difficulty.difficultyMeters[0].meters);
+            Assert.Equal(6.5f, new PowerUpSettings(TestData.Xml("<buddhaDuration>6.5</buddhaDuration>")).buddhaDuration);
+            Assert.Equal(0.5f, new ThemeSettingsData(TestData.Xml(
+                "<theme id=\"t\"><shape><mesh><upperHeight>0.5</upperHeight></mesh></shape></theme>")[0]).meshSettings.upperHeight);
+        }
+        finally
+        {
+            Thread.CurrentThread.CurrentCulture = culture;
+        }
     }
 }

@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Globalization;
 using TMPro;
 using UnityEngine;
 
@@ -23,12 +24,12 @@ namespace Ixtefen
 		}
 
 		/// <summary>
-		/// "x,y", as LevelData writes it; float.Parse uses the current culture.
+		/// "x,y", as LevelData writes it, with a decimal point whatever the device's culture.
 		/// </summary>
 		public static Vector2 ParseVector2(string text)
 		{
 			string[] values = text.Split(',');
-			return new Vector2(float.Parse(values[0]), float.Parse(values[1]));
+			return new Vector2(float.Parse(values[0], CultureInfo.InvariantCulture), float.Parse(values[1], CultureInfo.InvariantCulture));
 		}
 
 		/// <summary>
@@ -40,7 +41,7 @@ namespace Ixtefen
 			float[] result = new float[values.Length];
 			for (int i = 0; i < values.Length; i++)
 			{
-				result[i] = float.Parse(values[i]);
+				result[i] = float.Parse(values[i], CultureInfo.InvariantCulture);
 			}
 			return result;
 		}
