@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 
+using System.Globalization;
+using System.Security;
 using System.Xml;
 using UnityEngine;
 
@@ -38,8 +40,8 @@ public class LevelData{
 
 	/// <summary>
 	/// Tags may appear in any order. An unknown tag is ignored. "nb" and "dsb" are flags: their
-	/// presence alone sets true. int/float.Parse uses the current culture and throws on malformed
-	/// text.
+	/// presence alone sets true. float.Parse takes a decimal point whatever the culture; int/float.Parse
+	/// throw on malformed text.
 	/// </summary>
 	public LevelData(XmlNodeList xmlNodes){
 		foreach(XmlNode xmlNode in xmlNodes){
@@ -60,7 +62,7 @@ public class LevelData{
 					isForNewbie = true;
 					break;
 				case "h":
-					height = float.Parse(xmlNode.InnerText);
+					height = float.Parse(xmlNode.InnerText, CultureInfo.InvariantCulture);
 					break;
 				case "shps":
 					shapes = new List<LevelShapeData>();
@@ -189,7 +191,7 @@ public class LevelData{
 		{
 			if (forLevelEditor){
 				if (!string.IsNullOrEmpty(name))
-					xmlString += "<n>" + name + "</n>";
+					xmlString += "<n>" + SecurityElement.Escape(name) + "</n>";
 				if (isDisabled){
 					xmlString += "<dsb />";
 				}
@@ -197,9 +199,7 @@ public class LevelData{
 			xmlString += "<id>" + id + "</id>";
 			xmlString += "<dif>" + catId + "</dif>";
 			xmlString += "<rw>" + randomWeight + "</rw>";
-			// height is concatenated using the current culture, and float.Parse on load uses it
-			// too. Both ends must share a decimal separator.
-			xmlString += "<h>" 	+ height      + "</h>";
+			xmlString += "<h>" 	+ height.ToString(CultureInfo.InvariantCulture) + "</h>";
 			if (isForNewbie)
 				xmlString += "<nb />";
 		
@@ -296,31 +296,31 @@ public class LevelShapeData{
 					speed = Utils.ParseVector2(xmlNode.InnerText);
 					break;
 				case "rs":
-					rotationSpeed = float.Parse(xmlNode.InnerText);
+					rotationSpeed = float.Parse(xmlNode.InnerText, CultureInfo.InvariantCulture);
 					break;
 				case "mptds":
-					minPercentageToDiscardShape = float.Parse(xmlNode.InnerText);
+					minPercentageToDiscardShape = float.Parse(xmlNode.InnerText, CultureInfo.InvariantCulture);
 					break;
 				case "matds":
-					minAreaToDiscardShape = float.Parse(xmlNode.InnerText);
+					minAreaToDiscardShape = float.Parse(xmlNode.InnerText, CultureInfo.InvariantCulture);
 					break;
 				case "os_i":
-					ironObstacleSpeed = float.Parse(xmlNode.InnerText);
+					ironObstacleSpeed = float.Parse(xmlNode.InnerText, CultureInfo.InvariantCulture);
 					break;
 				case "ors_i":
-					ironObstacleRotationSpeed = float.Parse(xmlNode.InnerText);
+					ironObstacleRotationSpeed = float.Parse(xmlNode.InnerText, CultureInfo.InvariantCulture);
 					break;
 				case "os_f":
-					flatIronObstacleSpeed = float.Parse(xmlNode.InnerText);
+					flatIronObstacleSpeed = float.Parse(xmlNode.InnerText, CultureInfo.InvariantCulture);
 					break;
 				case "ors_f":
-					flatIronObstacleRotationSpeed = float.Parse(xmlNode.InnerText);
+					flatIronObstacleRotationSpeed = float.Parse(xmlNode.InnerText, CultureInfo.InvariantCulture);
 					break;
 				case "os_w":
-					woodObstacleSpeed = float.Parse(xmlNode.InnerText);
+					woodObstacleSpeed = float.Parse(xmlNode.InnerText, CultureInfo.InvariantCulture);
 					break;
 				case "ors_w":
-					woodObstacleRotationSpeed = float.Parse(xmlNode.InnerText);
+					woodObstacleRotationSpeed = float.Parse(xmlNode.InnerText, CultureInfo.InvariantCulture);
 					break;
 				case "shp":
 					boundaryShape = new LevelBoundaryShapeData(xmlNode.ChildNodes);
@@ -414,30 +414,30 @@ public class LevelShapeData{
 		
 		// Shape children below are serialized relative to this position. Zero speed and rotation
 		// are left out and come back as zero.
-		xmlString += "<pos>" + position.x + "," + position.y + "</pos>";
+		xmlString += "<pos>" + position.x.ToString(CultureInfo.InvariantCulture) + "," + position.y.ToString(CultureInfo.InvariantCulture) + "</pos>";
 		if (speed.x != 0 || speed.y != 0)
-			xmlString += "<spd>" + speed.x + "," + speed.y + "</spd>";
+			xmlString += "<spd>" + speed.x.ToString(CultureInfo.InvariantCulture) + "," + speed.y.ToString(CultureInfo.InvariantCulture) + "</spd>";
 		
 		if (rotationSpeed != 0)
-			xmlString += "<rs>" + rotationSpeed + "</rs>";
+			xmlString += "<rs>" + rotationSpeed.ToString(CultureInfo.InvariantCulture) + "</rs>";
 		if (minPercentageToDiscardShape > 0)
-			xmlString += "<mptds>" + minPercentageToDiscardShape + "</mptds>";
+			xmlString += "<mptds>" + minPercentageToDiscardShape.ToString(CultureInfo.InvariantCulture) + "</mptds>";
 		if (minAreaToDiscardShape > 0)
-			xmlString += "<matds>" + minAreaToDiscardShape + "</matds>";
+			xmlString += "<matds>" + minAreaToDiscardShape.ToString(CultureInfo.InvariantCulture) + "</matds>";
 		// The obstacle speeds default to -1. Only positive values are written, so 0 and -1 both
 		// read back as -1.
 		if (ironObstacleSpeed > 0)
-			xmlString += "<os_i>" + ironObstacleSpeed + "</os_i>";
+			xmlString += "<os_i>" + ironObstacleSpeed.ToString(CultureInfo.InvariantCulture) + "</os_i>";
 		if (ironObstacleRotationSpeed > 0)
-			xmlString += "<ors_i>" + ironObstacleRotationSpeed + "</ors_i>";
+			xmlString += "<ors_i>" + ironObstacleRotationSpeed.ToString(CultureInfo.InvariantCulture) + "</ors_i>";
 		if (flatIronObstacleSpeed > 0)
-			xmlString += "<os_f>" + flatIronObstacleSpeed + "</os_f>";
+			xmlString += "<os_f>" + flatIronObstacleSpeed.ToString(CultureInfo.InvariantCulture) + "</os_f>";
 		if (flatIronObstacleRotationSpeed > 0)
-			xmlString += "<ors_f>" + flatIronObstacleRotationSpeed + "</ors_f>";
+			xmlString += "<ors_f>" + flatIronObstacleRotationSpeed.ToString(CultureInfo.InvariantCulture) + "</ors_f>";
 		if (woodObstacleSpeed > 0)
-			xmlString += "<os_w>" + woodObstacleSpeed + "</os_w>";
+			xmlString += "<os_w>" + woodObstacleSpeed.ToString(CultureInfo.InvariantCulture) + "</os_w>";
 		if (woodObstacleRotationSpeed > 0)
-			xmlString += "<ors_w>" + woodObstacleRotationSpeed + "</ors_w>";
+			xmlString += "<ors_w>" + woodObstacleRotationSpeed.ToString(CultureInfo.InvariantCulture) + "</ors_w>";
 		
 		if (stars != null && stars.Count > 0){
 			xmlString += "<strs>";
@@ -575,7 +575,7 @@ public class LevelBoundaryShapeData{
 						// The list is a flat sequence of x,y,type triples. A count that is not a
 						// multiple of three makes i+1 or i+2 run past the end and throw.
 						for (int i = 0; i < pointsDataString.Length; i+=3) {
-							Vector2 point = new Vector2(float.Parse(pointsDataString[i]),float.Parse(pointsDataString[i+1]));
+							Vector2 point = new Vector2(float.Parse(pointsDataString[i], CultureInfo.InvariantCulture),float.Parse(pointsDataString[i+1], CultureInfo.InvariantCulture));
 							// Any nonzero type code is read as 1, so only the values 0 and 1
 							// survive a load.
 							ShapePointType type	= (ShapePointType)(int.Parse(pointsDataString[i+2]) == 0 ? 0 : 1);
@@ -687,7 +687,7 @@ public class LevelShapePointData{
 	public string GetXMLString(Vector2 origin){
 		// The type is written as its integer value, which matches the triple layout parsed in
 		// LevelBoundaryShapeData.
-		return (point.x - origin.x) + "," + (point.y - origin.y) + "," + (int)type;
+		return (point.x - origin.x).ToString(CultureInfo.InvariantCulture) + "," + (point.y - origin.y).ToString(CultureInfo.InvariantCulture) + "," + (int)type;
 	}
 	
 	public LevelShapePointData Clone(){
@@ -796,7 +796,7 @@ public class LevelObjectData{
 	/// reloaded.
 	/// </summary>
 	protected string GetXMLString(Vector2 origin, bool withNodeTag, bool forLevelEditor){
-		string nameString = "<p>" + (_position.x - origin.x) + "," + (_position.y - origin.y) + "</p>";
+		string nameString = "<p>" + (_position.x - origin.x).ToString(CultureInfo.InvariantCulture) + "," + (_position.y - origin.y).ToString(CultureInfo.InvariantCulture) + "</p>";
 		
 		if (_pathData != null && _pathData.points.Count > 1)
 			nameString += _pathData.GetXMLString(origin, forLevelEditor);
@@ -887,10 +887,10 @@ public class LevelElectricPodData : LevelObjectData{
 				// "a1" is read into angle and "a2" into angleStart. The writer uses the same
 				// pairing, so both must change together.
 				case "a1":
-					angle = float.Parse(xmlNode.InnerText);
+					angle = float.Parse(xmlNode.InnerText, CultureInfo.InvariantCulture);
 					break;
 				case "a2":
-					angleStart = float.Parse(xmlNode.InnerText);
+					angleStart = float.Parse(xmlNode.InnerText, CultureInfo.InvariantCulture);
 					break;
 				case "wsd":
 					waitShapesToDiscard = xmlNode.InnerText == "1";
@@ -899,13 +899,13 @@ public class LevelElectricPodData : LevelObjectData{
 					electricityOn = xmlNode.InnerText == "1";
 					break;
 				case "ed":
-					electricityDelay = float.Parse(xmlNode.InnerText);
+					electricityDelay = float.Parse(xmlNode.InnerText, CultureInfo.InvariantCulture);
 					break;
 				case "edon":
-					electricityDurationOn = float.Parse(xmlNode.InnerText);
+					electricityDurationOn = float.Parse(xmlNode.InnerText, CultureInfo.InvariantCulture);
 					break;
 				case "edoff":
-					electricityDurationOff= float.Parse(xmlNode.InnerText);
+					electricityDurationOff= float.Parse(xmlNode.InnerText, CultureInfo.InvariantCulture);
 					break;
 			}
 		}
@@ -923,8 +923,8 @@ public class LevelElectricPodData : LevelObjectData{
 		if (moving){
 			xmlString += "<m>1</m>";
 			xmlString += "<at>"+ (int)angleType + "</at>";
-			xmlString += "<a1>"+ angle + "</a1>";
-			xmlString += "<a2>"+ angleStart + "</a2>";
+			xmlString += "<a1>"+ angle.ToString(CultureInfo.InvariantCulture) + "</a1>";
+			xmlString += "<a2>"+ angleStart.ToString(CultureInfo.InvariantCulture) + "</a2>";
 		}
 		
 		if (waitShapesToDiscard)
@@ -938,11 +938,11 @@ public class LevelElectricPodData : LevelObjectData{
 			if (electricityOn)
 				xmlString += "<eon>1</eon>";
 			if (electricityDelay > 0)
-				xmlString += "<ed>" + electricityDelay + "</ed>";
+				xmlString += "<ed>" + electricityDelay.ToString(CultureInfo.InvariantCulture) + "</ed>";
 			if (electricityDurationOn > 0)
-				xmlString += "<edon>" + electricityDurationOn + "</edon>";
+				xmlString += "<edon>" + electricityDurationOn.ToString(CultureInfo.InvariantCulture) + "</edon>";
 			if (electricityDurationOff > 0)
-				xmlString += "<edoff>" + electricityDurationOff + "</edoff>";
+				xmlString += "<edoff>" + electricityDurationOff.ToString(CultureInfo.InvariantCulture) + "</edoff>";
 		}
 			
 		

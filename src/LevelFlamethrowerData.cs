@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Xml;
+using System.Globalization;
 
 [System.Serializable]
 public class LevelFlamethrowerData : LevelObjectData
@@ -40,10 +41,10 @@ public class LevelFlamethrowerData : LevelObjectData
 			switch(node.Name)
 			{
 			case "s":
-				size = float.Parse(node.InnerText);
+				size = float.Parse(node.InnerText, CultureInfo.InvariantCulture);
 				break;
 			case "a":
-				angle = float.Parse(node.InnerText);
+				angle = float.Parse(node.InnerText, CultureInfo.InvariantCulture);
 				break;
 			case "rt":
 				// The integer is cast without checking that it names a defined MoveableRotateType.
@@ -54,13 +55,13 @@ public class LevelFlamethrowerData : LevelObjectData
 				flameOn = node.InnerText == "1";
 				break;
 			case "fd":
-				flameDelay = float.Parse(node.InnerText);
+				flameDelay = float.Parse(node.InnerText, CultureInfo.InvariantCulture);
 				break;
 			case "fdon":
-				flameDurationOn = float.Parse(node.InnerText);
+				flameDurationOn = float.Parse(node.InnerText, CultureInfo.InvariantCulture);
 				break;
 			case "fdoff":
-				flameDurationOff = float.Parse(node.InnerText);
+				flameDurationOff = float.Parse(node.InnerText, CultureInfo.InvariantCulture);
 				break;
 			}
 		}
@@ -68,26 +69,26 @@ public class LevelFlamethrowerData : LevelObjectData
 	
 	/// <summary>
 	/// Optional elements are written only when positive or set, and the XML constructor leaves
-	/// absent ones at their field defaults. Both sides format and parse floats with the current
-	/// culture.
+	/// absent ones at their field defaults. Both sides write and read floats with a decimal point,
+	/// whatever the culture.
 	/// </summary>
 	public string GetXMLString(Vector2 origin, bool forLevelEditor)
 	{
 		string res = "<ft>";
 		res += GetXMLString(origin, false, forLevelEditor);
-		res += "<s>" + size + "</s>";
-		if(angle > 0)
-			res += "<a>" + angle + "</a>";
+		res += "<s>" + size.ToString(CultureInfo.InvariantCulture) + "</s>";
+		if(angle != 0)
+			res += "<a>" + angle.ToString(CultureInfo.InvariantCulture) + "</a>";
 		if(rotateType != 0)
 			res += "<rt>" + (int)rotateType + "</rt>";
 		if(flameOn)
 			res += "<fon>1</fon>";
 		if(flameDelay > 0)
-			res += "<fd>" + flameDelay + "</fd>";
+			res += "<fd>" + flameDelay.ToString(CultureInfo.InvariantCulture) + "</fd>";
 		if(flameDurationOn > 0)
-			res += "<fdon>" + flameDurationOn + "</fdon>";
+			res += "<fdon>" + flameDurationOn.ToString(CultureInfo.InvariantCulture) + "</fdon>";
 		if(flameDurationOff > 0)
-			res += "<fdoff>" + flameDurationOff + "</fdoff>";
+			res += "<fdoff>" + flameDurationOff.ToString(CultureInfo.InvariantCulture) + "</fdoff>";
 		res += "</ft>";
 		return res;
 	}

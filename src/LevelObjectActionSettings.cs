@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Xml;
 
 /// <summary>
@@ -36,10 +37,10 @@ public class LevelObjectActionSettings
 					actionMode = (ActionMode)int.Parse(xmlNode.InnerText);
 					break;
 				case "i":
-					modeInterval = float.Parse(xmlNode.InnerText);
+					modeInterval = float.Parse(xmlNode.InnerText, CultureInfo.InvariantCulture);
 					break;
 				case "d":
-					modeDelay = float.Parse(xmlNode.InnerText);
+					modeDelay = float.Parse(xmlNode.InnerText, CultureInfo.InvariantCulture);
 					break;
 				case "on":
 					isModeOn = xmlNode.InnerText == "1";
@@ -58,9 +59,9 @@ public class LevelObjectActionSettings
 		string xmlString = "<as>";
 		xmlString += "<m>" + (int)actionMode + "</m>";
 		if (modeInterval > 0)
-			xmlString += "<i>" + modeInterval + "</i>";
+			xmlString += "<i>" + modeInterval.ToString(CultureInfo.InvariantCulture) + "</i>";
 		if (modeDelay > 0)
-			xmlString += "<d>" + modeDelay + "</d>";
+			xmlString += "<d>" + modeDelay.ToString(CultureInfo.InvariantCulture) + "</d>";
 		if (isModeOn)
 			xmlString += "<on>1</on>";
 		xmlString += "</as>";

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 using UnityEngine;
 
@@ -37,12 +38,12 @@ public class LevelObstacleData : LevelObjectData
 						string[] pointsDataString = content.Split(new char[]{','});
 						for (int i = 0; i < pointsDataString.Length; i+=2)
 						{
-							points.Add(new Vector3(float.Parse(pointsDataString[i]), float.Parse(pointsDataString[i+1]), 0));
+							points.Add(new Vector3(float.Parse(pointsDataString[i], CultureInfo.InvariantCulture), float.Parse(pointsDataString[i+1], CultureInfo.InvariantCulture), 0));
 						}
 					}
 					break;
 				case "a":
-					angle = float.Parse(xmlNode.InnerText);
+					angle = float.Parse(xmlNode.InnerText, CultureInfo.InvariantCulture);
 					break;
 				case "rt":
 					rotateType = (MoveableRotateType)int.Parse(xmlNode.InnerText);
@@ -68,12 +69,12 @@ public class LevelObstacleData : LevelObjectData
 			{
 				if (i > 0)
 					xmlString += ",";
-				xmlString += points[i].x + "," + points[i].y;
+				xmlString += points[i].x.ToString(CultureInfo.InvariantCulture) + "," + points[i].y.ToString(CultureInfo.InvariantCulture);
 			}
 			xmlString += "</ps>";
 		}
 		if (angle != 0)
-			xmlString += "<a>" + angle + "</a>";
+			xmlString += "<a>" + angle.ToString(CultureInfo.InvariantCulture) + "</a>";
 		if (rotateType != 0)
 			xmlString += "<rt>" + (int)rotateType + "</rt>";
 		if (actionSettings != null && actionSettings.actionMode != LevelObjectActionSettings.ActionMode.None)

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Xml;
 using UnityEngine;
 
@@ -34,16 +35,16 @@ public class LevelStarData : LevelObjectData
 					angleType = (Star.StarAngleType)int.Parse(xmlNode.InnerText);
 					break;
 				case "a1":
-					angle = float.Parse(xmlNode.InnerText);
+					angle = float.Parse(xmlNode.InnerText, CultureInfo.InvariantCulture);
 					break;
 				case "a2":
-					angleStart = float.Parse(xmlNode.InnerText);
+					angleStart = float.Parse(xmlNode.InnerText, CultureInfo.InvariantCulture);
 					break;
 				case "ch":
 					changing = xmlNode.InnerText == "1";
 					break;
 				case "s":
-					scale = float.Parse(xmlNode.InnerText);
+					scale = float.Parse(xmlNode.InnerText, CultureInfo.InvariantCulture);
 					break;
 			}
 		}
@@ -58,15 +59,15 @@ public class LevelStarData : LevelObjectData
 		if (angleType != Star.StarAngleType.Random)
 		{
 			xmlString += "<at>" + (int)angleType + "</at>";
-			xmlString += "<a1>" + angle + "</a1>";
+			xmlString += "<a1>" + angle.ToString(CultureInfo.InvariantCulture) + "</a1>";
 			// The start of the range is only used by Range.
 			if (angleType == Star.StarAngleType.Range)
-				xmlString += "<a2>" + angleStart + "</a2>";
+				xmlString += "<a2>" + angleStart.ToString(CultureInfo.InvariantCulture) + "</a2>";
 		}
 		if (changing)
 			xmlString += "<ch>1</ch>";
 		if (scale != 1)
-			xmlString += "<s>" + scale + "</s>";
+			xmlString += "<s>" + scale.ToString(CultureInfo.InvariantCulture) + "</s>";
 		xmlString += "</str>";
 		return xmlString;
 	}

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Xml;
 using UnityEngine;
 
@@ -22,10 +23,10 @@ public class LevelWindBladeData : LevelObjectData
 			switch (xmlNode.Name)
 			{
 				case "l":
-					length = float.Parse(xmlNode.InnerText);
+					length = float.Parse(xmlNode.InnerText, CultureInfo.InvariantCulture);
 					break;
 				case "a":
-					angle = float.Parse(xmlNode.InnerText);
+					angle = float.Parse(xmlNode.InnerText, CultureInfo.InvariantCulture);
 					break;
 				case "bc":
 					bladeCount = int.Parse(xmlNode.InnerText);
@@ -42,9 +43,9 @@ public class LevelWindBladeData : LevelObjectData
 	{
 		string xmlString = "<wnd>";
 		xmlString += GetXMLString(origin, false, forLevelEditor);
-		xmlString += "<l>" + length + "</l>";
+		xmlString += "<l>" + length.ToString(CultureInfo.InvariantCulture) + "</l>";
 		if (angle != 0)
-			xmlString += "<a>" + angle + "</a>";
+			xmlString += "<a>" + angle.ToString(CultureInfo.InvariantCulture) + "</a>";
 		xmlString += "<bc>" + bladeCount + "</bc>";
 		if (rotateType != 0)
 			xmlString += "<rt>" + (int)rotateType + "</rt>";

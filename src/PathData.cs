@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 using UnityEngine;
 
@@ -29,12 +30,12 @@ public class PathData
 					if (!string.IsNullOrEmpty(content)){
 						string[] pointsDataString = content.Split(new char[]{','});
 						for (int i = 0; i < pointsDataString.Length; i+=2) {
-							points.Add(new Vector3(float.Parse(pointsDataString[i]), float.Parse(pointsDataString[i+1]), 0));
+							points.Add(new Vector3(float.Parse(pointsDataString[i], CultureInfo.InvariantCulture), float.Parse(pointsDataString[i+1], CultureInfo.InvariantCulture), 0));
 						}
 					}
 					break;
 				case "pop":
-					positionOnPath = float.Parse(xmlNode.InnerText);
+					positionOnPath = float.Parse(xmlNode.InnerText, CultureInfo.InvariantCulture);
 					break;
 				case "rd":
 					reverseDir = true;
@@ -69,12 +70,12 @@ public class PathData
 		for (int i = 0; i < points.Count; i++) {
 			if (i > 0)
 				xmlString += ",";
-			xmlString += (points[i].x - origin.x) + "," + (points[i].y - origin.y);
+			xmlString += (points[i].x - origin.x).ToString(CultureInfo.InvariantCulture) + "," + (points[i].y - origin.y).ToString(CultureInfo.InvariantCulture);
 		}
 		xmlString += "</ps>";
 
 		if (positionOnPath > 0)
-			xmlString += "<pop>" + positionOnPath + "</pop>";
+			xmlString += "<pop>" + positionOnPath.ToString(CultureInfo.InvariantCulture) + "</pop>";
 		if (reverseDir)
 			xmlString += "<rd />";
 		if (spline)

@@ -1,6 +1,8 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Security.Cryptography;
+using System.Threading;
 using System.Xml;
 using UnityEngine;
 using Xunit;
@@ -177,6 +179,47 @@ public class DataTests
 
             Assert.Equal("Dragon 1", data.dragons[0].name);
             Assert.Equal(new Vector2(0, 3), data.dragons[0].position);
+        }
+    }
+
+    [Fact]
+    public void LevelWrittenForTheEditorReadsBackTheSameOnADeviceWithADecimalComma()
+    {
+        string xml =
+            "<lvl><n>Rocks &amp; Rings</n><id>3</id><h>11.5</h><shps><shp><pos>1.5,2</pos><rs>0.5</rs>" +
+            "<strs><str><p>0.5,0</p><t>9</t><at>1</at><a1>90.5</a1><a2>45</a2><path><ps>0,0,1.5,0</ps><pop>0.25</pop></path></str></strs>" +
+            "<shp><ps>0,0,0,2.5,0,0,2,2.5,0</ps></shp></shp></shps>" +
+            "<fts><ft><p>0.5,1</p><s>1.25</s><a>-30.5</a></ft></fts></lvl>";
+
+        CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+        Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            LevelData level = ParseLevel(xml);
+            LevelData written = ParseLevel(level.GetXMLString(true));
+
+            foreach (LevelData data in new[] { level, written })
+            {
+                Assert.Equal("Rocks & Rings", data.name);
+                Assert.Equal(11.5f, data.height);
+                LevelShapeData shape = data.shapes[0];
+                Assert.Equal(new Vector2(1.5f, 2), shape.position);
+                Assert.Equal(0.5f, shape.rotationSpeed);
+                Assert.Equal(new Vector2(4, 2), shape.boundaryShape.points[1].point);
+                Assert.Equal(new Vector2(3.5f, 4.5f), shape.boundaryShape.points[2].point);
+                Assert.Equal(new Vector2(2, 2), shape.stars[0].position);
+                Assert.Equal(90.5f, shape.stars[0].angle);
+                Assert.Equal(new Vector3(3, 2, 0), shape.stars[0].pathData.points[1]);
+                Assert.Equal(0.25f, shape.stars[0].pathData.positionOnPath);
+                LevelFlamethrowerData flamethrower = data.flamethrowers[0];
+                Assert.Equal(new Vector2(0.5f, 1), flamethrower.position);
+                Assert.Equal(1.25f, flamethrower.size);
+                Assert.Equal(-30.5f, flamethrower.angle);
+            }
+        }
+        finally
+        {
+            Thread.CurrentThread.CurrentCulture = culture;
         }
     }
 
