@@ -89,6 +89,8 @@ public class MusicManager : MonoBehaviour
             return;
         }
 
+        // A fade still running from the last track would go on setting the volume and stop this one.
+        HOTween.Kill(this);
         source.clip = music;
         source.loop = loop;
 

@@ -164,6 +164,28 @@ public class ServicesTests : IDisposable
     }
 
     [Fact]
+    public void MusicPlayedWhileTheLastOneFadesOutKeepsPlayingAtItsVolume()
+    {
+        TestData.ResetSingleton(typeof(MusicManager));
+        GameObject holder = new GameObject("Music");
+        AudioSource source = holder.AddComponent<AudioSource>();
+        source.volume = 0.8f;
+        MusicManager music = holder.AddComponent<MusicManager>();
+        AudioClip menu = new AudioClip(), game = new AudioClip();
+        music.musics = new[] { new MusicManager.MusicItem { name = "menu", sound = menu }, new MusicManager.MusicItem { name = "game", sound = game } };
+
+        music.Play("menu");
+        music.Stop(1f);
+        FrameLoop.Run(30);
+        music.Play("game");
+        FrameLoop.Run(60);
+
+        Assert.True(source.isPlaying);
+        Assert.Same(game, source.clip);
+        Assert.Equal(0.8f, source.volume);
+    }
+
+    [Fact]
     public void FpsCheckReportsToQualityManagerWhenTheGameLevelIsLeftAfterEnoughFrames()
     {
         GameController game = GameScene.Build(1);
