@@ -123,6 +123,7 @@ public class DownloadManager : MonoBehaviour
 		{
 			OnFail(filename);
 		}
+		www.Dispose();
 	}
 	
 	public void DownloadImage(string url, string downloadPath, DownloadFileAction OnSuccess, DownloadFileAction OnFail)
@@ -141,6 +142,8 @@ public class DownloadManager : MonoBehaviour
 		{
 			var texture2D = new Texture2D(1, 1);
 			www.LoadImageIntoTexture(texture2D);
+			// Only the bytes are kept, so the texture is released.
+			Destroy(texture2D);
 			
 			try
 			{
@@ -148,6 +151,7 @@ public class DownloadManager : MonoBehaviour
 			}
 			catch
 			{
+				www.Dispose();
 				OnFail(filename);
 				// Stops here so a failed write never reaches OnSuccess as well.
 				yield break;
@@ -158,6 +162,7 @@ public class DownloadManager : MonoBehaviour
 		{
 			OnFail(filename);
 		}
+		www.Dispose();
 	}
 	
 	
@@ -196,20 +201,20 @@ public class DownloadManager : MonoBehaviour
 	{
 		var dir = Path.GetDirectoryName(path);
 		
-		// A bare filename has no directory part, so nothing is created for it.
-		if (!string.IsNullOrEmpty(dir))
-		{
-			// Ensure directory
-			var fullDir = FileUtils.GetFullPath(dir);
-			
-			if (!Directory.Exists(fullDir))
-			{
-				Directory.CreateDirectory(fullDir);
-			}
-		}
-				
 		try
 		{
+			// A bare filename has no directory part, so nothing is created for it.
+			if (!string.IsNullOrEmpty(dir))
+			{
+				// Ensure directory
+				var fullDir = FileUtils.GetFullPath(dir);
+				
+				if (!Directory.Exists(fullDir))
+				{
+					Directory.CreateDirectory(fullDir);
+				}
+			}
+			
 			File.WriteAllBytes(FileUtils.GetFullPath(path), bytes);
 		}
 		catch (Exception)

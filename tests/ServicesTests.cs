@@ -129,6 +129,27 @@ public class ServicesTests : IDisposable
     }
 
     [Fact]
+    public void DownloadThatCannotBeWrittenFails()
+    {
+        string source = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".bin");
+        File.WriteAllBytes(source, new byte[] { 1, 2, 3 });
+        // A folder where the file should go, and a file where its folder should go.
+        Directory.CreateDirectory(Duello.FileUtils.GetFullPath("taken.bin"));
+        File.WriteAllBytes(Duello.FileUtils.GetFullPath("blocked"), new byte[0]);
+        DownloadManager downloads = new GameObject("Downloads").AddComponent<DownloadManager>();
+        List<string> done = new List<string>();
+        List<string> failed = new List<string>();
+
+        downloads.DownloadFile(source, "taken.bin", done.Add, failed.Add);
+        downloads.DownloadFile(source, "blocked/data.bin", done.Add, failed.Add);
+        FrameLoop.Run(2);
+
+        Assert.Empty(done);
+        Assert.Equal(new[] { "taken.bin", "data.bin" }, failed);
+        File.Delete(source);
+    }
+
+    [Fact]
     public void BatterySaveLowersTheHighPresetRaisesTheChangeAndIsKeptForTheNextRun()
     {
         List<QualityManager.QualityLevelSettings> published = new List<QualityManager.QualityLevelSettings>();
