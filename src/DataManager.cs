@@ -381,6 +381,7 @@ public class DataManager
 			AnalyticsManager.LogEvent("GameData:"+GetDataFileNameForAnalytics(Config.levelDataFilename)+":StartedUsing:Ver"+_levelDataVersion);
 			PlayerPrefs.SetInt(lastUsedLevelDataVerKey, _levelDataVersion);
 			PlayerPrefs.Save();
+			_lastUsedLevelDataVersion = _levelDataVersion;
 		}
 
 		int levelCount = levelNodes.Count;
@@ -515,6 +516,7 @@ public class DataManager
 			AnalyticsManager.LogEvent("GameData:"+GetDataFileNameForAnalytics(Config.gameSettingsFilename)+":StartedUsing:Ver"+_settingsVersion);
 			PlayerPrefs.SetInt(lastUsedGameSettingsVerKey, _settingsVersion);
 			PlayerPrefs.Save();
+			_lastUsedGameSettingsVersion = _settingsVersion;
 		}
 
 		return true;
