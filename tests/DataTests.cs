@@ -239,6 +239,10 @@ public class DataTests
     public void ThemeAndSlashAreSelectedFromTheSettingsGiven()
     {
         TestData.NewPersistentFolder();
+        TestData.SetDataManagerField("_instance", null);
+        // A new profile starts on the default theme and the default slash.
+        Assert.Equal(ThemeManager.DEFAULT_THEME_ID, DataManager.Instance.userData.selectedThemeId);
+        Assert.Equal(SlashManager.DEFAULT_SLASH_ID, DataManager.Instance.userData.selectedSlashId);
         ThemeManager themes = ThemeManager.Instance;
         themes.SetSettings(TestData.Xml(
             "<theme id=\"theme_default\"><name>Default</name></theme><theme id=\"theme_ice\"><name>Ice</name></theme>"));
