@@ -170,7 +170,9 @@ public class Balloon : MonoBehaviour
     }
 
     public void Pan(float ratio) {
-        // Only x follows the pan. A ratio of 0.5 puts it at minus half of MAX_PAN_POSITION.
+        // Only x follows the pan, and the hit centre moves with it. A ratio of 0.5 puts it at
+        // minus half of MAX_PAN_POSITION.
+        hitCenter.x += -GameBackground.MAX_PAN_POSITION * ratio - _orginalPositon.x;
         _orginalPositon.x = -GameBackground.MAX_PAN_POSITION * ratio;
 		this.transform.position = _orginalPositon;
     }

@@ -208,6 +208,28 @@ public class GameplayTests : IDisposable
         // LoadGame's arguments (none) replace the menu's: the game starts by itself.
         Assert.Null(SceneController.GetSceneReferer());
     }
+
+    [Fact]
+    public void TiltedBalloonIsHitWhereItIsShown()
+    {
+        GameController game = GameScene.Build(1, string.Format(SquareLevel, 1, 0, ""));
+        // The puncture animation's parts, which the scene holds.
+        BalloonPunctureAnimation puncture = game.balloon.punctureAnimation;
+        puncture.sparksContainer = new GameObject("Sparks");
+        puncture.pieceParticle.gameObject.AddComponent<ParticleSystem>();
+        puncture.gameObject.AddComponent<Animator>();
+        FrameLoop.Step();
+        // Panned fully to the left, as the game follows the tilt of the device (the tilt itself
+        // also pans the background, whose art is not here).
+        game.balloon.Pan(1f);
+
+        // The square comes straight down onto the balloon, its flat bottom first.
+        for (int frame = 0; frame < 1800 && GameScene.Status(game) < GameStatus.GameOver; frame++)
+            FrameLoop.Step();
+
+        Assert.Equal(-GameBackground.MAX_PAN_POSITION, game.balloon.transform.position.x, 3);
+        Assert.Equal(game.balloon.transform.position.x, puncture.circles.position.x, 3);
+    }
 }
 
 /// <summary>
