@@ -14,6 +14,7 @@ public class FlamethrowerFlame : MonoBehaviour {
 	private float startAnimTime;
 	private float size = 1.5f;
 	private int emitCount = 60;
+	private float emitCarry;
 	private float speed = 3.0f;
 	private bool _isFlameOn;
 	private Vector2[] oHitPoints;
@@ -75,6 +76,9 @@ public class FlamethrowerFlame : MonoBehaviour {
 		}
 		
 		_hitPoints = new Vector2[5];
+		// No pose is cached yet, so UpdateHitPoints computes them even for a thrower at the
+		// origin with no rotation.
+		throwerRotationAngle = float.NaN;
 		UpdateHitPoints();
 		// Add hit zones - End
 	}
@@ -83,14 +87,20 @@ public class FlamethrowerFlame : MonoBehaviour {
 		float deltaTime = Time.deltaTime;
 
 		if (status == FlameStatus.WillStart) {
-			EmitFlame((int)(120 * deltaTime), 0.1f, 0.2f, 1.0f);
+			// The fraction of a particle left over carries to the next frame, so fast frames
+			// still emit.
+			emitCarry += 120 * deltaTime;
+			EmitFlame((int)emitCarry, 0.1f, 0.2f, 1.0f);
+			emitCarry %= 1f;
 
 			startAnimTime += deltaTime;
 			if (startAnimTime >= totalStartAnimTime) {
 				StartFlame();
 			}
 		} else if (status == FlameStatus.Started) {
-			EmitFlame((int)(emitCount * deltaTime), 0.4f, size * 0.28f, speed);
+			emitCarry += emitCount * deltaTime;
+			EmitFlame((int)emitCarry, 0.4f, size * 0.28f, speed);
+			emitCarry %= 1f;
 		} else if (status == FlameStatus.WillStop) {
 			if (ps.particleCount <= 0) {
 				StopFlame();
@@ -162,7 +172,7 @@ public class FlamethrowerFlame : MonoBehaviour {
 					// particleElapsedTimeRatio
 					float particleElapsedTimeRatio = 1.0f - particle.remainingLifetime / particle.startLifetime;
 					// scaleRatio
-					float scaleRatio = (particleElapsedTimeRatio < 0.3f ? particleElapsedTimeRatio / 0.3f : (particleElapsedTimeRatio - 0.3f) / 0.7f);
+					float scaleRatio = (particleElapsedTimeRatio < 0.3f ? particleElapsedTimeRatio / 0.3f : 1.0f - (particleElapsedTimeRatio - 0.3f) / 0.7f);
 
 					float particleSize = particle.GetCurrentSize(ps) * scaleRatio * particleImageSizeHitRatio;
 					Vector3 localParticlePosition = transform.localToWorldMatrix.MultiplyPoint(particle.position);

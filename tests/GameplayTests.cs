@@ -230,6 +230,40 @@ public class GameplayTests : IDisposable
         Assert.Equal(-GameBackground.MAX_PAN_POSITION, game.balloon.transform.position.x, 3);
         Assert.Equal(game.balloon.transform.position.x, puncture.circles.position.x, 3);
     }
+
+    [Fact]
+    public void FlameFromTheMiddleOfAShapeBurnsASlashAtAHighFrameRate()
+    {
+        // A flamethrower at the middle of the square, its flame on from the start and pointing right.
+        GameController game = GameScene.Build(2, string.Format(SquareLevel, 1, 0, "<fts><ft><p>0,0</p><fon>1</fon></ft></fts>"));
+        AddAsset<Flamethrower>("Flamethrower").GetComponent<Flamethrower>().flame.gameObject.AddComponent<ParticleSystem>();
+        const float frameTime = 1f / 120;
+        while (game.boundaryShapes.Count == 0 || game.boundaryShapes[0].transform.position.y > 1f)
+            FrameLoop.Step(frameTime);
+
+        // Down across the flame, halfway along it.
+        Vector3 aim = game.boundaryShapes[0].transform.position + new Vector3(0.7f, 0, 0);
+        for (int i = 0; i <= 20; i++)
+        {
+            Vector3 screen = GameController.cameraPerspective.WorldToScreenPoint(aim + new Vector3(0, 2 - i * 0.2f, 0));
+            Input.SetTouches(new Touch { fingerId = 1, position = screen, phase = i == 0 ? TouchPhase.Began : TouchPhase.Moved });
+            FrameLoop.Step(frameTime);
+        }
+
+        Assert.Equal(1, game.damageCount);
+    }
+
+    // A prefab the game instantiates by name, registered with the scene's assets.
+    static GameObject AddAsset<T>(string name) where T : ObjectOnShape
+    {
+        GameObject holder = new GameObject("Prefabs");
+        holder.SetActive(false);
+        GameObject prefab = GameScene.Prefab<T>(holder);
+        typeof(ObjectOnShape).GetField("_parts", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(prefab.GetComponent<T>(), new GameObject[1]);
+        FieldInfo assets = typeof(AssetManager).GetField("gameObjects", BindingFlags.NonPublic | BindingFlags.Instance);
+        ((List<AssetManager.GameObjectAsset>)assets.GetValue(AssetManager.Instance)).Add(new AssetManager.GameObjectAsset { name = name, obj = prefab });
+        return prefab;
+    }
 }
 
 /// <summary>
