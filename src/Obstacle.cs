@@ -79,8 +79,9 @@ public class Obstacle : BaseObstacle {
     public bool StandCollideWithSegment(Vector2 point1, Vector2 point2, out Vector3 collidePoint) {
         Vector2 segmentCollidePoint;
 
-        // The stand is treated as a circle of radius 0.2 around its world position.
-        if (stand != null && Math.CircleCollidesSegment(new Vector2(stand.position.x, stand.position.y), 0.2f, point1, point2, out segmentCollidePoint)) {
+        // The stand is treated as a circle of radius 0.2 around the obstacle's position, where it
+        // sits, in the same shape space as the segment.
+        if (stand != null && Math.CircleCollidesSegment(new Vector2(_position.x, _position.y), 0.2f, point1, point2, out segmentCollidePoint)) {
             collidePoint = ConvertLocalPointToWorldPoint(segmentCollidePoint);
             return true;
         }
@@ -120,10 +121,10 @@ public class Obstacle : BaseObstacle {
                     Vector2 point1, point2, collidePoint;
 
                     for (int i = 0; i < n; i++) {
-                        // Shape points are shifted by the boundary position before testing against
-                        // boundary edges.
-                        point1 = shapePoints[i].ToVector2() + boundaryShapePosition;
-                        point2 = shapePoints[(i + 1) % n].ToVector2() + boundaryShapePosition;
+                        // Shape points are taken to world space and then relative to the boundary
+                        // before testing against its edges.
+                        point1 = (Vector2)ConvertLocalPointToWorldPoint(shapePoints[i].ToVector2()) - boundaryShapePosition;
+                        point2 = (Vector2)ConvertLocalPointToWorldPoint(shapePoints[(i + 1) % n].ToVector2()) - boundaryShapePosition;
 
                         bool collideWithBoundary = Math.SegmentCollidesSegments(boundaryShape.shapePoints, point1, point2, out collidePoint);
 

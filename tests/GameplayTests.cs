@@ -253,6 +253,32 @@ public class GameplayTests : IDisposable
         Assert.Equal(1, game.damageCount);
     }
 
+    [Fact]
+    public void LooseObstacleOnTheEdgeOfAShapeStaysUntilThatEdgeIsCutAway()
+    {
+        // A square iron obstacle, loose from the board and not turning, across the right edge.
+        GameController game = GameScene.Build(1, string.Format(SquareLevel, 1, 0,
+            "<obs><ob><p>1,0</p><t>1</t><ps>-0.3,-0.3,0.3,-0.3,0.3,0.3,-0.3,0.3</ps><ub/></ob></obs>"));
+        GameObject holder = new GameObject("Prefabs");
+        holder.SetActive(false);
+        GameObject iron = GameScene.Prefab<IronObstacle>(holder);
+        iron.AddComponent<ObstacleShape>().meshSettings = new MeshCreatorSettings { upperHeight = 0.1f, baseHeight = 0.2f };
+        FieldInfo obstacles = typeof(AssetManager).GetField("obstacles", BindingFlags.NonPublic | BindingFlags.Instance);
+        ((List<AssetManager.ObstacleAsset>)obstacles.GetValue(AssetManager.Instance)).Add(new AssetManager.ObstacleAsset { type = Obstacle.ObstacleType.Iron, obj = iron });
+
+        BoundaryShape shape = GameScene.RunUntilShapeAt(game, 1f);
+        // Still on the board while it lies across the edge.
+        Obstacle obstacle = Assert.Single(shape.obstacles);
+
+        // The right quarter of the square, under the obstacle, is cut off.
+        Vector3 aim = shape.transform.position + game.formationVelocity * (5f / 60f) + new Vector3(0.5f, 0, 0);
+        GameScene.Swipe(aim + new Vector3(0, 3, 0), aim + new Vector3(0, -3, 0));
+        FrameLoop.Run(20);
+
+        Assert.True(shape.areaPercentage < 1f);
+        Assert.False(obstacle.enabled);
+    }
+
     // A prefab the game instantiates by name, registered with the scene's assets.
     static GameObject AddAsset<T>(string name) where T : ObjectOnShape
     {
