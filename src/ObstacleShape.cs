@@ -204,9 +204,8 @@ public class ObstacleShape : DynamicShape {
     public bool Slice(Vector2 point1, Vector2 point2, Plane[] slicePlanes, ShapePoint[] removedShapePoints, out GameObject removedShape) {
 		GetSegmentIntersectionPoints(point1, point2, ref tmpIntersections);
 
-        // Even one crossing triggers a split, yet tmpIntersections[1] is read below when two hulls
-        // come back.
-        if (tmpIntersections.Count > 0) {
+        // One crossing cannot split the shape, so nothing changes.
+        if (tmpIntersections.Count > 1) {
             IList<IHull> hulls;
 
             // Get hulls from Shatter tool
@@ -281,9 +280,8 @@ public class ObstacleShape : DynamicShape {
             }
         }
 
-        // This path leaves tmpIntersections uncleared; GetSegmentIntersectionPoints is passed the
-        // list by reference on the next call.
         removedShape = null;
+		tmpIntersections.Clear();
         return false;
     }
 }
