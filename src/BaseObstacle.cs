@@ -27,6 +27,7 @@ public class BaseObstacle : MoveableObject
 	private Color _color = Color.white;
 
 	private Tweener[] createTweeners;
+	private Tweener _blinkTweener;
 	
 	private LevelObjectActionSettings.ActionMode _actionMode;
 
@@ -422,12 +423,15 @@ public class BaseObstacle : MoveableObject
 	{
 		_isBlinking = true;
 		glow = 0.5f;
-		// Loops forever between 0.5 and 1 until StopBlink tweens glow to zero.
-		HOTween.To (this, 0.7f, new TweenParms().IntId (iSlash.Config.tweenIdGame).Prop ("glow", 1f).Loops (-1, LoopType.Yoyo));
+		// Loops forever between 0.5 and 1 until StopBlink kills it and tweens glow to zero.
+		_blinkTweener = HOTween.To (this, 0.7f, new TweenParms().IntId (iSlash.Config.tweenIdGame).Prop ("glow", 1f).Loops (-1, LoopType.Yoyo));
 	}
 
 	public void StopBlink (float time = 0.5f)
 	{
+		if (_blinkTweener != null)
+			HOTween.Kill (_blinkTweener);
+
 		HOTween.To (this, time, new TweenParms().IntId (iSlash.Config.tweenIdGame).Prop ("glow", 0f).OnComplete (OnBlinkDidFinish));
 	}
 
