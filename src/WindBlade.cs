@@ -164,7 +164,7 @@ public class WindBlade : MoveableObject {
 	private void UpdateBladePoints () {
 		for (int i = 0; i < _bladeCount; i ++) {
 			for (int j = 0; j < oBladePoints[i].Length; j ++) {
-				bladePoints[i][j] = ShapePoint.Rotate(oBladePoints[i][j], _rotationAngle) + (Vector2)_position + (Vector2)blades[i].localPosition;
+				bladePoints[i][j] = ShapePoint.Rotate(oBladePoints[i][j], blades[i].localEulerAngles.z) + (Vector2)_position + (Vector2)blades[i].localPosition;
 			}
 		}
 	}
