@@ -150,7 +150,7 @@ public class ElectricPod : MoveableObject
 				UpdateFreeMovementRotation(delta, _position - oldPosition, 1f);
 			}
 			else
-				UpdateFreeMovementRotation(delta, _position, 1f);
+				UpdateFreeMovementRotation(delta, _gameController.formationVelocity * delta, 1f);
 		}
 
 		if (_isElectricityEnabled)
