@@ -57,6 +57,12 @@ public class HomeSettingsButtonController : MonoBehaviour
 	}
 
 	private void SettingsButtonPressed() {
+		// A press while the buttons still unfold or fold ends that chain, so only one chain moves
+		// the buttons and uses the step index.
+		for(int i = 1; i < buttons.Length; ++i) {
+			HOTween.Kill(buttons[i].transform);
+		}
+
 		if(!_isButtonsVisible) {
 			ShowSettingsButtons();
 		}

@@ -224,6 +224,47 @@ public class ServicesTests : IDisposable
         Assert.Equal(QualityManager.QualityPreset.Low, QualityManager.selectedQualityPreset);
     }
 
+    [Fact]
+    public void HomeSettingsButtonsPressedAgainWhileUnfoldingFoldAwayAndUnfoldOnTheNextPress()
+    {
+        HomeSettingsButton[] buttons = BuildHomeSettings().buttons;
+        Button main = buttons[0].button;
+
+        main.SendMessageUpwards("On_ButtonUp", main, SendMessageOptions.DontRequireReceiver);
+        FrameLoop.Run(20);
+        main.SendMessageUpwards("On_ButtonUp", main, SendMessageOptions.DontRequireReceiver);
+        FrameLoop.Run(120);
+        for (int i = 1; i < buttons.Length; i++)
+            Assert.False(buttons[i].gameObject.activeSelf);
+
+        main.SendMessageUpwards("On_ButtonUp", main, SendMessageOptions.DontRequireReceiver);
+        FrameLoop.Run(120);
+        for (int i = 1; i < buttons.Length; i++)
+        {
+            Assert.True(buttons[i].gameObject.activeSelf);
+            Assert.Equal(-0.9f * i, buttons[i].transform.localPosition.y, 3);
+        }
+    }
+
+    // The home screen's settings buttons, each linked to the controller as the scene links them.
+    static HomeSettingsButtonController BuildHomeSettings()
+    {
+        GameObject scene = new GameObject("Home");
+        scene.SetActive(false);
+        HomeSettingsButtonController controller = GameScene.Add<HomeSettingsButtonController>(scene, "Settings");
+        controller.languageIcons = new HomeSettingsButtonController.SpriteItem[0];
+        controller.buttons = Array.ConvertAll(new[] { "Main", "Music", "Sound", "Battery", "Language" }, name =>
+        {
+            HomeSettingsButton button = GameScene.Add<HomeSettingsButton>(controller.gameObject, name);
+            button.buttonName = name;
+            button.controller = controller;
+            button.overlayIcon = new GameObject("Overlay");
+            return GameScene.Link(button);
+        });
+        scene.SetActive(true);
+        return controller;
+    }
+
     // The phone the platform branches are written for, with a new profile and the game-over counts
     // after which the notification question (2) and the store review (3) are due.
     static UserData OnIPhone()
