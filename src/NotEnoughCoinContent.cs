@@ -349,8 +349,8 @@ public class NotEnoughCoinContent : PopupContent {
 		base.OnButtonStatusChanged(enabled);
 		
 		// When input is locked, an external enable does not reactivate the buttons, so the lock
-		// from a video or closing takes priority.
-		if (_isInputEnabled) {
+		// from a video or closing takes priority. Disabling always goes through.
+		if (_isInputEnabled || !enabled) {
 			// Button status
 			storeCoinItem.SetButtonActive(enabled);
 			freeCoinButton.SetActive(enabled);

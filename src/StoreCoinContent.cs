@@ -243,8 +243,9 @@ public class StoreCoinContent : StoreSubContent
 	{
 		base.OnButtonStatusChanged(enabled);
 
-		// Item buttons follow the popup state only while this tab's input is enabled.
-		if (_isInputEnabled)
+		// Item buttons follow the popup state while this tab's input is enabled; disabling always
+		// goes through.
+		if (_isInputEnabled || !enabled)
 		{
 			foreach (StoreSquareItem item in _items)
 			{

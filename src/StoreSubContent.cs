@@ -396,7 +396,7 @@ public class StoreSubContent : MonoBehaviour
 	// Pass the button status update event to children
     public virtual void OnButtonStatusChanged ( bool enabled )
 	{
-        if ( _isInputEnabled )
+        if ( _isInputEnabled || !enabled )
         {
             SetCloseButtonActive( enabled );
         }

@@ -283,7 +283,7 @@ public class StoreVGoodContent : StoreSubContent
 	{
 		base.OnButtonStatusChanged( enabled );
 			
-		if ( _isInputEnabled )
+		if ( _isInputEnabled || !enabled )
 		{
 			foreach ( StoreVGoodItem item in _items )
 			{

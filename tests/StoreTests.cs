@@ -59,6 +59,55 @@ public class StoreTests
         FrameLoop.Reset();
     }
 
+    [Fact]
+    public void CoinPageLocksItsItemsAndTheCloseButtonWhileItsVideoPlays()
+    {
+        FrameLoop.Reset();
+        TestData.NewPersistentFolder();
+        TestData.SetDataManagerField("_instance", null);
+        TestData.SetDataManagerField("_storeSettings", new StoreSettings(TestData.Xml("")));
+        VGoodManager.Instance.SetCoinPackSettings(TestData.Xml(""));
+        StoreCoinContent page = BuildCoinPage();
+        StoreSquareItem[] items = page.content.GetComponentsInChildren<StoreSquareItem>(false);
+        Button closeButton = Dashboard.Instance.closeButton;
+
+        for (int i = 0; i < 2; i++)
+        {
+            AdService.SetReady(AdType.RewardedVideo, true);
+            Tap(items[1]);
+            Assert.False(closeButton.isActive);
+            Assert.False(items[0].button.isActive);
+            AdService.Finish(false);
+            Assert.True(closeButton.isActive);
+            Assert.True(items[0].button.isActive);
+        }
+        FrameLoop.Reset();
+    }
+
+    [Fact]
+    public void NotEnoughCoinPopupLocksItsButtonsWhileItsVideoPlays()
+    {
+        FrameLoop.Reset();
+        TestData.NewPersistentFolder();
+        TestData.SetDataManagerField("_instance", null);
+        TestData.SetDataManagerField("_storeSettings", new StoreSettings(TestData.Xml("")));
+        VGoodManager.Instance.SetCoinPackSettings(TestData.Xml(
+            "<coinPack id=\"SmallCoinPack\"><name>Small</name><coinAmount>500</coinAmount><storeThumb>Coins/Small</storeThumb></coinPack>"));
+        NotEnoughCoinContent content = (NotEnoughCoinContent)BuildNotEnoughCoinPopup().content;
+        content.popup.Show(true, true);
+        FrameLoop.Run(60);
+        StandardButton freeCoin = content.freeCoinButton;
+        Assert.True(freeCoin.isActive);
+
+        AdService.SetReady(AdType.RewardedVideo, true);
+        freeCoin.SendMessageUpwards("On_ButtonUp", freeCoin, SendMessageOptions.DontRequireReceiver);
+        Assert.False(freeCoin.isActive);
+        Assert.False(content.moreOptionButton.isActive);
+        AdService.Finish(false);
+        Assert.True(freeCoin.isActive);
+        FrameLoop.Reset();
+    }
+
     // The store's coin page as the store opens it, under the scene's camera and dashboard, its
     // prefabs linked as the scene's would be.
     static StoreCoinContent BuildCoinPage()
@@ -87,6 +136,37 @@ public class StoreTests
         FrameLoop.Step();
         page.Init(null, "Test", new Vector2(6f, 8f));
         return page;
+    }
+
+    // The popup layer with the not-enough-coin popup, its content linked as the prefab's would be,
+    // opened as the store opens it for 100 coins more.
+    static Popup BuildNotEnoughCoinPopup()
+    {
+        GameObject scene = new GameObject("Scene");
+        scene.SetActive(false);
+        GameScene.Link(GameScene.Add<AssetManager>(scene, "Assets"));
+        PopupController popups = GameScene.Add<PopupController>(scene, "Popups");
+        GameObject prefabs = new GameObject("Prefabs");
+        prefabs.SetActive(false);
+        popups.fullScreenPopupPrefab = GameScene.Prefab<FullScreenPopup>(prefabs);
+        NotEnoughCoinContent content = GameScene.Prefab<NotEnoughCoinContent>(prefabs).GetComponent<NotEnoughCoinContent>();
+        content.storeCoinItem.info = new GameObject("Info");
+        content.freeCoinButton = GameScene.Link(GameScene.Add<StandardButton>(content.gameObject, "Free Coins"));
+        content.moreOptionButton = GameScene.Link(GameScene.Add<StandardButton>(content.gameObject, "More Options"));
+        foreach (StandardButton button in new[] { content.storeCoinItem.button, content.freeCoinButton, content.moreOptionButton })
+        {
+            button.buttonName = button.name;
+            button.icon = new GameObject("Icon");
+            button.icon.AddComponent<SpriteRenderer>();
+            // The label's renderer, as TextMeshPro's object holds one.
+            if (button.label.GetComponent<Renderer>() == null)
+                button.label.gameObject.AddComponent<MeshRenderer>();
+        }
+        popups.items = new[] { new PopupControllerItem { name = "Not Enough Coin", type = Popup.PopupType.FullScreen, content = content.gameObject } };
+        new GameObject("IAP").AddComponent<IAPManager>();
+        scene.SetActive(true);
+        FrameLoop.Step();
+        return PopupManager.NotEnoughCoin(100, null);
     }
 
     // The button's up event, sent up the hierarchy as Button sends it.
