@@ -308,7 +308,7 @@ public class StandardButton : Button {
 
 		// Left alignment uses a left pivot, so the label's local x marks where the text starts.
 		// Centre alignment uses a middle pivot.
-		RectTransform labelRect = GetComponent<RectTransform>();
+		RectTransform labelRect = label.rectTransform;
 
 		if( alignment == TextAlignment.Left ) {
 			label.alignment = TextAlignmentOptions.Left;
@@ -394,7 +394,9 @@ public class StandardButton : Button {
 
 		Transform iconTransform = this.icon.transform;
 		Vector3 newScale = new Vector3( scale, scale, 1 );
-		this.overlayIcon.transform.localScale = newScale;
+		if( this.overlayIcon != null ) {
+			this.overlayIcon.transform.localScale = newScale;
+		}
 		iconTransform.localScale = newScale;
 
 		UpdateIconAndTextPosition();
@@ -610,6 +612,9 @@ public class StandardButton : Button {
 		// first.
 		Vector3 bgScale = bg.transform.localScale * 0.9f;
 
+		// The glow's running pulse or shrink ends before the next one starts, so they never pile up.
+		HOTween.Kill( glow.transform );
+
 		if( enabled ) {
 			if( useGlow ) {
 				string glowSpriteName = null;
@@ -654,13 +659,14 @@ public class StandardButton : Button {
 	}
 
 	/// <summary>
-	/// Disabled buttons go to half alpha. The alpha only changes when it differs from the target.
+	/// Disabled buttons go to half alpha when changeAlpha is set. The alpha only changes when it
+	/// differs from the target.
 	/// </summary>
 	public void SetActive( bool active, bool changeAlpha, bool withAnimation ) {
 		this.SetActive( active );
 
 		float targetAlpha = active ? 1.0f : 0.5f;
-		if( _color.a != targetAlpha ) {
+		if( changeAlpha && _color.a != targetAlpha ) {
 			if( withAnimation ) {
 				// The tween drives the color property each frame. UpdateColor then re-applies the
 				// colour to the child renderers.

@@ -186,6 +186,46 @@ public class PopupTests : IDisposable
     }
 
     #endregion
+
+    [Fact]
+    public void ButtonSettersChangeTheirOwnPartsOnly()
+    {
+        StandardButton button = BuildStandardButton(new GameObject("Popup"), "Ok");
+
+        button.SetTextAlignment(StandardButton.TextAlignment.Center);
+        button.SetTextAlignment(StandardButton.TextAlignment.Left);
+        Assert.Equal(new Vector2(0f, 0.5f), button.label.rectTransform.pivot);
+
+        // No overlay icon on this button.
+        button.SetIconScale(0.5f);
+        Assert.Equal(new Vector3(0.5f, 0.5f, 1f), button.icon.transform.localScale);
+
+        button.SetActive(false, false, false);
+        Assert.False(button.isActive);
+        Assert.Equal(1f, button.color.a);
+    }
+
+    [Fact]
+    public void ButtonGlowStopsPulsingOnceTheAttractionEnds()
+    {
+        GameObject scene = new GameObject("Scene");
+        scene.SetActive(false);
+        GameScene.Link(GameScene.Add<AssetManager>(scene, "Assets"));
+        scene.SetActive(true);
+        StandardButton button = BuildStandardButton(scene, "Play");
+
+        for (int i = 0; i < 2; i++)
+        {
+            button.SetAttractionAnimation(true);
+            FrameLoop.Run(30);
+            button.SetAttractionAnimation(false);
+            FrameLoop.Run(60);
+        }
+
+        // Shrunk to half the background's 0.9 and switched off, no pulse moving it any more.
+        Assert.False(button.glow.gameObject.activeSelf);
+        Assert.Equal(0.45f, button.glow.transform.localScale.x, 3);
+    }
 }
 
 /// <summary>
