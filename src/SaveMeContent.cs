@@ -25,7 +25,7 @@ public class SaveMeContent : PopupContent {
 	
 	/// <summary>
 	/// Gates touch dismissal and the back button. Init sets it to false, so the pop-up ignores
-	/// input until a rewarded video ends without finishing.
+	/// input until it is on screen and dismissable, or a rewarded video ends without finishing.
 	/// </summary>
 	private bool _isInteractionEnabled = true;
 	/// <summary>
@@ -232,6 +232,11 @@ public class SaveMeContent : PopupContent {
 			} else {
 				ShowSkipButton();
 			}
+		}
+
+		// With neither a countdown nor a skip button, touch and the back button are the way out.
+		if (_isDismissable) {
+			_isInteractionEnabled = true;
 		}
 
 		// Button attraction
