@@ -57,10 +57,16 @@ public class StoreSquareItem : StoreItem
 	
     /// <summary>
     /// The green price button appears only when IAP is initialized, a product id is set and the
-    /// product is found. Every other case falls back to the gray placeholder.
+    /// product is found. Every other case falls back to the gray placeholder. A purchased item
+    /// keeps its purchased state.
     /// </summary>
     void UpdateIAPButton ()
 	{
+		if ( _isPurchased )
+		{
+			return;
+		}
+
 		bool set = false;
 
         IAPManager iapManager = IAPManager.Instance;
