@@ -754,6 +754,7 @@ public class GameOverContent : PopupContent {
     
     private void OnLevelUpPopupClosed() {
         SetInteractionEnabled(true);
+        DoNextAction();
     }
     
     private void OnNewPopupVisible(Popup popup) {

@@ -358,7 +358,7 @@ public class StoreContent : PopupContent
 	public override void OnPopupContentShowAnimStart(TransactionAnimAction onTransactionComplete)
 	{
 		// Completes the transition at once, without a content animation.
-		base.OnPopupContentDisapearAnimStart(onTransactionComplete);
+		base.OnPopupContentShowAnimStart(onTransactionComplete);
 
 		if (onTransactionComplete != null)
 		{

@@ -94,7 +94,7 @@ public class StoreSubContent : MonoBehaviour
 						{
 							// When got out of, limit friction until we reach the right padding and bounce to center
 							_scrollerPos = ( newScrollerPos > _scrollerMax ) ? _scrollerMax : _scrollerMin;
-							_scrollerSpeed = Mathf.Min( scrollOffScreenMaxSpeed, _scrollerSpeed );
+							_scrollerSpeed = Mathf.Clamp( _scrollerSpeed, -scrollOffScreenMaxSpeed, scrollOffScreenMaxSpeed );
 							
 							// When went out of, set our new speed limits according to scrollOffScreenMaxSpeed variable
 							_isOnOffsetZone = true;
@@ -338,7 +338,7 @@ public class StoreSubContent : MonoBehaviour
     {
         // Ring buffer of recent drag speeds. New samples overwrite the oldest slots.
         _scrollerDragDeltaPos[ _scrollerDragDeltaPosIndex++ ] = pos;
-        if ( _scrollerDragDeltaPosIndex == _scrollerDragDeltaPosCount - 1 )
+        if ( _scrollerDragDeltaPosIndex == _scrollerDragDeltaPosCount )
         {
             _scrollerDragDeltaPosIndex = 0;
         }

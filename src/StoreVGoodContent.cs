@@ -103,7 +103,7 @@ public class StoreVGoodContent : StoreSubContent
                 // Item step padding
 				if ( i > 0 )
 				{
-					contentHeight += levelTitleHeigth * contentScale;
+					contentHeight += levelTitlePadding * contentScale;
 				}
 				
 
