@@ -113,8 +113,7 @@ public class Bonus : MonoBehaviour
 				{
 					if(!_isBonusTouchTutorialStarted)
 					{
-						// Fires only once per spawn; the flag is never cleared in Reset, so the
-						// callback cannot fire again for this instance.
+						// Fires only once per spawn; Reset clears the flag for the next one.
 						if(transform.position.y < 3f)
 						{
 							_isBonusTouchTutorialStarted = true;
@@ -160,7 +159,7 @@ public class Bonus : MonoBehaviour
 	{
 		_isFalling = false;
 		
-		transform.position = position;
+		transform.position = this.position = position;
 		rigidbody.isKinematic = false;
 		rigidbody.AddForce(force, ForceMode.Impulse);
 		
@@ -313,6 +312,7 @@ public class Bonus : MonoBehaviour
 		animationTime = UnityEngine.Random.Range(0f, 180f);
 		
 		_isBonusTouchTutorialEnabled = false;
+		_isBonusTouchTutorialStarted = false;
 		_isBonusTouchReminderEnabled = false;
 		
 		collider.enabled = true;

@@ -166,6 +166,8 @@ public class BonusController : MonoBehaviour
 				
 				// Started by name so StopJustGeneratedBonuses can stop pending throws.
 				StartCoroutine("ThrowShapeBonusWithData", new BonusThrowData(bonusType, position, force, bonusGenerateDelay));
+				// The cooldown restarts as the throw is queued too, so slices during the delay queue no other.
+				shapeBonusGenerateTime = GetShapeBonusGenerateTime();
 			}
 		}		
 	}
@@ -235,7 +237,7 @@ public class BonusController : MonoBehaviour
 		}
 		
 		bonus.Throw(data.position, force);
-		// The cooldown restarts only when a throw actually happens.
+		// The cooldown starts again from the throw itself.
 		shapeBonusGenerateTime = GetShapeBonusGenerateTime();
         EventManager.BonusGenerated(bonus);
 	}

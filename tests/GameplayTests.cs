@@ -290,6 +290,105 @@ public class GameplayTests : IDisposable
         ((List<AssetManager.GameObjectAsset>)assets.GetValue(AssetManager.Instance)).Add(new AssetManager.GameObjectAsset { name = name, obj = prefab });
         return prefab;
     }
+
+    [Fact]
+    public void BonusTouchTutorialSetAgainByAMissRunsOnThePooledBonusThatRanItBefore()
+    {
+        GameController game = GameScene.Build(1);
+        BonusController bonuses = game.bonusCtrl;
+        StartWithShapeBonus(game, 0);
+        TestData.SetDataManagerField("_tutorialsData", new[] { new TutorialData(TestData.Xml("<tutorial name=\"" + Tutorial.TUTORIAL_BONUS_TOUCH + "\"/>")[0]) });
+        bonuses.bonusMissCountForResetTouchTutorial = 1;
+        List<Bonus> thrown = new List<Bonus>(), tutorials = new List<Bonus>();
+        EventManager.BonusAction onThrown = bonus => thrown.Add(bonus);
+        EventManager.TutorialActionAction onAction = action => tutorials.Add(action.bonus);
+        EventManager.OnBonusGenerated += onThrown;
+        EventManager.OnTutorialActionStart += onAction;
+        try
+        {
+            // The first slice's bonus runs the tutorial and is caught.
+            bonuses.ThrowShapeBonus(4, 4, new Vector3(-1, 0, 0), new Vector3(1, 0, 0), new Vector3(1, 0, 0));
+            FrameLoop.Step();
+            GameScene.Swipe(thrown[0].transform.position, thrown[0].transform.position);
+            FrameLoop.Run(30);
+            // The next falls below the screen: the miss sets the tutorial again.
+            bonuses.ThrowShapeBonus(4, 4, new Vector3(-1, 0, 0), new Vector3(1, 0, 0), new Vector3(1, 0, 0));
+            thrown[1].transform.position = new Vector3(0, -20, 0);
+            FrameLoop.Step();
+            bonuses.ThrowShapeBonus(4, 4, new Vector3(-1, 0, 0), new Vector3(1, 0, 0), new Vector3(1, 0, 0));
+            FrameLoop.Run(5);
+        }
+        finally
+        {
+            EventManager.OnBonusGenerated -= onThrown;
+            EventManager.OnTutorialActionStart -= onAction;
+        }
+
+        // One pooled bonus, thrown each time.
+        Assert.Equal(new[] { thrown[0], thrown[0], thrown[0] }, thrown);
+        Assert.Equal(new[] { thrown[0], thrown[0] }, tutorials);
+        Assert.True(thrown[0].gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void SlicesWithinTheThrowDelayThrowOneShapeBonus()
+    {
+        GameController game = GameScene.Build(1, string.Format(SquareLevel, 1, 0, ""));
+        StartWithShapeBonus(game, 20);
+        DataManager.Instance.userData.TutorialCompleted(Tutorial.TUTORIAL_BONUS_TOUCH);
+        int thrown = 0;
+        EventManager.BonusAction onThrown = bonus => thrown += bonus.type == BonusType.Buddha ? 1 : 0;
+        EventManager.OnBonusGenerated += onThrown;
+        BoundaryShape shape;
+        try
+        {
+            shape = GameScene.RunUntilShapeAt(game, 1f);
+            Vector3 aim = shape.transform.position + game.formationVelocity * (5f / 60f);
+            GameScene.Swipe(aim + new Vector3(-3, 0.5f, 0), aim + new Vector3(3, 0.5f, 0));
+            aim = shape.transform.position + game.formationVelocity * (5f / 60f);
+            GameScene.Swipe(aim + new Vector3(-3, -0.5f, 0), aim + new Vector3(3, -0.5f, 0));
+            FrameLoop.Run(90);
+        }
+        finally
+        {
+            EventManager.OnBonusGenerated -= onThrown;
+        }
+
+        Assert.True(shape.areaPercentage < 0.6f);
+        Assert.Equal(1, thrown);
+    }
+
+    // Adds the Buddha's assets to the scene's: its bonus (the model measured by a renderer) and
+    // the slow motion's warning.
+    static void AddBuddhaAssets()
+    {
+        GameObject holder = new GameObject("Buddha Prefabs");
+        holder.SetActive(false);
+        Bonus prefab = GameScene.Prefab<Bonus>(holder).GetComponent<Bonus>();
+        prefab.type = BonusType.Buddha;
+        prefab.model.gameObject.AddComponent<MeshRenderer>();
+        ((List<AssetManager.BonusAsset>)AssetField("bonuses")).Add(new AssetManager.BonusAsset { type = BonusType.Buddha, obj = prefab.gameObject });
+        ((List<AssetManager.GameObjectAsset>)AssetField("gameObjects")).Add(
+            new AssetManager.GameObjectAsset { name = "Buddha Bonus Warning", obj = GameScene.Prefab<BuddhaFx>(holder) });
+    }
+
+    static object AssetField(string name)
+    {
+        return typeof(AssetManager).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(AssetManager.Instance);
+    }
+
+    // Runs the first frame, in which the bonus controller pools a Buddha, with no cooldown at
+    // first and the given one after each throw, and no delay before a throw unless a cooldown.
+    static void StartWithShapeBonus(GameController game, float cooldown)
+    {
+        AddBuddhaAssets();
+        BonusController bonuses = game.bonusCtrl;
+        bonuses.minShapePercentageForShapeBonus = 0;
+        bonuses.minSecToGenerateShapeBonus = bonuses.maxSecToGenerateShapeBonus = 0;
+        FrameLoop.Step();
+        bonuses.minSecToGenerateShapeBonus = bonuses.maxSecToGenerateShapeBonus = cooldown;
+        bonuses.bonusGenerateDelay = cooldown > 0 ? 1 : 0;
+    }
 }
 
 /// <summary>
