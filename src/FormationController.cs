@@ -248,9 +248,8 @@ public class FormationController
         foreach (LevelData level in levels)
         {
             weightSoFar += GetRandomWeight(level, expertLevelRatio);
-            // With total weight 0, val is 0 and the first level is returned even though it has no
-            // weight.
-            if (weightSoFar >= val)
+            // A level without weight is never returned, so a total weight of 0 gives null.
+            if (weightSoFar >= val && weightSoFar > 0)
                 return level;
         }
 

@@ -1069,14 +1069,13 @@ public class GameController : MonoBehaviour
                     // offset is half the screen height in world units. spaceFromTop is the shape's
                     // lowest point relative to the top of the screen.
                     var spaceFromTop = boundaryShape.bounds.min.y - offset;
-                    if (spaceFromTop > 0)
+                    if (spaceFromTop <= 0)
                     {
                         noShapeIsAbove = false;
                         break;
                     }
 
-                    // -1 marks "not set". A shape whose bottom edge is exactly 1 above, which
-                    // gives a value of -1, cannot be told apart from "not set".
+                    // -1 marks "not set"; only gaps above 0 reach here.
                     if (topMostShapeSpace == -1 || topMostShapeSpace > spaceFromTop)
                     {
                         topMostShapeSpace = spaceFromTop;

@@ -358,6 +358,31 @@ public class GameplayTests : IDisposable
         Assert.Equal(1, thrown);
     }
 
+    [Fact]
+    public void ExpertOnlyCategoryIsPickedByFullExpertWeightForANewPlayer()
+    {
+        string expert = SquareLevel.Replace("<nb/>", "").Replace("<rw>1</rw>", "<rw>{3}</rw>");
+        GameScene.SetData(1, string.Format(expert, 1, 0, "", 0), string.Format(expert, 2, 0, "", 1));
+        FormationController formations = new FormationController(Level.mainLevelKey);
+
+        Assert.Equal(2, formations.GetFormation(0, 0).id);
+    }
+
+    [Fact]
+    public void FormationAboveTheScreenIsBroughtDownToItsTopWhenSlowMotionEnds()
+    {
+        GameController game = GameScene.Build(1, string.Format(SquareLevel, 1, 0, "").Replace("<pos>0,0</pos>", "<pos>0,6</pos>"));
+        AddBuddhaAssets();
+        BoundaryShape shape = GameScene.RunUntilShapeAt(game, 100f);
+        float top = Device.orthoScreenHeight * 0.5f / Device.contentScale;
+        Assert.True(shape.bounds.min.y > top + 1);
+
+        game.powerUpController.UseBuddhaPowerUp();
+        FrameLoop.Run(2);
+
+        Assert.InRange(shape.bounds.min.y, top - 0.1f, top);
+    }
+
     // Adds the Buddha's assets to the scene's: its bonus (the model measured by a renderer) and
     // the slow motion's warning.
     static void AddBuddhaAssets()
