@@ -42,14 +42,14 @@ public class ShatteredObjectPiece : MonoBehaviour
             Remover remover = go.AddComponent<Remover>();
             remover.onDestroyed = this.onObjectDestroyed;
 
-            // force is a field, so the jitter and sign flips build up across pieces and across
-            // calls.
-            force.x *= Random.Range(0.8f, 1.2f);
-            force.y *= Random.Range(0.8f, 1.2f);
-            force.x *= flag;
+            // Each piece jitters a copy of force, so nothing builds up across pieces or calls.
+            Vector3 pieceForce = force;
+            pieceForce.x *= Random.Range(0.8f, 1.2f);
+            pieceForce.y *= Random.Range(0.8f, 1.2f);
+            pieceForce.x *= flag;
             flag *= -1;
 
-            rb.AddForce(force, ForceMode.Impulse);
+            rb.AddForce(pieceForce, ForceMode.Impulse);
             rb.AddTorque(torque, ForceMode.Impulse);
         }
     }

@@ -94,6 +94,34 @@ public class ShapeTests : IDisposable
         Assert.Equal(0f, back.y, 4);
     }
 
+    [Fact]
+    public void ShatteredPiecesArePushedToAlternateSidesEachWithTheForceGiven()
+    {
+        // An obstacle's model with its shatter tool and piece handler, as on the obstacle's prefab.
+        GameObject model = new GameObject("Obstacle Model");
+        Mesh mesh = new Mesh { vertices = new[] { new Vector3(-1, -1, 0), new Vector3(1, -1, 0), new Vector3(1, 1, 0), new Vector3(-1, 1, 0) } };
+        mesh.triangles = new[] { 0, 2, 1, 0, 3, 2 };
+        model.AddComponent<MeshFilter>().sharedMesh = mesh;
+        ShatterTool shatter = model.AddComponent<ShatterTool>();
+        shatter.SendPostSplitMessage = true;
+        shatter.Cuts = 3;
+        GameObject[] pieces = null;
+        model.AddComponent<ShatteredObjectPiece>().onObjectsCreated = objects => pieces = objects;
+
+        shatter.Shatter(Vector3.zero);
+
+        // force is (-2, 1.5, 1), each piece's x and y within 20% of it.
+        Assert.True(pieces.Length >= 3);
+        for (int i = 0; i < pieces.Length; i++)
+        {
+            Vector3 push = pieces[i].GetComponent<Rigidbody>().velocity;
+            Assert.InRange(Mathf.Abs(push.x), 1.6f, 2.4f);
+            Assert.InRange(push.y, 1.2f, 1.8f);
+            if (i > 0)
+                Assert.NotEqual(push.x > 0, pieces[i - 1].GetComponent<Rigidbody>().velocity.x > 0);
+        }
+    }
+
     /// <summary>
     /// A 2 x 2 square around the shape's position, as a level gives it.
     /// </summary>
