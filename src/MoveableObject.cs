@@ -390,6 +390,7 @@ public class MoveableObject : ObjectOnShape
         float oPercentOnPath = percentOnPath;
         float oPositionOnPath = positionOnPath;
         float _oRotationAngle = _rotationAngle;
+        Vector3 _oPosition = _position;
 
         bool patternChanged = false;
         bool directionChanged = false;
@@ -566,7 +567,7 @@ public class MoveableObject : ObjectOnShape
             percentOnPath = oPercentOnPath;
             positionOnPath = oPositionOnPath;
 
-            UpdatePositionAndRotation(_position, _oRotationAngle);
+            UpdatePositionAndRotation(_oPosition, _oRotationAngle);
             _rotationAngle = _oRotationAngle;
         }
 
@@ -588,6 +589,10 @@ public class MoveableObject : ObjectOnShape
                         SetCoreSpeedFactor(0, 0.5f);
                         stacked = true;
                     }
+                }
+                else
+                {
+                    shortDirectionChangeCount = 0;
                 }
 
                 directionChangeTime = 0;
