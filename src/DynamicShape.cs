@@ -149,7 +149,7 @@ public class DynamicShape : MonoBehaviour
             cuts[i]     = remaingShapePoints[i].cut;
         }
 
-        meshCreator.Cut(vertices, removedShapePoints, cuts, p1, p2, usingFirstShape, firstShapeIsToTheRightOfCut, null);
+        meshCreator.Cut(vertices, removedShapePoints, cuts, p1, p2, usingFirstShape, firstShapeIsToTheRightOfCut, mainMeshCreator);
 
         UpdateMaterials();
     }

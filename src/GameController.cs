@@ -2252,23 +2252,22 @@ public class GameController : MonoBehaviour
                 Vector3 force = sliceForce;
                 Vector3 torque = sliceTorque;
 
-                // Horizontal force is forced to at least 3 in size. Any value under 3 in size is
-                // also under 3, so small values always become +3.
+                // Horizontal force is forced to at least 3 in size, keeping its sign (0 becomes +3).
                 if (Mathf.Abs(force.x) < 3)
                 {
-                    force.x = force.x < 3 ? 3 : -3;
+                    force.x = force.x < 0 ? -3 : 3;
                 }
 
                 // Torque x is doubled, then both x and y are given a minimum size of 1. As with
-                // force, small values become +1.
+                // force, the sign is kept.
                 torque.x *= 2;
                 if (Mathf.Abs(torque.x) < 1)
                 {
-                    torque.x = torque.x < 1 ? 1 : -1;
+                    torque.x = torque.x < 0 ? -1 : 1;
                 }
                 if (Mathf.Abs(torque.y) < 1)
                 {
-                    torque.y = torque.y < 1 ? 1 : -1;
+                    torque.y = torque.y < 0 ? -1 : 1;
                 }
 
                 // A shape at or past its discard percentage gets 75% of the force and torque, so
@@ -3804,8 +3803,9 @@ public class GameController : MonoBehaviour
                 ResumeGame();
                 RestartGame();
 
-                // The typed level number is 1-based.
-                AddFormationToQueue(_dataManager.GetLevels(Level.mainLevelKey)[(testOutput - 1)], _formationController.ShowFormationAsWave(_meters));
+                // The typed level number is 1-based, kept within the levels there are.
+                LevelData[] levels = _dataManager.GetLevels(Level.mainLevelKey);
+                AddFormationToQueue(levels[Mathf.Clamp(testOutput - 1, 0, levels.Length - 1)], _formationController.ShowFormationAsWave(_meters));
 
                 Debug.Log("LEVEL ADDED TO QUEUE: " + testOutput);
             }

@@ -66,6 +66,7 @@ public class RegeneratedShape : DynamicShape
 
     void OnDestroy()
     {
+        OnDestory();
         UnregisterEvents();
     }
 
