@@ -222,9 +222,8 @@ public class MoveableObject : ObjectOnShape
             }
             else
             {
-                // With no shape, _position itself is passed as the diff, so ByDirection faces away
-                // from the origin rather than along the motion.
-                UpdateFreeMovementRotation(delta, _position);
+                // With no shape, the frame's drift with the formation is the move.
+                UpdateFreeMovementRotation(delta, _gameController.formationVelocity * delta);
             }
         }
     }
