@@ -263,8 +263,7 @@ public class GameplayTests : IDisposable
         holder.SetActive(false);
         GameObject iron = GameScene.Prefab<IronObstacle>(holder);
         iron.AddComponent<ObstacleShape>().meshSettings = new MeshCreatorSettings { upperHeight = 0.1f, baseHeight = 0.2f };
-        FieldInfo obstacles = typeof(AssetManager).GetField("obstacles", BindingFlags.NonPublic | BindingFlags.Instance);
-        ((List<AssetManager.ObstacleAsset>)obstacles.GetValue(AssetManager.Instance)).Add(new AssetManager.ObstacleAsset { type = Obstacle.ObstacleType.Iron, obj = iron });
+        ((List<AssetManager.ObstacleAsset>)AssetField("obstacles")).Add(new AssetManager.ObstacleAsset { type = Obstacle.ObstacleType.Iron, obj = iron });
 
         BoundaryShape shape = GameScene.RunUntilShapeAt(game, 1f);
         // Still on the board while it lies across the edge.
@@ -286,8 +285,7 @@ public class GameplayTests : IDisposable
         holder.SetActive(false);
         GameObject prefab = GameScene.Prefab<T>(holder);
         typeof(ObjectOnShape).GetField("_parts", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(prefab.GetComponent<T>(), new GameObject[1]);
-        FieldInfo assets = typeof(AssetManager).GetField("gameObjects", BindingFlags.NonPublic | BindingFlags.Instance);
-        ((List<AssetManager.GameObjectAsset>)assets.GetValue(AssetManager.Instance)).Add(new AssetManager.GameObjectAsset { name = name, obj = prefab });
+        ((List<AssetManager.GameObjectAsset>)AssetField("gameObjects")).Add(new AssetManager.GameObjectAsset { name = name, obj = prefab });
         return prefab;
     }
 
