@@ -494,10 +494,10 @@ public class DataManager
 					switch (n.Name)
 					{
 					case "slashes":
-						vgMan.SetVGoods("Slashes", n.ChildNodes);
+						vgMan.SetVGoods(VGoodManager.SlashesKey, n.ChildNodes);
 						break;
 					case "themes":
-						vgMan.SetVGoods("Themes", n.ChildNodes);
+						vgMan.SetVGoods(VGoodManager.ThemesKey, n.ChildNodes);
 						break;
 					case "coinPacks":
 						vgMan.SetCoinPackSettings(n.ChildNodes);
