@@ -79,12 +79,12 @@ public class PlayerXpManager {
 		if (_userData == null)
 			return false;
 
-		long newXp = _userData.playerXp;
+		long currentXp = _userData.playerXp;
 		// The score is scaled by the multiplier from the settings; a zero score or multiplier
 		// changes nothing and returns false.
-		long xp = newXp + (long)(score * _playerLevelSettings.scoreMultiplierForPlayerXp);
-		if (newXp != xp) {
-			_userData.SetPlayerXp(xp, false);
+		long newXp = currentXp + (long)(score * _playerLevelSettings.scoreMultiplierForPlayerXp);
+		if (currentXp != newXp) {
+			_userData.SetPlayerXp(newXp, false);
 			UpdatePlayerLevel(false);
 			if (saveToUserData) {
 				_userData.Save();
