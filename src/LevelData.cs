@@ -796,18 +796,18 @@ public class LevelObjectData{
 	/// reloaded.
 	/// </summary>
 	protected string GetXMLString(Vector2 origin, bool withNodeTag, bool forLevelEditor){
-		string nameString = "<p>" + (_position.x - origin.x).ToString(CultureInfo.InvariantCulture) + "," + (_position.y - origin.y).ToString(CultureInfo.InvariantCulture) + "</p>";
+		string xmlString = "<p>" + (_position.x - origin.x).ToString(CultureInfo.InvariantCulture) + "," + (_position.y - origin.y).ToString(CultureInfo.InvariantCulture) + "</p>";
 		
 		if (_pathData != null && _pathData.points.Count > 1)
-			nameString += _pathData.GetXMLString(origin, forLevelEditor);
+			xmlString += _pathData.GetXMLString(origin, forLevelEditor);
 		
 		if (_unbinded)
-			nameString += "<ub />";
+			xmlString += "<ub />";
 		
 		if (withNodeTag)
-			nameString = "<obj>" + nameString + "</obj>";
+			xmlString = "<obj>" + xmlString + "</obj>";
 		
-		return nameString;
+		return xmlString;
 	}
 	#endregion
 	
