@@ -270,15 +270,15 @@ public class UserData
 		}
 	}
 	
-	private void SetFacebookId(string fadebookId, bool save = true)
+	private void SetFacebookId(string facebookId, bool save = true)
 	{
-		if (_facebookId == fadebookId)
+		if (_facebookId == facebookId)
 		{
 			return;
 		}
 		
-		_facebookId = fadebookId;
-		ChangeNodeValue(playerNode, "FacebookId", fadebookId);
+		_facebookId = facebookId;
+		ChangeNodeValue(playerNode, "FacebookId", facebookId);
 		
 		if (save)
 		{
@@ -1190,7 +1190,7 @@ public class UserData
 					if (bonusType != BonusType.None)
 					{
 						// Add throws if the same bonus element appears twice in the file. Names
-						// that map to NONE are skipped.
+						// that map to None are skipped.
 						_bonusUseCounts.Add (bonusType, int.Parse (bonusCountNode.InnerText));
 					}
 				}
