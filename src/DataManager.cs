@@ -58,7 +58,7 @@ public class DataManager
 		// A missing key counts as enabled, so a fresh install starts with sound and music on.
 		_isSoundEnabled = !PlayerPrefs.HasKey("SoundEnabled") || PlayerPrefs.GetInt("SoundEnabled") == 1;
 		_isMusicEnabled = !PlayerPrefs.HasKey("MusicEnabled") || PlayerPrefs.GetInt("MusicEnabled") == 1;
-		// Debug output can only be on in DEV builds, whatever the stored preference says.
+		// Debug output can only be on in InternalTest builds, whatever the stored preference says.
 		_isDebugOutputEnabled = Config.BUILD_TYPE == Config.BuildType.InternalTest && 
 			(!PlayerPrefs.HasKey("DebugOutputEnabled") || PlayerPrefs.GetInt("DebugOutputEnabled") == 1);
 
