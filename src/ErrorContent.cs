@@ -98,8 +98,8 @@ public class ErrorContent : PopupContent {
 		PlayShowAnimation(onTransactionComplete);
 	}
 	
-	public override void OnPopupContentDisapearAnimStart(TransactionAnimAction onTransactionComplete) {
-		base.OnPopupContentDisapearAnimStart(onTransactionComplete);
+	public override void OnPopupContentDisappearAnimStart(TransactionAnimAction onTransactionComplete) {
+		base.OnPopupContentDisappearAnimStart(onTransactionComplete);
 
 		HideAnimation(onTransactionComplete);
 	}

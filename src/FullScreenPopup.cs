@@ -35,12 +35,12 @@ public class FullScreenPopup : Popup
     	base.Close( destroy, withAnimation );
     	
 		// Content exit starts right after base.Close begins.
-		_content.OnPopupContentDisapearAnimStart( OnExitScreen );
+		_content.OnPopupContentDisappearAnimStart( OnExitScreen );
 	}
 	
     void OnPopupCloseAnimComplete ()
 	{
-		_content.OnPopupContentDisapearAnimStart( OnExitScreen );
+		_content.OnPopupContentDisappearAnimStart( OnExitScreen );
     }
     
 	#endregion

@@ -322,8 +322,8 @@ public class GameOverContent : PopupContent {
         PlayShowAnimation(onTransactionCompleteAction);
     }
 
-    public override void OnPopupContentDisapearAnimStart(PopupContent.TransactionAnimAction onTransactionComplete) {
-        base.OnPopupContentDisapearAnimStart(onTransactionComplete);
+    public override void OnPopupContentDisappearAnimStart(PopupContent.TransactionAnimAction onTransactionComplete) {
+        base.OnPopupContentDisappearAnimStart(onTransactionComplete);
         HideAnimation(onTransactionComplete);
     }
     

@@ -97,9 +97,9 @@ public class HowToPlayContent : PopupContent
 		PlayShowAnimation(onTransactionComplete);
 	}
 
-	public override void OnPopupContentDisapearAnimStart(TransactionAnimAction onTransactionComplete)
+	public override void OnPopupContentDisappearAnimStart(TransactionAnimAction onTransactionComplete)
 	{
-		base.OnPopupContentDisapearAnimStart(onTransactionComplete);
+		base.OnPopupContentDisappearAnimStart(onTransactionComplete);
 		HideAnimation(onTransactionComplete);
 	}
 

@@ -146,8 +146,8 @@ public class NotEnoughCoinContent : PopupContent {
 		PlayShowAnimation(onTransactionComplete);
 	}
 	
-	public override void OnPopupContentDisapearAnimStart (PopupContent.TransactionAnimAction onTransactionComplete) {
-		base.OnPopupContentDisapearAnimStart (onTransactionComplete);
+	public override void OnPopupContentDisappearAnimStart (PopupContent.TransactionAnimAction onTransactionComplete) {
+		base.OnPopupContentDisappearAnimStart (onTransactionComplete);
 		HideAnimation(onTransactionComplete);
 	}
 	

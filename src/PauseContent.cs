@@ -311,9 +311,9 @@ public class PauseContent : PopupContent
 		PlayShowAnimation(onTransactionComplete);
 	}
 
-	override public void OnPopupContentDisapearAnimStart(TransactionAnimAction onTransactionComplete)
+	override public void OnPopupContentDisappearAnimStart(TransactionAnimAction onTransactionComplete)
 	{
-		base.OnPopupContentDisapearAnimStart(onTransactionComplete);
+		base.OnPopupContentDisappearAnimStart(onTransactionComplete);
 		HideAnimation(onTransactionComplete);
 	}
 

@@ -209,7 +209,7 @@ public class Popup : MonoBehaviour
 
 		if (_type == PopupType.Dialog)
 		{
-			_content.OnPopupContentDisapearAnimStart(OnContentDisappeared);
+			_content.OnPopupContentDisappearAnimStart(OnContentDisappeared);
 		}
 	}
 

@@ -41,7 +41,7 @@ public class PopupContent : MonoBehaviour
 	/// The content's exit animation starts; as with the show, the content calls
 	/// onTransactionComplete when it is done.
 	/// </summary>
-	public virtual void OnPopupContentDisapearAnimStart(TransactionAnimAction onTransactionComplete)
+	public virtual void OnPopupContentDisappearAnimStart(TransactionAnimAction onTransactionComplete)
 	{
 	}
 

@@ -180,8 +180,8 @@ public class SaveMeContent : PopupContent {
 		PlayShowAnimation(onTransactionComplete);
 	}
 	
-	public override void OnPopupContentDisapearAnimStart (PopupContent.TransactionAnimAction onTransactionComplete) {
-		base.OnPopupContentDisapearAnimStart (onTransactionComplete);
+	public override void OnPopupContentDisappearAnimStart (PopupContent.TransactionAnimAction onTransactionComplete) {
+		base.OnPopupContentDisappearAnimStart (onTransactionComplete);
 		HideAnimation(onTransactionComplete);
 	}
 	

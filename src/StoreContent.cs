@@ -366,9 +366,9 @@ public class StoreContent : PopupContent
 		}
 	}
 
-	public override void OnPopupContentDisapearAnimStart(TransactionAnimAction onTransactionComplete)
+	public override void OnPopupContentDisappearAnimStart(TransactionAnimAction onTransactionComplete)
 	{
-		base.OnPopupContentDisapearAnimStart(onTransactionComplete);
+		base.OnPopupContentDisappearAnimStart(onTransactionComplete);
 
 		if (onTransactionComplete != null)
 		{
