@@ -20,7 +20,7 @@ public class HomeSettingsButton : MonoBehaviour
 		button.SetActive(active);
 	}
 
-	public void ChangeIncon(Sprite iconSprite, bool withAnimation) {
+	public void ChangeIcon(Sprite iconSprite, bool withAnimation) {
 		if(withAnimation) {
 			// Shrinks to 0.25, swaps the sprite at the smallest point via OnChangeIcon, then
 			// springs back to full size.
@@ -45,7 +45,7 @@ public class HomeSettingsButton : MonoBehaviour
 	}
 
 	private void OnChangeIcon(TweenEvent e) {
-		// The sprite arrives through the tween's parameter array set in ChangeIncon.
+		// The sprite arrives through the tween's parameter array set in ChangeIcon.
 		Sprite sprite = (Sprite)((object[])e.parms)[0];
 
 		iconRenderer.sprite = sprite;

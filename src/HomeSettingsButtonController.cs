@@ -85,7 +85,7 @@ public class HomeSettingsButtonController : MonoBehaviour
 		UpdateBatteryButton(false);
 		UpdateLanguageButton(false);
 
-		GetButton("Main").ChangeIncon(arrowIcon, true);
+		GetButton("Main").ChangeIcon(arrowIcon, true);
 
 		// Starts the chain at index 1; each step's completion shows the next one.
 		ShowButton(_buttonShowIndex);
@@ -185,7 +185,7 @@ public class HomeSettingsButtonController : MonoBehaviour
 	}
 
 	private void OnHideAnimCompleted() {
-		GetButton("Main").ChangeIncon(settingsIcon, true);
+		GetButton("Main").ChangeIcon(settingsIcon, true);
 	}
 
 	// On Music button pressed
@@ -215,7 +215,7 @@ public class HomeSettingsButtonController : MonoBehaviour
 	}
 
 	private void UpdateBatteryButton(bool withAnimation = true) {
-		GetButton("Battery").ChangeIncon(
+		GetButton("Battery").ChangeIcon(
 			QualityManager.batterySaveMode ? batteySaveOnIcon : batteySaveOffIcon, withAnimation);
 	}
 
@@ -244,7 +244,7 @@ public class HomeSettingsButtonController : MonoBehaviour
 	}
 
 	private void ChangeLanguageSprite(string languageCode, bool withAnimation) {
-		GetButton("Language").ChangeIncon(GetLanguageSprite(languageCode), withAnimation);
+		GetButton("Language").ChangeIcon(GetLanguageSprite(languageCode), withAnimation);
 	}
 
 	private void UpdateLanguageButton(bool withAnimation) {
