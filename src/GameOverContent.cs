@@ -19,7 +19,7 @@ public class GameOverContent : PopupContent {
     private bool _isXpAnimPlayed;
     private bool _isCoinAnimPlaying;
     private bool _isCoinAnimPlayed;
-    private bool _isRewaredVideoPlaying;
+    private bool _isRewardedVideoPlaying;
 
     /// <summary>
     /// HOTween animates these by field name, so the names must match the Prop strings and the
@@ -249,7 +249,7 @@ public class GameOverContent : PopupContent {
         HOTween.To(spriteRendererSensei.transform, 0.35f, new TweenParms().Prop("localScale", new Vector3(0.35f, 0.35f, 1)).Ease(EaseType.EaseInBack));
         HOTween.To(spriteRendererSensei, 0.35f, new TweenParms().Prop("color", new Color(1, 1, 1, 0)));
         
-        HOTween.To(scoreAndCoinContainer, 0.35f, new TweenParms().Prop("localPosition", scoreAndCoinContainer.localPosition + new Vector3(0, 2f, 0)).OnComplete(OnScoreContainerDissapear).Ease(EaseType.EaseInBack));
+        HOTween.To(scoreAndCoinContainer, 0.35f, new TweenParms().Prop("localPosition", scoreAndCoinContainer.localPosition + new Vector3(0, 2f, 0)).OnComplete(OnScoreContainerDisappear).Ease(EaseType.EaseInBack));
         
         HOTween.To(ribbonBack, 0.2f, new TweenParms().Prop("localScale", new Vector3(0, 0, 1)).Ease(EaseType.EaseInBack));
         HOTween.To(ribbon, 0.2f, new TweenParms().Delay(0.2f).Prop("localScale", new Vector3(0, 1, 1)).Ease(EaseType.EaseInBack));
@@ -283,7 +283,7 @@ public class GameOverContent : PopupContent {
         }
     }
 
-    private void OnScoreContainerDissapear() {
+    private void OnScoreContainerDisappear() {
         scoreAndCoinContainer.gameObject.SetActive(false);
     }
 
@@ -304,21 +304,21 @@ public class GameOverContent : PopupContent {
         else {
             onTransactionCompleteAction = onTransactionComplete;
             // Waits for the popup background to finish appearing before the ad opens.
-            ShowIntersitialAfterTransactionAnim(popup.backgroundAppearTime);
+            ShowInterstitialAfterTransactionAnim(popup.backgroundAppearTime);
         }
     }
 
-    private void ShowIntersitialAfterTransactionAnim(float delay) {
-        StartCoroutine(_ShowIntersitialAfterTransactionAnim(delay));
+    private void ShowInterstitialAfterTransactionAnim(float delay) {
+        StartCoroutine(_ShowInterstitialAfterTransactionAnim(delay));
     }
 
-    private IEnumerator _ShowIntersitialAfterTransactionAnim(float delay) {
+    private IEnumerator _ShowInterstitialAfterTransactionAnim(float delay) {
         yield return StartCoroutine(Utils.WaitForSecondsIgnoreTimeScale(delay));
 
-        AdManager.Instance.ShowAdInLocation(AdManager.AdLocation.GameOver, OnIntersitialClosedAfterTransactionAnim);
+        AdManager.Instance.ShowAdInLocation(AdManager.AdLocation.GameOver, OnInterstitialClosedAfterTransactionAnim);
     }
 
-    private void OnIntersitialClosedAfterTransactionAnim() {
+    private void OnInterstitialClosedAfterTransactionAnim() {
         PlayShowAnimation(onTransactionCompleteAction);
     }
 
@@ -381,15 +381,15 @@ public class GameOverContent : PopupContent {
         }
         else {
             // Scale Animation
-            float value = Mathf.Max(score / 1250f, 1);
+            float duration = Mathf.Max(score / 1250f, 1);
             
             // With a score of 0 the bar is not played, so OnScoreAnimationCompleted is never
             // called from here. DoNextAction only takes this path when the score is above 0.
             if (score > 0)
-                scoreBar.Play(value, OnScoreAnimationCompleted);
+                scoreBar.Play(duration, OnScoreAnimationCompleted);
 
             // Step Animation
-            HOTween.To(this, value, new TweenParms().Prop("_scoreForAnim", score).Ease(EaseType.EaseOutSine).OnUpdate(OnUpdateScore));
+            HOTween.To(this, duration, new TweenParms().Prop("_scoreForAnim", score).Ease(EaseType.EaseOutSine).OnUpdate(OnUpdateScore));
         }
     }
 
@@ -621,20 +621,20 @@ public class GameOverContent : PopupContent {
     #region Rewarded Video
 
     private void ShowDoubleCoinVideo() {
-        _isRewaredVideoPlaying = true;
+        _isRewardedVideoPlaying = true;
         AdManager.Instance.ShowRewardedVideo(AdManager.RewardedVideoLocation.DoubleCoin, OnDoubleCoinVideoComplete);
     }
     
     private void OnRewardedVideoStart() {
         // The event fires for any rewarded video. Input is locked only when this screen started
         // the video.
-        if (_isRewaredVideoPlaying) {
+        if (_isRewardedVideoPlaying) {
             SetInteractionEnabled(false);
         }
     }
 
     private void OnDoubleCoinVideoComplete(AdManager.RewardedVideoStatus status) {
-        _isRewaredVideoPlaying = false;
+        _isRewardedVideoPlaying = false;
         SetInteractionEnabled(true);
 
         // Only a finished video grants the doubling. Skipped or failed results just restore input.
