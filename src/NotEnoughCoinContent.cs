@@ -14,7 +14,7 @@ public class NotEnoughCoinContent : PopupContent {
 	public delegate void OnButtonAction();
 
 	#region Properties
-	private string _tryToMakeIAP;
+	private string _requestedProductId;
 	
 	private bool _isInputEnabled = true;
 	
@@ -197,7 +197,7 @@ public class NotEnoughCoinContent : PopupContent {
 	}
 	
 	private void MakeIAP (string productId) {
-		_tryToMakeIAP = productId;
+		_requestedProductId = productId;
 		IAPManager.Instance.MakeIAP(productId);
 	}
 	
@@ -209,8 +209,8 @@ public class NotEnoughCoinContent : PopupContent {
 		if (string.IsNullOrEmpty(productId)) { return; }
 
 		// Check if this exists in the vgood settings
-		if (_tryToMakeIAP == productId) {
-			_tryToMakeIAP = null;
+		if (_requestedProductId == productId) {
+			_requestedProductId = null;
 		}
 		
 		CoinPackSettingsData data = VGoodManager.Instance.GetCoinPackSettings(productId);
@@ -235,9 +235,9 @@ public class NotEnoughCoinContent : PopupContent {
 	private void OnPurchaseFailed (string productId) {
 		// An error pop-up appears only for the product this pop-up asked for, so failures started
 		// elsewhere stay silent.
-		if (_tryToMakeIAP == productId) {
+		if (_requestedProductId == productId) {
 			ShowErrorPopup();
-			_tryToMakeIAP = null;
+			_requestedProductId = null;
 		}
 	}
 	#endregion

@@ -9,7 +9,7 @@ public class StoreCoinContent : StoreSubContent
 {
 	private List<StoreSquareItem> _items;
 	
-	private string _tryToMakeIAP;
+	private string _requestedProductId;
 
 	private bool _isRewardedVideoPlaying;
 
@@ -308,7 +308,7 @@ public class StoreCoinContent : StoreSubContent
 	private void MakeIAP(string productId)
 	{
 		// Remembered so that a failure is reported only for a purchase started from this tab.
-		_tryToMakeIAP = productId;
+		_requestedProductId = productId;
 		IAPManager.Instance.MakeIAP(productId);
 	}
 
@@ -322,9 +322,9 @@ public class StoreCoinContent : StoreSubContent
 		{
 			return;
 		}
-		else if (_tryToMakeIAP == productId)
+		else if (_requestedProductId == productId)
 		{
-			_tryToMakeIAP = null;
+			_requestedProductId = null;
 		}
 
 		CoinPackSettingsData data = VGoodManager.Instance.GetCoinPackSettings(productId);
@@ -347,10 +347,10 @@ public class StoreCoinContent : StoreSubContent
 	private void OnPurchaseFailed(string productId)
 	{
 		// Failures for other products are ignored, so each request shows at most one error popup.
-		if (_tryToMakeIAP == productId)
+		if (_requestedProductId == productId)
 		{
 			ShowErrorPopup();
-			_tryToMakeIAP = null;
+			_requestedProductId = null;
 
 			LogEvent("PurchasedFailed:" + productId);
 		}
