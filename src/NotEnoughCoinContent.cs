@@ -19,7 +19,7 @@ public class NotEnoughCoinContent : PopupContent {
 	private bool _isInputEnabled = true;
 	
 	private bool _isMoreOptionButtonPressed;
-	private OnButtonAction _onMoreOptionButtoonAction;
+	private OnButtonAction _onMoreOptionButtonAction;
 	
 	private Color _defaultTitleColor = Color.white;
 	
@@ -64,7 +64,7 @@ public class NotEnoughCoinContent : PopupContent {
 	/// neededCoin is used only to choose the pack offered. moreOptionButtonAction may be null.
 	/// </summary>
 	public void Init (int neededCoin, OnButtonAction moreOptionButtonAction) {
-		_onMoreOptionButtoonAction = moreOptionButtonAction;
+		_onMoreOptionButtonAction = moreOptionButtonAction;
 		
 		// Labels
 		titleLabel.text = LocalizationManager.GetTermTranslation("NEED_MORE_COINS/TITLE");
@@ -267,11 +267,11 @@ public class NotEnoughCoinContent : PopupContent {
 		if (status == AdManager.RewardedVideoStatus.Finished) {
 			// The true argument passes through to VGoodManager. Only a positive reward triggers
 			// the coin animation.
-			int coinReecived = VGoodManager.Instance.PlayerWatchedRewardedVideo(AdManager.RewardedVideoLocation.FreeCoins, true);
+			int coinReceived = VGoodManager.Instance.PlayerWatchedRewardedVideo(AdManager.RewardedVideoLocation.FreeCoins, true);
 			
-			if (coinReecived > 0) {
+			if (coinReceived > 0) {
 				// Animation
-				PlayCoinEarnAnimation(coinReecived, freeCoinIcon.transform.position, 0.2f);
+				PlayCoinEarnAnimation(coinReceived, freeCoinIcon.transform.position, 0.2f);
 			}
 			
 			LogEvent("RewardedVideo:Finished");
@@ -287,7 +287,7 @@ public class NotEnoughCoinContent : PopupContent {
 	#endregion
 	
 	#region Buttons
-	private void RewarededVideoButtonPressed () {
+	private void RewardedVideoButtonPressed () {
 		// The button stays clickable even when no video is ready. In that case the press does
 		// nothing.
 		if (IsRewardedVideoReady()) {
@@ -320,7 +320,7 @@ public class NotEnoughCoinContent : PopupContent {
 	private void On_ButtonUp(Button button) {
 		switch (button.buttonName) {
 		case "Free Coins":
-			RewarededVideoButtonPressed();
+			RewardedVideoButtonPressed();
 			break;
 		case "More Options":
 			MoreOptionsPressed();
@@ -392,8 +392,8 @@ public class NotEnoughCoinContent : PopupContent {
 	public override void OnExitScreen () {
 		base.OnExitScreen ();
 		if (_isMoreOptionButtonPressed) {
-			if (_onMoreOptionButtoonAction != null) {
-				_onMoreOptionButtoonAction();
+			if (_onMoreOptionButtonAction != null) {
+				_onMoreOptionButtonAction();
 			}
 		}
 	}

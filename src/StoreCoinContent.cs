@@ -15,7 +15,7 @@ public class StoreCoinContent : StoreSubContent
 
 	private bool _isUserWatchedRewardedVideo;
 
-	private bool _isUserPurhcasedAnyItem;
+	private bool _isUserPurchasedAnyItem;
 
 	[Header("Prefabs")]
 	public GameObject coinItemPrefab;
@@ -340,7 +340,7 @@ public class StoreCoinContent : StoreSubContent
 
 			LogEvent("Purchased:" + productId);
 
-			_isUserPurhcasedAnyItem = true;
+			_isUserPurchasedAnyItem = true;
 		}
 	}
 
@@ -379,7 +379,7 @@ public class StoreCoinContent : StoreSubContent
 		VGoodManager.Instance.OnCoinStorePopupOpen(false);
 
 		// calculate CloseWithoutActionEvent
-		if (!_isRewardedVideoPlaying && !_isUserPurhcasedAnyItem)
+		if (!_isRewardedVideoPlaying && !_isUserPurchasedAnyItem)
 		{
 			LogEvent("ClosedWithoutAction");
 		}
