@@ -20,7 +20,7 @@ public class SaveMeContent : PopupContent {
 	private Color circleColor = Color.white;
 	private Material circleMaterial;
 	
-	private bool _isCountDownRuning;
+	private bool _isCountDownRunning;
 	private float _countDownInSeconds;
 	
 	/// <summary>
@@ -83,7 +83,7 @@ public class SaveMeContent : PopupContent {
 		_isDismissable = !_saveMeSettings.useCountDownToClose && !_saveMeSettings.showSkipButton;
 		
 		// Disable inputs
-		SetInterractions(false);
+		SetInteractions(false);
 		
 		// Play music
 		MusicManager.Instance.Play("Save Me");
@@ -98,7 +98,7 @@ public class SaveMeContent : PopupContent {
 	/// slowed.
 	/// </summary>
 	void Update () {
-		if (_isCountDownRuning) {
+		if (_isCountDownRunning) {
 			_countDownInSeconds -= Time.unscaledDeltaTime;
 			
 			// Ratio
@@ -120,7 +120,7 @@ public class SaveMeContent : PopupContent {
 	
 	#region Functions - CountDown
 	private void StartCountDown(float time) {
-		_isCountDownRuning = true;
+		_isCountDownRunning = true;
 		_countDownInSeconds = time;
 		
 		// Circle
@@ -133,16 +133,16 @@ public class SaveMeContent : PopupContent {
 	/// circle.
 	/// </summary>
 	private void StopCountDown() {
-		_isCountDownRuning = false;
+		_isCountDownRunning = false;
 	}
 	
 	private void HideCountDown() {
-		_isCountDownRuning = false;
+		_isCountDownRunning = false;
 		circleMesh.gameObject.SetActive(false);
 	}
 	
 	private void TimeIsUp() {
-		_isCountDownRuning = false;
+		_isCountDownRunning = false;
 		Dismissed();
 	}
 	
@@ -305,7 +305,7 @@ public class SaveMeContent : PopupContent {
 	private void OnRewardedVideoStart () {
 		if (_isRewardedVideoPlaying) {
 			// Turn off inputs
-			SetInterractions(false);
+			SetInteractions(false);
 		}
 	}
 	
@@ -321,7 +321,7 @@ public class SaveMeContent : PopupContent {
 			LogEvent("RewardedVideo:Completed");
 			
 		} else {
-			SetInterractions(true);
+			SetInteractions(true);
 			
 			// After an unfinished video the countdown stays stopped. If there is also no skip
 			// button, touch dismissal becomes the only way to close.
@@ -378,7 +378,7 @@ public class SaveMeContent : PopupContent {
 		}
 	}
 	
-	private void SetInterractions (bool enabled) {
+	private void SetInteractions (bool enabled) {
 		_isInteractionEnabled = enabled;
 		
 		SetButtonsEnabled(enabled);
