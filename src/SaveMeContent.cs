@@ -347,9 +347,9 @@ public class SaveMeContent : PopupContent {
 		touchDown = true;
 		
 		if (_isDismissable) {
-			GameObject gameObject = gesture.GetCurrentPickedObject();
+			GameObject pickedObject = gesture.GetCurrentPickedObject();
 			// A touch on empty space, or on anything other than the two buttons, dismisses.
-			if (gameObject == null || CanUserDismissByTouch(gameObject)) {
+			if (pickedObject == null || CanUserDismissByTouch(pickedObject)) {
 				// The user can dismiss the popup by touching anywhere
 				Dismissed();
 			}
@@ -396,8 +396,8 @@ public class SaveMeContent : PopupContent {
 	/// <summary>
 	/// Touches on the watch or skip buttons never count as dismissal.
 	/// </summary>
-	private bool CanUserDismissByTouch (GameObject gameObject) {
-		return gameObject != buttonWatchVideo.gameObject && gameObject != buttonSkip.gameObject;
+	private bool CanUserDismissByTouch (GameObject touchedObject) {
+		return touchedObject != buttonWatchVideo.gameObject && touchedObject != buttonSkip.gameObject;
 	}
 	
 	private void ShowSkipButton (float delay) {
