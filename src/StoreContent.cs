@@ -280,7 +280,7 @@ public class StoreContent : PopupContent
 				_subContent.OnEnterScreen();
 			}
 
-			_subContent.SetPurhcaseActions(RaisePurchaseCompletedEvent, RaisePurchaseFailedEvent);
+			_subContent.SetPurchaseActions(RaisePurchaseCompletedEvent, RaisePurchaseFailedEvent);
 		}
 	}
 

@@ -145,7 +145,7 @@ public class StoreSubContent : MonoBehaviour
     protected PurchaseAction _onPurchaseComplete;
     protected PurchaseAction _onPurchaseFailed;
     
-    public void SetPurhcaseActions ( PurchaseAction onPurchaseComplete, PurchaseAction onPurchaseFailed )
+    public void SetPurchaseActions ( PurchaseAction onPurchaseComplete, PurchaseAction onPurchaseFailed )
     {
         _onPurchaseComplete = onPurchaseComplete;
         _onPurchaseFailed = onPurchaseFailed;
@@ -290,7 +290,7 @@ public class StoreSubContent : MonoBehaviour
 		AddDeltaPos( moveSpeed );
 		// The averaged pixel speed is converted to world units per second, then clamped to
 		// ±scrollMaxSpeed.
-		_scrollerSpeed = _scrollerOrthoCamSize2 * ( GetAvarageDeltaPos() / Screen.height );
+		_scrollerSpeed = _scrollerOrthoCamSize2 * ( GetAverageDeltaPos() / Screen.height );
         
         // Stabilize the speeds
         if ( _scrollerSpeed > scrollMaxSpeed )
@@ -356,7 +356,7 @@ public class StoreSubContent : MonoBehaviour
     }
 
 	// Accumulates points entry from moveSpeedBuffer and returns average
-    float GetAvarageDeltaPos ()
+    float GetAverageDeltaPos ()
     {
         float avr = 0f;
         int count = 0;

@@ -44,7 +44,7 @@ public class StoreVGoodContent : StoreSubContent
 		float itemOffset = 2f;
 		float itemPadding = 0.25f;
 		
-		float levelTitleHeigth = 0.6f;
+		float levelTitleHeight = 0.6f;
 		float levelTitlePadding = 0.35f;
 		
 		float topPadding = 0.35f;		// 0.35 for Ipads, other devices are 0.4f; If there is no levelTitle
@@ -79,7 +79,7 @@ public class StoreVGoodContent : StoreSubContent
 				nextCurrentLevel = item.reqLevel;
 
 				// Add level title
-				currentY -= levelTitleHeigth * 0.5f * contentScale;
+				currentY -= levelTitleHeight * 0.5f * contentScale;
                 
 				// Item step padding
 				if ( i > 0 )
@@ -97,8 +97,8 @@ public class StoreVGoodContent : StoreSubContent
 				tile.transform.localScale = new Vector3( contentScale, contentScale, 1f );
 				tile.transform.localPosition = new Vector3( 0f, currentY, -0.1f );
 				
-				currentY -= levelTitleHeigth * 0.5f * contentScale;
-				contentHeight += levelTitleHeigth * contentScale;
+				currentY -= levelTitleHeight * 0.5f * contentScale;
+				contentHeight += levelTitleHeight * contentScale;
                 
                 // Item step padding
 				if ( i > 0 )
