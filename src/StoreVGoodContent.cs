@@ -89,13 +89,13 @@ public class StoreVGoodContent : StoreSubContent
 
 				// Create level title
 				GameObject obj = (GameObject) Instantiate( storeLevelTitlePrefab );				
-				StoreLevelTitle tile = obj.GetComponent<StoreLevelTitle>();
+				StoreLevelTitle levelTitle = obj.GetComponent<StoreLevelTitle>();
 				// The title is drawn as reached when the player's level is at least the title's
 				// level.
-				tile.Init( nextCurrentLevel, nextCurrentLevel <= currentLevel );
-				tile.transform.parent = content;
-				tile.transform.localScale = new Vector3( contentScale, contentScale, 1f );
-				tile.transform.localPosition = new Vector3( 0f, currentY, -0.1f );
+				levelTitle.Init( nextCurrentLevel, nextCurrentLevel <= currentLevel );
+				levelTitle.transform.parent = content;
+				levelTitle.transform.localScale = new Vector3( contentScale, contentScale, 1f );
+				levelTitle.transform.localPosition = new Vector3( 0f, currentY, -0.1f );
 				
 				currentY -= levelTitleHeight * 0.5f * contentScale;
 				contentHeight += levelTitleHeight * contentScale;
@@ -197,21 +197,21 @@ public class StoreVGoodContent : StoreSubContent
 	
 	void OnItemClicked ( StoreItem item )
 	{
-		StoreVGoodItem selected = (StoreVGoodItem) item;
+		StoreVGoodItem clickedItem = (StoreVGoodItem) item;
 		
 		// If it's a locked and selected item (for debug purposes), we don't want to let the users purchase it or try to select it
-		if ( !selected.isUnlocked && selected.isSelected )
+		if ( !clickedItem.isUnlocked && clickedItem.isSelected )
         {
 			return;
         }
 
-		if ( selected.isPurchased )
+		if ( clickedItem.isPurchased )
 		{
-			OnItemSelectButtonPressed( selected );
+			OnItemSelectButtonPressed( clickedItem );
 		}
 		else
 		{
-			OnItemPurchaseButtonPressed( selected );
+			OnItemPurchaseButtonPressed( clickedItem );
 		}
 	}
 	
