@@ -296,7 +296,7 @@ public class NotEnoughCoinContent : PopupContent {
 	}
 	
 	private void PlayCoinEarnAnimation (int coinAmount, Vector3 fromPosition, float delay) {
-		CoinEarnAnimation coinEarnAnimation = ((GameObject)Instantiate(coinEarnAnimPrefab.gameObject)).GetComponent<CoinEarnAnimation>();
+		CoinEarnAnimation coinEarnAnimation = Instantiate(coinEarnAnimPrefab.gameObject).GetComponent<CoinEarnAnimation>();
 		if (coinEarnAnimation != null) {
 			coinEarnAnimation.Init(coinAmount, fromPosition, delay);
 		}

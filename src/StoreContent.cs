@@ -90,7 +90,7 @@ public class StoreContent : PopupContent
 
 		float scale = Device.contentScale;
 
-		Vector2 tabSize = (Vector2)tabButtonPrefab.GetComponent<TabButton>().size;
+		Vector2 tabSize = tabButtonPrefab.GetComponent<TabButton>().size;
 
 		// The tab shrinks by scale, and the margin gives back the height that frees. Example:
 		// margin 0.5, tab height 1, scale 0.9 gives 0.5 - 0.1 = 0.4.
@@ -102,7 +102,7 @@ public class StoreContent : PopupContent
 
 		subContentContainer.localPosition = new Vector3(0f, -0.86f - topMargin * 0.5f, 0f);
 
-		Vector2 topBgSize = (Vector2)topBg.GetComponent<SpriteRenderer>().sprite.bounds.size;
+		Vector2 topBgSize = topBg.GetComponent<SpriteRenderer>().sprite.bounds.size;
 		// Uniform scale, the largest of three: covering the width plus the extra, never below 1,
 		// and filling the height above the content area.
 		float topBgScale = Mathf.Max(Mathf.Max((contentWidth + addedWidth) / topBgSize.x, 1f), topBgSize.y / (Device.orthoScreenHeight - _contentVisibleArea.y));

@@ -88,7 +88,7 @@ public class StoreVGoodContent : StoreSubContent
 				}
 
 				// Create level title
-				GameObject obj = (GameObject) Instantiate( storeLevelTitlePrefab );				
+				GameObject obj = Instantiate( storeLevelTitlePrefab );				
 				StoreLevelTitle levelTitle = obj.GetComponent<StoreLevelTitle>();
 				// The title is drawn as reached when the player's level is at least the title's
 				// level.
@@ -115,7 +115,7 @@ public class StoreVGoodContent : StoreSubContent
 			
 			
 			// Create item
-			GameObject newItemObj = (GameObject) Instantiate( storeVGoodItemPrefab );			
+			GameObject newItemObj = Instantiate( storeVGoodItemPrefab );			
 			StoreVGoodItem newItem = newItemObj.GetComponent< StoreVGoodItem >();
             newItem.Init( item, _vGoodManager.GetUserVGoodCount( item.id ) > 0, isLevelUnlocked, IsVGoodSelected(item.id), OnItemClicked );
 			
