@@ -58,21 +58,21 @@ public class StoreCoinContent : StoreSubContent
 
 		// Remove Ads
 		StoreSquareItem removeAdsItem = Object.Instantiate(squareItemPrefab).GetComponent<StoreSquareItem>();
-		removeAdsItem.Init("RemoveAds", I2.Loc.LocalizationManager.GetTermTranslation("STORE/NO_ADS", true, 0, true, false, null, null), noAdsSprite, OnItemButtonPressed);
+		removeAdsItem.Init("RemoveAds", I2.Loc.LocalizationManager.GetTermTranslation("STORE/NO_ADS"), noAdsSprite, OnItemButtonPressed);
 		removeAdsItem.transform.parent = content;
 		removeAdsItem.transform.localScale = new Vector3(scale, scale, 1f);
 		_items.Add(removeAdsItem);
 
 		// Rewarded video
 		StoreSquareItem rewardedVideoItem = Object.Instantiate(squareItemPrefab).GetComponent<StoreSquareItem>();
-		string title = string.Format(I2.Loc.LocalizationManager.GetTermTranslation("STORE/FREE_X", true, 0, true, false, null, null), dataManager.storeSettings.rewardedVideoReward);
+		string title = string.Format(I2.Loc.LocalizationManager.GetTermTranslation("STORE/FREE_X"), dataManager.storeSettings.rewardedVideoReward);
 		rewardedVideoItem.Init(WatchVideoId, title, watchVideoSprite, OnItemButtonPressed);
 		rewardedVideoItem.transform.parent = content;
 		rewardedVideoItem.transform.localScale = new Vector3(scale, scale, 1f);
 		bool isRewardVideoReady = IsRewardedVideoReady();
 		// Video readiness is checked once, when the tab is built. UpdateItems only touches the
 		// remove-ads tile.
-		rewardedVideoItem.SetButton(I2.Loc.LocalizationManager.GetTermTranslation("BUTTON/WATCH", true, 0, true, false, null, null), (!isRewardVideoReady) ? (StandardButton.ButtonType.Gray) : (StandardButton.ButtonType.Green), isRewardVideoReady);
+		rewardedVideoItem.SetButton(I2.Loc.LocalizationManager.GetTermTranslation("BUTTON/WATCH"), (!isRewardVideoReady) ? (StandardButton.ButtonType.Gray) : (StandardButton.ButtonType.Green), isRewardVideoReady);
 		_items.Add(rewardedVideoItem);
 
 		// Coin items

@@ -9,8 +9,8 @@ public class StoreCoinItem : StoreSquareItem
 	/// </summary>
 	public void Init(CoinPackSettingsData data, OnButtonAction onButtonClick, float badgeScale = 0.75f)
 	{
-		Init(data.id, string.Format(I2.Loc.LocalizationManager.GetTermTranslation("VGOODS/COINS/X_COINS", true, 0, true, false, null, null), data.coinAmout), GetThumbnail(data.spritePath), onButtonClick);
-		SetBadge(I2.Loc.LocalizationManager.GetTermTranslation(data.badgeText, true, 0, true, false, null, null), data.badgeColor, badgeScale);
+		Init(data.id, string.Format(I2.Loc.LocalizationManager.GetTermTranslation("VGOODS/COINS/X_COINS"), data.coinAmout), GetThumbnail(data.spritePath), onButtonClick);
+		SetBadge(I2.Loc.LocalizationManager.GetTermTranslation(data.badgeText), data.badgeColor, badgeScale);
 	}
 
 	private Sprite GetThumbnail(string spritePath)

@@ -18,7 +18,7 @@ public class StoreLevelTitle : MonoBehaviour
 	/// </summary>
 	public void Init(long playerLevel, bool isUnlocked)
 	{
-		string termFormat = (isUnlocked) ? (I2.Loc.LocalizationManager.GetTermTranslation("STORE/LEVEL_X", true, 0, true, false, null, null)) : (I2.Loc.LocalizationManager.GetTermTranslation("STORE/UNLOCK_AT_LEVEL_X", true, 0, true, false, null, null));
+		string termFormat = (isUnlocked) ? (I2.Loc.LocalizationManager.GetTermTranslation("STORE/LEVEL_X")) : (I2.Loc.LocalizationManager.GetTermTranslation("STORE/UNLOCK_AT_LEVEL_X"));
 		label.text = string.Format(termFormat, playerLevel);
 
 		iconRenderer.sprite = isUnlocked ? unlockedSprite : lockedSprite;
