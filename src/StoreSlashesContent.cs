@@ -44,8 +44,6 @@ public class StoreSlashesContent : StoreVGoodContent
         // on entry. Browsing without changing anything costs nothing.
         if ( _selectedSlashId != _slashManager.currentSlashId )
         {
-			string prevSceneName = SceneController.currentSceneName;
-        
 			_slashManager.currentSlashData.LoadGameAssets( false );
             _slashManager.SaveUserPreferences();
         }
