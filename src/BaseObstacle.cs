@@ -205,8 +205,8 @@ public class BaseObstacle : MoveableObject
 							star.GetFreeMovementPositionAndVelocity (delta2, true, out starNextPosition, out starVelocity, out starCanMove);
 							if(starCanMove)
 							{
-								bool willIsntersect = iSlash.Math.CircleCollidesSegments (shapePoints, starNextPosition, starRadius);
-								if(willIsntersect)
+								bool willIntersect = iSlash.Math.CircleCollidesSegments (shapePoints, starNextPosition, starRadius);
+								if(willIntersect)
 								{									
 									bool isUpdatedTemp = false;
 									Vector3 tempPosition = _position;
@@ -350,7 +350,7 @@ public class BaseObstacle : MoveableObject
 	{
 		createTweeners = null;
 
-		_boundaryShape.Shake (_collideRadius, 0.15f, 0, false, false);
+		_boundaryShape.Shake (0.1f, 0.15f, 0, false, false);
 
 		HapticFeedback.Impact (HapticFeedback.ImpactType.Medium);
 	}
@@ -458,7 +458,7 @@ public class BaseObstacle : MoveableObject
 		
 		StopBlink (0.2f);
 		
-		EventManager.FadeToBlack (0.4f, _collideRadius, 0.15f);
+		EventManager.FadeToBlack (0.4f, 0.1f, 0.15f);
 		
 		_shape.InitShatterToolkit ();
 
