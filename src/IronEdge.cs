@@ -22,7 +22,7 @@ public class IronEdge : BaseObstacle {
     /// copy.
     /// </summary>
     public void Init(GameController controller, BoundaryShape boundaryShape, Transform parent, int pointIndex) {
-        ObstacleShape moveable = GetComponent<ObstacleShape>();
+        ObstacleShape obstacleShape = GetComponent<ObstacleShape>();
 
         ShapePoint[] boundaryShapePoints = boundaryShape.shapePoints;
         int n = boundaryShapePoints.Length;
@@ -46,7 +46,7 @@ public class IronEdge : BaseObstacle {
         // edge.
         Vector2 d = boundaryShapePoints[(pointIndex + 2) % n].ToVector2();
 
-        MeshCreatorSettings m = moveable.meshSettings;
+        MeshCreatorSettings meshSettings = obstacleShape.meshSettings;
         MeshCreatorSettings boundaryMeshSettings = boundaryShape.meshSettings;
 
         float width = defaultWidth;
@@ -75,7 +75,7 @@ public class IronEdge : BaseObstacle {
         if (slideWidth == 0) {
             obstacleForObject = true;
 
-			m.cornerBevel = 0.025f;
+			meshSettings.cornerBevel = 0.025f;
         }
 
         // Half the corner angle at each end, so neighbouring edges meet along the corner's
@@ -99,7 +99,7 @@ public class IronEdge : BaseObstacle {
         float angle = Mathf.Atan2(bcNormY, bcNormX) * Mathf.Rad2Deg;
 
         float fullWidth = Mathf.Sqrt(bcNormX * bcNormX + bcNormY * bcNormY);
-        float fullHeight = m.upperHeight + m.bevelHeight + m.baseHeight;
+        float fullHeight = meshSettings.upperHeight + meshSettings.bevelHeight + meshSettings.baseHeight;
 
         // Pivot centres the strip on the edge midpoint in all three axes.
         Vector3 pivot = new Vector3(-fullWidth * 0.5f, width * 0.5f, fullHeight * 0.5f);
@@ -128,7 +128,7 @@ public class IronEdge : BaseObstacle {
 			_shape.shape.transform.localRotation = Quaternion.Euler(_slope, 0f, 0f);
 		}
 
-		((Renderer)_shape.meshRenderer).shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
+		_shape.meshRenderer.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
 
 		// If the theme is not ready yet, the colour is applied later from OnThemeAssetsReady.
 		if(ThemeManager.Instance.isCurrentThemeReady)
@@ -141,22 +141,22 @@ public class IronEdge : BaseObstacle {
 	protected override void SetFireModeEnabled(float interval, float delay, bool isOn) {
 		base.SetFireModeEnabled(interval, delay, isOn);
 
-		((Component)_fireAnim).transform.localRotation = Quaternion.Euler(_slope - 20f, 0f, 0f);
+		_fireAnim.transform.localRotation = Quaternion.Euler(_slope - 20f, 0f, 0f);
 	}
 
     protected override void Update() {
         base.Update();
 
         if (isDebugMode) {
-            int prev = 0;
+            int next = 0;
             int count = _shape.shapePoints.Length;
 
             for (int i = 0; i < count; i++) {
                 // Index of the following point, wrapping so the outline closes.
-                prev = (i + 1) % count;
+                next = (i + 1) % count;
 
                 Debug.DrawLine(new Vector3(_shape.shapePoints[i].x, _shape.shapePoints[i].y, transform.position.z),
-                    new Vector3(_shape.shapePoints[prev].x, _shape.shapePoints[prev].y, transform.position.z),
+                    new Vector3(_shape.shapePoints[next].x, _shape.shapePoints[next].y, transform.position.z),
                     Color.red);
             }
         }
@@ -183,16 +183,16 @@ public class IronEdge : BaseObstacle {
     /// Shadows were off while attached; a detached piece casts them again.
     /// </summary>
     protected override void OnDetached() {
-        ((Renderer)_shape.meshRenderer).shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.On;
+        _shape.meshRenderer.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.On;
 
         base.OnDetached();
     }
 
     private void ApplyThemeSettings() {
         // Falls back to white when the theme gives no iron edge colour.
-        Color? _color = ThemeManager.Instance.currentThemeData.ironEdgeColor;
+        Color? themeColor = ThemeManager.Instance.currentThemeData.ironEdgeColor;
 
-        SetColor(_color != null ? (Color)_color : Color.white);
+        SetColor(themeColor != null ? (Color)themeColor : Color.white);
     }
 
     private void OnUpdateTheme(string themeId) {

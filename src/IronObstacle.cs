@@ -22,10 +22,10 @@ public class IronObstacle : Obstacle {
     }
 
     private void ApplyThemeSettings() {
-		Color? _color = ThemeManager.Instance.currentThemeData.ironObstacleColor;
+		Color? themeColor = ThemeManager.Instance.currentThemeData.ironObstacleColor;
 
 		// Falls back to white when the theme gives no iron obstacle colour.
-		SetColor(_color != null ? (Color)_color : Color.white);
+		SetColor(themeColor != null ? (Color)themeColor : Color.white);
     }
 
     private void OnUpdateTheme(string themeId) {
