@@ -17,8 +17,8 @@ public class ObstacleShape : DynamicShape {
 
     private float _angle;
 
-    private float _orginalArea;
-    public float orginalArea { get { return _orginalArea; } }
+    private float _originalArea;
+    public float originalArea { get { return _originalArea; } }
 
     private float _currentArea;
     public float currentArea { get { return _currentArea; } }
@@ -26,7 +26,7 @@ public class ObstacleShape : DynamicShape {
     /// <summary>
     /// 1 when uncut; drops as slices are removed. Divides by zero if the original area is zero.
     /// </summary>
-    public float areaPercentage { get { return _currentArea / _orginalArea; } }
+    public float areaPercentage { get { return _currentArea / _originalArea; } }
 
     // Management
     protected ShatterTool _shatter;
@@ -77,7 +77,7 @@ public class ObstacleShape : DynamicShape {
         // Clones before moving so oShapePoints holds the local, unmoved points.
         oShapePoints = (ShapePoint[])_shapePoints.Clone();
         UpdateShapePointsByPositionAndAngle(position, angle);
-        _orginalArea = _currentArea = Math.ShapeArea(_shapePoints);
+        _originalArea = _currentArea = Math.ShapeArea(_shapePoints);
 
         return this;
     }
@@ -156,7 +156,7 @@ public class ObstacleShape : DynamicShape {
             _currentArea = Math.ShapeArea(_shapePoints);
 
             // Clear unused shapePoints
-            Vector2 bazaPoint = _position;
+            Vector2 basePoint = _position;
             int n = _shapePoints.Length;
 
             // Reallocates only when the point count changes, otherwise overwrites in place.
@@ -166,15 +166,15 @@ public class ObstacleShape : DynamicShape {
             // Kept and removed points, and the cut line, go back to local space so CutShape works
             // unrotated.
             for (int i = 0; i < n; i++)
-                oShapePoints[i] = ShapePoint.Rotate(_shapePoints[i] - bazaPoint, -_angle);
+                oShapePoints[i] = ShapePoint.Rotate(_shapePoints[i] - basePoint, -_angle);
 
             for (int i = 0; i < removedSlice.Length; i++)
-                removedSlice[i] = ShapePoint.Rotate(removedSlice[i] - bazaPoint, -_angle);
+                removedSlice[i] = ShapePoint.Rotate(removedSlice[i] - basePoint, -_angle);
 
-            Vector2 _point1 = Math.RotateVector(point1 - bazaPoint, -_angle);
-            Vector2 _point2 = Math.RotateVector(point2 - bazaPoint, -_angle);
+            Vector2 localPoint1 = Math.RotateVector(point1 - basePoint, -_angle);
+            Vector2 localPoint2 = Math.RotateVector(point2 - basePoint, -_angle);
 
-			CutShape(oShapePoints, removedSlice, _point1, _point2, anyColorShape1, slice1Clockwise);
+			CutShape(oShapePoints, removedSlice, localPoint1, localPoint2, anyColorShape1, slice1Clockwise);
 
 			GameObject removedPiece = new GameObject("_Removed_Piece");
 			removedPiece.layer = gameObject.layer;
