@@ -28,7 +28,7 @@ public class ObstacleElectricity : MonoBehaviour {
 	public ParticleSystem glow;
 	
 	private ParticleSystem electricity;
-	private ParticleDestroyer destoryer;
+	private ParticleDestroyer destroyer;
 
 	/// <summary>
 	/// Starts true, but Update reads stepTimes[step + 1] with step set only in Init, so Init must
@@ -45,7 +45,7 @@ public class ObstacleElectricity : MonoBehaviour {
 	void Awake()
 	{
 		electricity = GetComponent<ParticleSystem>();
-		destoryer = GetComponent<ParticleDestroyer>();
+		destroyer = GetComponent<ParticleDestroyer>();
 	}
 
 	public void Init(ObstacleShape obstacleShape)
@@ -74,7 +74,7 @@ public class ObstacleElectricity : MonoBehaviour {
 			// The count arrays are shorter than stepTimes, so later steps emit only the effects
 			// that still have entries.
 			if(step < electricityCount.Length)
-				EmitElectiricty((int)(shapeAreaFactor * electricityCount[step]));
+				EmitElectricity((int)(shapeAreaFactor * electricityCount[step]));
 			
 			if(step < sparkleCount.Length)
 				EmitSparkle((int)(shapeAreaFactor * sparkleCount[step]));
@@ -92,10 +92,10 @@ public class ObstacleElectricity : MonoBehaviour {
 	private void OnAnimationDidFinish()
 	{
 		isPlaying = false;
-		destoryer.enabled = true;
+		destroyer.enabled = true;
 	}
 
-	private void EmitElectiricty(int count)
+	private void EmitElectricity(int count)
 	{
 		for (int i = 0; i < count; i++)
 		{
@@ -132,7 +132,7 @@ public class ObstacleElectricity : MonoBehaviour {
 		{
 			// factor runs from 0 toward 1 across the burst, blending colours from sparkleColor1
 			// toward sparkleColor2.
-			float factor = (float)i / (float)count;
+			float factor = (float)i / count;
 
 			var emitParams = new ParticleSystem.EmitParams();
 
@@ -151,7 +151,7 @@ public class ObstacleElectricity : MonoBehaviour {
 	{
 		for (int i = 0; i < count; i++)
 		{
-			float factor = (float)i / (float)count; 
+			float factor = (float)i / count; 
 			var emitParams = new ParticleSystem.EmitParams();
 
 			emitParams.position = Math.GetRandomPointInPolygon(shapeTriangles, shapeVertices);
