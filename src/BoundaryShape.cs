@@ -250,7 +250,7 @@ public class BoundaryShape : DynamicShape
                 // A connectId of -1 or lower means the pod has no electric link.
                 if (podData.connectId > -1)
                 {
-                    pod.SetElectiricity(podData.connectId, podData.electricityOn, podData.electricityDelay,
+                    pod.SetElectricity(podData.connectId, podData.electricityOn, podData.electricityDelay,
                                         podData.electricityDurationOn, podData.electricityDurationOff);
                 }
 

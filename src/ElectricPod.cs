@@ -12,10 +12,6 @@ public class ElectricPod : MoveableObject
 		Particular
 	}
 
-	/// <summary>
-	/// Electricity switches through a retain count rather than a flag, so the anim keeps playing
-	/// while its own beam or any master beam pointing at this pod is on.
-	/// </summary>
 	protected const int COLLIDE_ITERATION = 5;
 
 	[Header("Linked Objects")]
@@ -31,12 +27,16 @@ public class ElectricPod : MoveableObject
 
 	private bool _isElectricityEnabled;
 	private bool _isElectricityOn;
-	private bool _electrictityOnAtStart;
+	private bool _electricityOnAtStart;
 
 	private float _electricityLoopDelay;
 	private float _electricityDurationOn;
 	private float _electricityDurationOff;
 
+	/// <summary>
+	/// Electricity switches through a retain count rather than a flag, so the anim keeps playing
+	/// while its own beam or any master beam pointing at this pod is on.
+	/// </summary>
 	private int _electricityRetainCount;
 
 	private bool childOnTriggerFired;
@@ -110,7 +110,7 @@ public class ElectricPod : MoveableObject
 			pathData, unbinded);
 	}
 
-	public void SetElectiricity(int childPodId, bool onAtStart, float loopDelay, float onDuration, float offDuration)
+	public void SetElectricity(int childPodId, bool onAtStart, float loopDelay, float onDuration, float offDuration)
 	{
 		this._childPodId = childPodId;
 		// A negative child id means this pod starts no beam of its own, and no beam object is
@@ -124,7 +124,7 @@ public class ElectricPod : MoveableObject
 			_electricity.Init(this, transform.parent, transform.localPosition.z - MAX_DELTA);
 		}
 
-		this._electrictityOnAtStart = onAtStart;
+		this._electricityOnAtStart = onAtStart;
 		this._electricityLoopDelay = loopDelay;
 		this._electricityDurationOn = onDuration;
 		this._electricityDurationOff = offDuration;
@@ -173,7 +173,7 @@ public class ElectricPod : MoveableObject
 							durationTrackTime += delta;
 							if (durationTrackTime > _electricityDurationOn)
 							{
-								SetElectiricityStatus(false);
+								SetElectricityStatus(false);
 								durationTrackTime = 0f;
 							}
 						}
@@ -182,7 +182,7 @@ public class ElectricPod : MoveableObject
 							durationTrackTime += delta;
 							if (durationTrackTime > _electricityDurationOff)
 							{
-								SetElectiricityStatus(true);
+								SetElectricityStatus(true);
 								durationTrackTime = 0f;
 							}
 						}
@@ -343,7 +343,7 @@ public class ElectricPod : MoveableObject
 
 		// Releases any retain held on the old partner before the starting state is applied.
 		SetChildElectricityStatus(_isElectricityOn);
-		SetElectiricityStatus(_electrictityOnAtStart);
+		SetElectricityStatus(_electricityOnAtStart);
 
 		return _childPod != null;
 	}
@@ -397,7 +397,7 @@ public class ElectricPod : MoveableObject
 		if (_childPod == null)
 			return;
 
-		SetElectiricityStatus(false);
+		SetElectricityStatus(false);
 		_isElectricityEnabled = false;
 		_childPod = null;
 	}
@@ -409,7 +409,7 @@ public class ElectricPod : MoveableObject
 		UpdateElectricityAnimStatus();
 	}
 
-	private void SetElectiricityStatus(bool status)
+	private void SetElectricityStatus(bool status)
 	{
 		// Repeated calls with the same state are ignored, so the retain count changes only once
 		// per real switch.
@@ -458,7 +458,7 @@ public class ElectricPod : MoveableObject
 
 	private void KillElectricity()
 	{
-		SetElectiricityStatus(false);
+		SetElectricityStatus(false);
 
 		if (_electricity != null)
 		{

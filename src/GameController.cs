@@ -1585,7 +1585,7 @@ public class GameController : MonoBehaviour
         // A connectId of -1 or lower means the pod has no electric link.
         if (data.connectId > -1)
         {
-            electricPod.SetElectiricity(data.connectId, data.electricityOn,
+            electricPod.SetElectricity(data.connectId, data.electricityOn,
                                      data.electricityDelay,
                                      data.electricityDurationOn,
                                      data.electricityDurationOff);
