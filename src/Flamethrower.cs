@@ -73,7 +73,7 @@ public class Flamethrower : MoveableObject
 		{
 			// A floating thrower within 0.1 of another copies that one's wobble, so stacked
 			// throwers sway as one.
-			Flamethrower nearestFlameThrower = GetNearestFlamethower();
+			Flamethrower nearestFlameThrower = GetNearestFlamethrower();
 			if (nearestFlameThrower == null)
 			{
 				_laviPosAnimStart = new Vector3(Random.Range(0f, 360f), Random.Range(0f, 360f), Random.Range(0f, 360f));
@@ -95,7 +95,7 @@ public class Flamethrower : MoveableObject
 		}
 	}
 
-	private Flamethrower GetNearestFlamethower()
+	private Flamethrower GetNearestFlamethrower()
 	{
 		if (_boundaryShape != null)
 		{
@@ -103,22 +103,22 @@ public class Flamethrower : MoveableObject
 				_gameController.GetBoundaryShapes(_formationId);
 			foreach (BoundaryShape boundaryShape in boundaryShapesForColorFormation)
 			{
-				Flamethrower nearestFlamethrower = GetNearestFlamethower(boundaryShape.flamethrowers);
+				Flamethrower nearestFlamethrower = GetNearestFlamethrower(boundaryShape.flamethrowers);
 				if (nearestFlamethrower != null)
 					return nearestFlamethrower;
 			}
 		}
 
 		// Falls back to the loose throwers when no shape of this formation has one nearby.
-		return GetNearestFlamethower(_gameController.flamethrowers);
+		return GetNearestFlamethrower(_gameController.flamethrowers);
 	}
 
-	private Flamethrower GetNearestFlamethower(List<Flamethrower> flamethowers)
+	private Flamethrower GetNearestFlamethrower(List<Flamethrower> flamethrowers)
 	{
-		if (flamethowers != null)
+		if (flamethrowers != null)
 		{
 			Vector3 myPosition = transform.position;
-			foreach (Flamethrower flamethrower in flamethowers)
+			foreach (Flamethrower flamethrower in flamethrowers)
 			{
 				if (flamethrower != this)
 				{
