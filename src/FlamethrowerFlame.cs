@@ -113,7 +113,7 @@ public class FlamethrowerFlame : MonoBehaviour {
 		
 		for (int i = 0; i < count; i ++) {
 			ParticleSystem.EmitParams emitParams = new ParticleSystem.EmitParams();
-			emitParams.startColor = (Color32)Color.white;
+			emitParams.startColor = Color.white;
 			emitParams.position = localPosition;
 			emitParams.rotation = UnityEngine.Random.Range(0.0f, 360.0f);
 			emitParams.startSize = UnityEngine.Random.Range(size * 0.85f, size * 1.15f);
@@ -175,13 +175,13 @@ public class FlamethrowerFlame : MonoBehaviour {
 					float scaleRatio = (particleElapsedTimeRatio < 0.3f ? particleElapsedTimeRatio / 0.3f : 1.0f - (particleElapsedTimeRatio - 0.3f) / 0.7f);
 
 					float particleSize = particle.GetCurrentSize(ps) * scaleRatio * particleImageSizeHitRatio;
-					Vector3 localParticlePosition = transform.localToWorldMatrix.MultiplyPoint(particle.position);
+					Vector3 worldParticlePosition = transform.localToWorldMatrix.MultiplyPoint(particle.position);
 					if (particleElapsedTimeRatio >= particleImageSizeHitRatio) {
 						continue;
 					}
 
-					if (iSlash.Math.CircleCollidesSegment((Vector2)localParticlePosition, particleSize, point1, point2)) {
-						worldCollidePoint = localParticlePosition;
+					if (iSlash.Math.CircleCollidesSegment(worldParticlePosition, particleSize, point1, point2)) {
+						worldCollidePoint = worldParticlePosition;
 						return true;
 					}
 				}
@@ -212,13 +212,13 @@ public class FlamethrowerFlame : MonoBehaviour {
 	}
 	
 	public void UpdateHitPoints () {
-		Vector3 m_throwerPosition = flamethrower.position;
-		float m_throwerRotationAngle = flamethrower.rotationAngle;
-		if (m_throwerPosition.x == throwerPosition.x && m_throwerPosition.y == throwerPosition.y && m_throwerRotationAngle == throwerRotationAngle) {
+		Vector3 currentThrowerPosition = flamethrower.position;
+		float currentThrowerRotationAngle = flamethrower.rotationAngle;
+		if (currentThrowerPosition.x == throwerPosition.x && currentThrowerPosition.y == throwerPosition.y && currentThrowerRotationAngle == throwerRotationAngle) {
 			return;
 		} else {
-			throwerPosition = m_throwerPosition;
-			throwerRotationAngle = m_throwerRotationAngle;
+			throwerPosition = currentThrowerPosition;
+			throwerRotationAngle = currentThrowerRotationAngle;
 		}
 		
 		_hitPoints[0] = (RotatePoint(oHitPoints[0], throwerRotationAngle) + throwerPosition);
@@ -230,10 +230,10 @@ public class FlamethrowerFlame : MonoBehaviour {
 	
 	private Vector2 RotatePoint (Vector2 point, float angle) {
 		float radianAngle = -angle * Mathf.Deg2Rad;
-		float angleCosAbs = Mathf.Cos(radianAngle);
-		float angleSinAbs = Mathf.Sin(radianAngle);
+		float angleCos = Mathf.Cos(radianAngle);
+		float angleSin = Mathf.Sin(radianAngle);
 		
-		return new Vector2(point.x * angleCosAbs + point.y * angleSinAbs, -point.x * angleSinAbs + point.y * angleCosAbs);
+		return new Vector2(point.x * angleCos + point.y * angleSin, -point.x * angleSin + point.y * angleCos);
 	}
 	
 	public bool isDebugMode {
