@@ -170,10 +170,10 @@ public class WindBlade : MoveableObject {
 	}
 	
 	protected override Vector2 GetBoundaryShapeIntersectionVector (Vector2 position, float angle) {
-		Vector2 delta = Vector2.zero;
-		float newAngle = 0;
-		Math.CircleSegmentIntersectionVector(_boundaryShape.shapePoints, true, position, podRadius, ref newAngle, ref delta);
-		return delta;
+		Vector2 intersectionVector = Vector2.zero;
+		float distance = 0;
+		Math.CircleSegmentIntersectionVector(_boundaryShape.shapePoints, true, position, podRadius, ref distance, ref intersectionVector);
+		return intersectionVector;
 	}
 
 	public bool IsBladeCollideWithSegment (Vector2 point1, Vector2 point2, out Vector3 worldCollidePoint) {
