@@ -385,11 +385,11 @@ public class MoveableObject : ObjectOnShape
     {
         // The pre-step state is saved so the step can be undone if the new point overlaps the
         // boundary.
-        float oTimeOnPath = timeOnPath;
-        float oPercentOnPath = percentOnPath;
-        float oPositionOnPath = positionOnPath;
-        float _oRotationAngle = _rotationAngle;
-        Vector3 _oPosition = _position;
+        float previousTimeOnPath = timeOnPath;
+        float previousPercentOnPath = percentOnPath;
+        float previousPositionOnPath = positionOnPath;
+        float previousRotationAngle = _rotationAngle;
+        Vector3 previousPosition = _position;
 
         bool patternChanged = false;
         bool directionChanged = false;
@@ -472,7 +472,7 @@ public class MoveableObject : ObjectOnShape
             float dPos;
             if(!patternChanged)
             {
-                dPos = positionOnPath - oPositionOnPath;
+                dPos = positionOnPath - previousPositionOnPath;
             }
             else
             {
@@ -480,11 +480,11 @@ public class MoveableObject : ObjectOnShape
                 // pathTotalLength gives the distance actually travelled, so the spin stays smooth.
                 if (directionOnPath == iSlash.Direction.Forward)
                 {
-                    dPos = positionOnPath + pathTotalLength - oPositionOnPath;
+                    dPos = positionOnPath + pathTotalLength - previousPositionOnPath;
                 }
                 else
                 {
-                    dPos = positionOnPath - oPositionOnPath - pathTotalLength;
+                    dPos = positionOnPath - previousPositionOnPath - pathTotalLength;
                 }
             }
             // Spin follows the distance travelled: each speed-length of path turns the object by
@@ -562,12 +562,12 @@ public class MoveableObject : ObjectOnShape
         if (v.x != 0 || v.y != 0)
         {
             directionChanged = true;
-            timeOnPath = oTimeOnPath;
-            percentOnPath = oPercentOnPath;
-            positionOnPath = oPositionOnPath;
+            timeOnPath = previousTimeOnPath;
+            percentOnPath = previousPercentOnPath;
+            positionOnPath = previousPositionOnPath;
 
-            UpdatePositionAndRotation(_oPosition, _oRotationAngle);
-            _rotationAngle = _oRotationAngle;
+            UpdatePositionAndRotation(previousPosition, previousRotationAngle);
+            _rotationAngle = previousRotationAngle;
         }
 
         // Direction Change
@@ -700,7 +700,6 @@ public class MoveableObject : ObjectOnShape
         float pathTimer = 0;
         float pathPosition = 0;
         float pathPercent = 0;
-        float oPathPosition = 0;
         float oPathPercent = 0;
 
         // The search steps the path at 0.016 s the same way UpdatePositionByPath does. It keeps
@@ -714,8 +713,8 @@ public class MoveableObject : ObjectOnShape
                 timer = durationOnPath;
             }
 
-            float _pathPercent = closedPath ? timer / durationOnPath : Tweens.SineEaseInOut(timer / durationOnPath);
-            float deltaPosition = pathTotalLength * _pathPercent - pathPosition;
+            float timePercent = closedPath ? timer / durationOnPath : Tweens.SineEaseInOut(timer / durationOnPath);
+            float deltaPosition = pathTotalLength * timePercent - pathPosition;
             if(deltaPosition < 0)
             {
                 deltaPosition = 0;
@@ -729,7 +728,7 @@ public class MoveableObject : ObjectOnShape
             }
             else
             {
-                pathPercent = _pathPercent;
+                pathPercent = timePercent;
                 pathPosition = pathTotalLength * pathPercent;
             }
 
@@ -885,14 +884,14 @@ public class MoveableObject : ObjectOnShape
         {
             GameObject baseObject = null;
             GameObject modelObject = null;
-            Vector3 _force;
-            Vector3 _torque;
+            Vector3 partForce;
+            Vector3 partTorque;
 
             for(int i = 0; i < parts.Length; ++ i)
             {
                 modelObject = parts[i];
-                _force = force * UnityEngine.Random.Range(0.9f, 1.15f);
-                _torque = torque * UnityEngine.Random.Range(0.9f, 1.15f);
+                partForce = force * UnityEngine.Random.Range(0.9f, 1.15f);
+                partTorque = torque * UnityEngine.Random.Range(0.9f, 1.15f);
 
                 // Part 0 flies with the root object. Every other part is detached and flies on its
                 // own, each flipped at random to left or right, with force and torque each varied
@@ -900,16 +899,16 @@ public class MoveableObject : ObjectOnShape
                 if(i > 0)
                 {
                     baseObject = modelObject;
-                    float v = Utils.PlusOrMinus();
-                    _force.x *= v;
-                    _torque *= v;
+                    float sign = Utils.PlusOrMinus();
+                    partForce.x *= sign;
+                    partTorque *= sign;
                 }
                 else
                 {
                     baseObject = gameObject;
                 }
 
-                ApplyKickForce(baseObject, modelObject, _force, _torque);
+                ApplyKickForce(baseObject, modelObject, partForce, partTorque);
             }
         }
         else
