@@ -6,7 +6,7 @@ using iSlash;
 public class Balloon : MonoBehaviour
 {
     GameController	    _gameController;
-    Vector3			    _orginalPositon;
+    Vector3			    _originalPosition;
     float			    _scale;
     bool			    _isPunctured;
 
@@ -32,7 +32,7 @@ public class Balloon : MonoBehaviour
 
 	public void Init(GameController gameController, Vector3 position) {
 		_gameController = gameController;
-		_orginalPositon = transform.position = position;
+		_originalPosition = transform.position = position;
 
         // Stored in world space: the local offset is added to the spawn position, so Init must run
         // only once. For example, position (2, 5) gives a hit centre of (2, 1.6).
@@ -78,8 +78,8 @@ public class Balloon : MonoBehaviour
 		}
 	}
 
-    bool IsShapeCollided(BoundaryShape boundaryShape, out Vector2 intersetionPoint) {
-        intersetionPoint = Vector2.zero;
+    bool IsShapeCollided(BoundaryShape boundaryShape, out Vector2 intersectionPoint) {
+        intersectionPoint = Vector2.zero;
 
         if (boundaryShape == null) {
             return false;
@@ -101,9 +101,9 @@ public class Balloon : MonoBehaviour
 
             // The shape points are in shape space, so the hit centre is converted into that space
             // first.
-            collided = Math.CircleCollidesSegment(boundaryShape.WorldToShapePoint(hitCenter), hitRadius, p1, p2, out intersetionPoint);
+            collided = Math.CircleCollidesSegment(boundaryShape.WorldToShapePoint(hitCenter), hitRadius, p1, p2, out intersectionPoint);
             if (collided) {
-                intersetionPoint = boundaryShape.ShapeToWorldPoint(intersetionPoint);
+                intersectionPoint = boundaryShape.ShapeToWorldPoint(intersectionPoint);
                 break;
 			}
         }
@@ -172,9 +172,9 @@ public class Balloon : MonoBehaviour
     public void Pan(float ratio) {
         // Only x follows the pan, and the hit centre moves with it. A ratio of 0.5 puts it at
         // minus half of MAX_PAN_POSITION.
-        hitCenter.x += -GameBackground.MAX_PAN_POSITION * ratio - _orginalPositon.x;
-        _orginalPositon.x = -GameBackground.MAX_PAN_POSITION * ratio;
-		this.transform.position = _orginalPositon;
+        hitCenter.x += -GameBackground.MAX_PAN_POSITION * ratio - _originalPosition.x;
+        _originalPosition.x = -GameBackground.MAX_PAN_POSITION * ratio;
+		this.transform.position = _originalPosition;
     }
 
 	public void ShowUpFromBottom() {
