@@ -30,7 +30,7 @@ public class InnerRingAnimation : MonoBehaviour {
 	private bool isPlaying;
 	private bool willStop;
 	
-	private float srt;
+	private float appearRatio;
 	private float time;
 	private float rotation;
 
@@ -61,7 +61,7 @@ public class InnerRingAnimation : MonoBehaviour {
 	{
 		// Fraction of the cycle spent fading in; with the defaults 0.375 / 0.75 = 0.5, so the
 		// first half fades in and the second fades toward endAlpha.
-		srt = appearTime / totalTime;
+		appearRatio = appearTime / totalTime;
 		if(autoPlay) Play ();
 	}
 	
@@ -81,22 +81,22 @@ public class InnerRingAnimation : MonoBehaviour {
 		}
 		
 		// Cycle progress from 0 to 1, measured from the end of the delay and clamped below.
-		float srl = (time - delay) / totalTime;
+		float progress = (time - delay) / totalTime;
 		
-		if (srl > 1f)
+		if (progress > 1f)
 		{
-			srl = 1f;
+			progress = 1f;
 		}
 		
-		// Alpha rises from 0 to startAlpha until srt, then moves to endAlpha over the rest of the
+		// Alpha rises from 0 to startAlpha until appearRatio, then moves to endAlpha over the rest of the
 		// cycle.
-		if (srl < srt)
+		if (progress < appearRatio)
 		{
-			color.a = Mathf.Lerp(0f, startAlpha, srl / srt);
+			color.a = Mathf.Lerp(0f, startAlpha, progress / appearRatio);
 		}
 		else
 		{
-			color.a = Mathf.Lerp(startAlpha, endAlpha, (srl - srt) / (1f - srt));
+			color.a = Mathf.Lerp(startAlpha, endAlpha, (progress - appearRatio) / (1f - appearRatio));
 		}
 		
 		if(!useAdditeSprite)
@@ -104,7 +104,7 @@ public class InnerRingAnimation : MonoBehaviour {
 		else
 			material.SetColor("_TintColor", color);
 		
-		float scale = Mathf.Lerp(startScale, endScale, srl);
+		float scale = Mathf.Lerp(startScale, endScale, progress);
 		transform.localScale = new Vector3(scale, scale, 1f);
 		
 		if (rotateSpeed > 0f)
@@ -115,7 +115,7 @@ public class InnerRingAnimation : MonoBehaviour {
 		
 		// Resetting time to delay rather than 0 means the delay only applies before the first
 		// cycle of each Play.
-		if (srl == 1f)
+		if (progress == 1f)
 		{
 			time = delay;
 			

@@ -36,7 +36,7 @@ public class RingAnimation : MonoBehaviour {
 	public float startScale = 1f;
 	public float endScale;
 	
-	private float srt;
+	private float appearRatio;
 	private bool willStop;
 
 	public bool autoPlay = true;
@@ -59,7 +59,7 @@ public class RingAnimation : MonoBehaviour {
 		
 		// Fraction of each cycle spent fading in; appearTime must be less than totalTime or the
 		// fade-out division breaks.
-		srt = appearTime / totalTime;
+		appearRatio = appearTime / totalTime;
 
 		if (autoPlay)
 		{
@@ -78,30 +78,30 @@ public class RingAnimation : MonoBehaviour {
 			// Each ring waits for its own delay, which staggers the rings.
 			if (ring.time > ring.delay)
 			{
-				float srl = (ring.time - ring.delay) / totalTime;
+				float progress = (ring.time - ring.delay) / totalTime;
 				
-				if (srl > 1f)
+				if (progress > 1f)
 				{
-					srl = 1f;
+					progress = 1f;
 				}
 				
-				if (srl < srt)
+				if (progress < appearRatio)
 				{
-					ring.color.a = Mathf.Lerp(0f, startAlpha, srl / srt);
+					ring.color.a = Mathf.Lerp(0f, startAlpha, progress / appearRatio);
 				}
 				else
 				{
-					ring.color.a = Mathf.Lerp(startAlpha, endAlpha, (srl - srt) / (1f - srt));
+					ring.color.a = Mathf.Lerp(startAlpha, endAlpha, (progress - appearRatio) / (1f - appearRatio));
 				}
 				
 				ring.material.color = ring.color;
 				
-				float scale = Mathf.Lerp(startScale, endScale, srl);
+				float scale = Mathf.Lerp(startScale, endScale, progress);
 				ring.sprite.localScale = new Vector3(scale, scale, 1f);
 
 				// Unless stopping, each ring loops back to its own delay; after Stop, each ring
 				// ends at the end of its current cycle.
-				if (srl == 1f)
+				if (progress == 1f)
 				{
 					if (willStop)
 					{
