@@ -109,8 +109,8 @@ public class BaseObstacle : MoveableObject
 
 		if (unbinded) 
 		{
-			// Unbinded obstacles are pushed to MAX_DELTA from the shape and stop blocking objects.
-			distanceFromShape = MAX_DELTA;
+			// Unbinded obstacles are pushed 0.05 from the shape and stop blocking objects.
+			distanceFromShape = 0.05f;
 			obstacleForObject = false;
 		}
 

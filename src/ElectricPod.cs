@@ -120,8 +120,8 @@ public class ElectricPod : MoveableObject
 		if (this._isElectricityEnabled)
 		{
 			_electricity = (GameObject.Instantiate(electricityPrefab) as GameObject).GetComponent<PodElectricity>();
-			// The beam sits MAX_DELTA nearer the camera than the pod on z.
-			_electricity.Init(this, transform.parent, transform.localPosition.z - MAX_DELTA);
+			// The beam sits 0.05 nearer the camera than the pod on z.
+			_electricity.Init(this, transform.parent, transform.localPosition.z - 0.05f);
 		}
 
 		this._electricityOnAtStart = onAtStart;
