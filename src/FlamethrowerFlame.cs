@@ -117,7 +117,7 @@ public class FlamethrowerFlame : MonoBehaviour {
 			emitParams.position = localPosition;
 			emitParams.rotation = UnityEngine.Random.Range(0.0f, 360.0f);
 			emitParams.startSize = UnityEngine.Random.Range(size * 0.85f, size * 1.15f);
-			float startLifetime = UnityEngine.Random.Range(lifetime * particleImageSizeHitRatio, lifetime * 1.25f);
+			float startLifetime = UnityEngine.Random.Range(lifetime * 0.75f, lifetime * 1.25f);
 			emitParams.startLifetime = startLifetime;
 			emitParams.velocity = new Vector3(speed, 0.0f, 0.0f);
 			ps.Emit(emitParams, 1);
@@ -176,7 +176,7 @@ public class FlamethrowerFlame : MonoBehaviour {
 
 					float particleSize = particle.GetCurrentSize(ps) * scaleRatio * particleImageSizeHitRatio;
 					Vector3 worldParticlePosition = transform.localToWorldMatrix.MultiplyPoint(particle.position);
-					if (particleElapsedTimeRatio >= particleImageSizeHitRatio) {
+					if (particleElapsedTimeRatio >= 0.75f) {
 						continue;
 					}
 
