@@ -96,13 +96,13 @@ public class ObjectOnShape : MonoBehaviour
 				sp.sprite = shadowSprite;
 				sp.material.color = new Color (1, 1, 1, shadowAlpha);
 
-				Transform parTransform = shadow.transform;
-				parTransform.parent = transform;
-				parTransform.localScale = new Vector3 (shadowScale, shadowScale, 1f);
+				Transform shadowTransform = shadow.transform;
+				shadowTransform.parent = transform;
+				shadowTransform.localScale = new Vector3 (shadowScale, shadowScale, 1f);
 				// The shadow sits behind the model by shadowDistanceFromStar, measured from the
 				// pivot-scaled depth; _size and _pivot must already be set or this puts it at
 				// -shadowDistanceFromStar.
-				parTransform.localPosition = new Vector3 (0 , 0, _size.z * _pivot.z - shadowDistanceFromStar);
+				shadowTransform.localPosition = new Vector3 (0 , 0, _size.z * _pivot.z - shadowDistanceFromStar);
 			}
 		}
 
