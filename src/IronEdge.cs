@@ -93,12 +93,12 @@ public class IronEdge : BaseObstacle {
         float angleARad = angleA * Mathf.Deg2Rad;
         float angleCRad = angleC * Mathf.Deg2Rad; 
 
-        float bcNormX = (c.x - b.x);
-        float bcNormY = (c.y - b.y);
+        float bcX = (c.x - b.x);
+        float bcY = (c.y - b.y);
 
-        float angle = Mathf.Atan2(bcNormY, bcNormX) * Mathf.Rad2Deg;
+        float angle = Mathf.Atan2(bcY, bcX) * Mathf.Rad2Deg;
 
-        float fullWidth = Mathf.Sqrt(bcNormX * bcNormX + bcNormY * bcNormY);
+        float fullWidth = Mathf.Sqrt(bcX * bcX + bcY * bcY);
         float fullHeight = meshSettings.upperHeight + meshSettings.bevelHeight + meshSettings.baseHeight;
 
         // Pivot centres the strip on the edge midpoint in all three axes.
