@@ -1446,8 +1446,8 @@ public class GameController : MonoBehaviour
             return null;
         }
 
-        GameObject flachthroerObj = Instantiate(flamethrowerPrefab);
-        Flamethrower flamethrower = flachthroerObj.GetComponent<Flamethrower>();
+        GameObject flamethrowerObj = Instantiate(flamethrowerPrefab);
+        Flamethrower flamethrower = flamethrowerObj.GetComponent<Flamethrower>();
         flamethrower.Init(this, null, otherObjectsContanier, formationId, position,
                            flameSize, flameAngle, rotateType, pathData);
 
@@ -1460,7 +1460,7 @@ public class GameController : MonoBehaviour
         }
 
         _flamethrowers.Add(flamethrower);
-        flachthroerObj.name = "Flamethrower " + _flamethrowers.Count;
+        flamethrowerObj.name = "Flamethrower " + _flamethrowers.Count;
 
         return flamethrower;
     }
@@ -2532,8 +2532,7 @@ public class GameController : MonoBehaviour
 
         // Addtional Force
         Vector3 forceMutiply = Vector3.one;
-        // Despite its name, angleRad holds degrees and is compared against degree bounds below.
-        float angleRad = angle2 * Mathf.Rad2Deg;
+        float angleDegrees = angle2 * Mathf.Rad2Deg;
         force = new Vector3();
         // The branch depends on whether the removed piece's center lies below the cut line
         // (aboveFlag −1) or above it.
@@ -2545,7 +2544,7 @@ public class GameController : MonoBehaviour
             force.z = Random.Range(sliceForceMin.z, sliceForceMax.z);
             forceMutiply.y = 0;
         }
-        else if (angleRad < 30f || angleRad > 150f)
+        else if (angleDegrees < 30f || angleDegrees > 150f)
         {
             // Vertical slice moves to left
             force.x = Mathf.Clamp(aboveFlag * (sliceForceMin.x + Mathf.Cos(angle2) * (sliceForceMax.x - sliceForceMin.x)), sliceForceRangeXmin, sliceForceRangeXmax) * power;
@@ -2554,10 +2553,10 @@ public class GameController : MonoBehaviour
             forceMutiply.y = 0;
             positionOffset.z = -0.5f;
         }
-        else if (angleRad < 80f || angleRad > 100f)
+        else if (angleDegrees < 80f || angleDegrees > 100f)
         {
             // Horizontal slice
-            float angleRadForVerticalSlice = angleRad < 90 ? (angleRad + 90) * Mathf.Deg2Rad : (angleRad - 90) * Mathf.Deg2Rad;
+            float angleRadForVerticalSlice = angleDegrees < 90 ? (angleDegrees + 90) * Mathf.Deg2Rad : (angleDegrees - 90) * Mathf.Deg2Rad;
             force.x = Mathf.Clamp(sliceForceMin.x + Mathf.Cos(angleRadForVerticalSlice) * (sliceForceMax.x - sliceForceMin.x), sliceForceRangeXmin, sliceForceRangeXmax) * power * 1.5f;
             force.y = sliceForceMin.y + Mathf.Sin(angleRadForVerticalSlice) * sliceForceMax.y * power;
             force.z = Random.Range(sliceForceMin.z, sliceForceMax.z) * 0.75f;
