@@ -15,7 +15,7 @@ public class DynamicShape : MonoBehaviour
     protected MeshFilter _meshFilter;
     protected Material[] _shapeMaterials;
     protected GameObject shapeColliderHost;
-    protected Collider currentShapeColliderType;
+    protected Collider currentShapeCollider;
 
 	protected ShapePoint[] _shapePoints;
     protected List<float> tmpDistances;
@@ -480,7 +480,7 @@ public class DynamicShape : MonoBehaviour
     /// </summary>
     public void AddCollider(ShapeColliderType colliderType, Mesh mesh = null, bool isTrigger = false)
     {
-        if (currentShapeColliderType != null || colliderType == ShapeColliderType.None)
+        if (currentShapeCollider != null || colliderType == ShapeColliderType.None)
         {
             return;
         }
@@ -508,7 +508,7 @@ public class DynamicShape : MonoBehaviour
         }
 
         boxCollider.isTrigger   = isTrigger;
-        currentShapeColliderType        = boxCollider;
+        currentShapeCollider        = boxCollider;
     }
 
     void AddMeshCollider(Mesh mesh, bool isTrigger = false, bool convex = true)
@@ -519,7 +519,7 @@ public class DynamicShape : MonoBehaviour
         meshCollider.convex     = convex;
         meshCollider.isTrigger  = isTrigger;
 
-        currentShapeColliderType = meshCollider;
+        currentShapeCollider = meshCollider;
     }
 
     /// <summary>
@@ -527,17 +527,17 @@ public class DynamicShape : MonoBehaviour
     /// </summary>
     public void UpdateCollider()
     {
-        if (currentShapeColliderType is MeshCollider)
+        if (currentShapeCollider is MeshCollider)
         {
-            ((MeshCollider)currentShapeColliderType).sharedMesh = meshFilter.sharedMesh;
+            ((MeshCollider)currentShapeCollider).sharedMesh = meshFilter.sharedMesh;
         }
-        else if (currentShapeColliderType is BoxCollider)
+        else if (currentShapeCollider is BoxCollider)
         {
-            BoxCollider co          = (BoxCollider)currentShapeColliderType;
+            BoxCollider boxCollider = (BoxCollider)currentShapeCollider;
             Bounds bounds    = meshFilter.sharedMesh.bounds;
 
-            co.center = bounds.center;
-            co.size   = bounds.size;
+            boxCollider.center = bounds.center;
+            boxCollider.size   = bounds.size;
         }
     }
     #endregion

@@ -47,9 +47,9 @@ public class RemovedShape : DynamicShape
     /// </summary>
     public void EnableCollider(bool enable, float duration)
     {
-        if (currentShapeColliderType != null)
+        if (currentShapeCollider != null)
         {
-            currentShapeColliderType.enabled = enable;
+            currentShapeCollider.enabled = enable;
         }
 
         if (duration > 0)
@@ -62,9 +62,9 @@ public class RemovedShape : DynamicShape
     {
         yield return StartCoroutine(Ixtefen.Utils.WaitForSecondsIgnoreTimeScale(delay));
 
-        if (currentShapeColliderType != null)
+        if (currentShapeCollider != null)
         {
-            currentShapeColliderType.enabled = enable;
+            currentShapeCollider.enabled = enable;
         }
     }
     #endregion
