@@ -390,7 +390,7 @@ public class BoundaryShape : DynamicShape
         if (IsBelowScreen())
         {
             _isDetached = true;
-            _gameController.MaskAsDetached(this);
+            _gameController.MarkAsDetached(this);
         }
     }
 
@@ -508,7 +508,7 @@ public class BoundaryShape : DynamicShape
 
         _isDetached = true;
 
-        _gameController.MaskAsDetached(this);
+        _gameController.MarkAsDetached(this);
 
         Rigidbody rb = gameObject.AddComponent<Rigidbody>();
         rb.AddForce(force, ForceMode.Impulse);

@@ -555,7 +555,7 @@ public class GameController : MonoBehaviour
         }
         else
         {
-            ShowBalloonTutorialPopip(0f);
+            ShowBalloonTutorialPopup(0f);
         }
     }
 
@@ -587,7 +587,7 @@ public class GameController : MonoBehaviour
                 boundaryShapes[0].Kick(new Vector3(UnityEngine.Random.Range(1f, 2.5f), UnityEngine.Random.Range(5f, 7f), 0),
                                        new Vector3(UnityEngine.Random.RandomRange(3f, 10f), UnityEngine.Random.RandomRange(3f, 10f), 0));
             }
-            ShowBalloonTutorialPopip(2f);
+            ShowBalloonTutorialPopup(2f);
         }
         else if (name == Tutorial.TUTORIAL_BONUS_TOUCH)
         {
@@ -595,13 +595,13 @@ public class GameController : MonoBehaviour
         }
     }
 
-    private void ShowBalloonTutorialPopip(float delay)
+    private void ShowBalloonTutorialPopup(float delay)
     {
         SetInteractionEnabled(false);
-        StartCoroutine(_ShowBaloonTutorialPopip(delay));
+        StartCoroutine(_ShowBalloonTutorialPopup(delay));
     }
 
-    private IEnumerator _ShowBaloonTutorialPopip(float delay)
+    private IEnumerator _ShowBalloonTutorialPopup(float delay)
     {
         // Because game can be paused this time, so WaitForSecondsIgnoreTimeScale used
         yield return StartCoroutine(Ixtefen.Utils.WaitForSecondsIgnoreTimeScale(delay));
@@ -1200,7 +1200,7 @@ public class GameController : MonoBehaviour
     }
 
     // This list is using for removing this item outside of the that enumarator loop
-    public void MaskAsDetached(BoundaryShape boundaryShape)
+    public void MarkAsDetached(BoundaryShape boundaryShape)
     {
         if (boundaryShape == null)
         {
