@@ -29,7 +29,7 @@ public class Decal : MonoBehaviour
         _status = DecalStatus.Kicked;
 
         transform.parent = null;
-        Deatch();
+        Detach();
 
         gameObject.AddComponent<Remover>();
         
@@ -42,7 +42,7 @@ public class Decal : MonoBehaviour
         rigidbody.AddTorque(torque, ForceMode.Impulse);
     }
 
-    public void Deatch()
+    public void Detach()
     {
         if (boundaryShape != null)
         {
