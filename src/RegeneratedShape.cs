@@ -49,7 +49,7 @@ public class RegeneratedShape : DynamicShape
         Destroy(gameObject);
     }
 
-    void OnDestory()
+    void KillTweens()
     {
         HOTween.Kill(transform);
     }
@@ -66,7 +66,7 @@ public class RegeneratedShape : DynamicShape
 
     void OnDestroy()
     {
-        OnDestory();
+        KillTweens();
         UnregisterEvents();
     }
 
