@@ -197,7 +197,7 @@ public class Bonus : MonoBehaviour
 	{
 		_isBonusTouchReminderEnabled = true;
 		
-		reminderHand = ((GameObject)Instantiate(AssetManager.Instance.GetGameObject("Bonus Reminder Hand"))).transform;
+		reminderHand = Instantiate(AssetManager.Instance.GetGameObject("Bonus Reminder Hand")).transform;
 		reminderHand.parent = transform;
 		reminderHand.localPosition = Vector3.zero;
 		reminderHand.localScale = Vector3.one;
@@ -238,7 +238,7 @@ public class Bonus : MonoBehaviour
 			sequenceScale.Play();
 		}
 
-		var selectEffect = (GameObject)Instantiate(AssetManager.Instance.GetGameObject("Bonus Select Animation"));
+		var selectEffect = Instantiate(AssetManager.Instance.GetGameObject("Bonus Select Animation"));
 		selectEffect.transform.position = transform.position;
 
 		HapticFeedback.Impact();

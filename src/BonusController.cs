@@ -265,7 +265,7 @@ public class BonusController : MonoBehaviour
 			return null;
 		}
 
-		var bonusGO = (GameObject)Instantiate(prefab);
+		var bonusGO = Instantiate(prefab);
 		bonusGO.transform.parent = bonusContainer;
 		bonusGO.name = "Bonus - " + type;
 		var bonus = bonusGO.GetComponent<Bonus>();

@@ -167,7 +167,7 @@ public class BoundaryShape : DynamicShape
 
         if (themeData.disableShapeShadows)
         {
-            ((Renderer)meshRenderer).shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
+            meshRenderer.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
         }
 
         if (texture != null)

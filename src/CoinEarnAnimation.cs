@@ -41,7 +41,7 @@ public class CoinEarnAnimation : MonoBehaviour
 
 	private void OnCoinArrived(TweenEvent e)
 	{
-		GameObject coin = (GameObject)((object[])e.parms)[0];
+		GameObject coin = (GameObject)e.parms[0];
 		Destroy(coin);
 
 		_flyingCoinCount--;

@@ -91,7 +91,7 @@ public class SlashLineController : MonoBehaviour {
 			slashRayPrefab = powerSlashPrefab;
 		}
 
-        GameObject slashRayObj = Instantiate(slashRayPrefab) as GameObject;
+        GameObject slashRayObj = Instantiate(slashRayPrefab);
         slashRayObj.name = "Slash Fx - " + type;
 
         slashRayObj.transform.parent = rootFxContainer;
