@@ -1049,7 +1049,7 @@ public class GameController : MonoBehaviour
     // This method is created after buddha power up - After buddha power up the
     // formations will be added with some distance.
     // We need to restore this wrong created contents
-    private void CloseToTopUnseenFormastions()
+    private void CloseToTopUnseenFormations()
     {
         if (_boundaryShapes.Count == 0)
         {
@@ -2792,13 +2792,13 @@ public class GameController : MonoBehaviour
     public void OnBuddhaPowerUpDidFinish()
     {
         SetGameSpeed(1f, 0.2f);
-        // After a slow-motion power-up, speed eases back up. CloseToTopUnseenFormastions then
+        // After a slow-motion power-up, speed eases back up. CloseToTopUnseenFormations then
         // closes any gap left above the screen.
         MusicManager.Instance.SetPitch(1f, 0.2f);
 
         HideBuddhaBonusWarning();
 
-        CloseToTopUnseenFormastions();
+        CloseToTopUnseenFormations();
     }
 
     public void OnBuddhaPowerUpTimerRewinded()
@@ -3084,7 +3084,7 @@ public class GameController : MonoBehaviour
             }
         }
 
-        CloseToTopUnseenFormastions();
+        CloseToTopUnseenFormations();
     }
 
     private void UseSaveMe()
