@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Play, bonuses, tutorials and scene flow (NOTES.md jobs 7, 8, 9, 13) through GameController and
+/// Play, bonuses, tutorials and scene flow through GameController and
 /// the controllers it joins. No scene exists here, so GameScene builds the objects the Game scene
 /// would hold and links them as the scene's serialized fields would.
 /// </summary>

@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The popup layer (NOTES.md job 14) through PopupManager, PopupController, FullScreenPopup and the
+/// The popup layer through PopupManager, PopupController, FullScreenPopup and the
 /// error content, and the wait indicator through MainController. No prefabs exist here, so each
 /// test builds the few objects the scene would hold: a full-screen popup and the error content.
 /// </summary>

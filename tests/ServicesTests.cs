@@ -9,7 +9,7 @@ using UnityEngine.SocialPlatforms;
 using Xunit;
 
 /// <summary>
-/// Services (NOTES.md jobs 6, 16, 17, 19, 20): coin packs through IAPManager, score reporting,
+/// Services: coin packs through IAPManager, score reporting,
 /// local notifications on pause, downloads, quality and battery save, the FPS check.
 /// </summary>
 [Collection("Game singletons")]

@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Slicing (NOTES.md job 8) through BoundaryShape and the shape classes under it. No scene or
+/// Slicing through BoundaryShape and the shape classes under it. No scene or
 /// prefab exists here, so each test builds what the game scene would hold for a shape: the game
 /// controller, the asset registry (no assets in it), the quality level and a theme with mesh
 /// settings; the shape itself is made from level data, as GameController.AddShape does.

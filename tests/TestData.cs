@@ -5,7 +5,7 @@ using System.Xml;
 using UnityEngine;
 
 /// <summary>
-/// Test-side stand-in for the game data the encrypted load would give (NOTES.md: the data stays
+/// Test-side stand-in for the game data the encrypted load would give (the data stays
 /// behind its key). Tests parse small XML of their own with the game's settings classes and put
 /// the objects into DataManager's private fields, as LoadGameSettings and LoadMainLevels would.
 /// </summary>
