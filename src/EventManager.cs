@@ -45,7 +45,7 @@ public class EventManager : MonoBehaviour
 
     public delegate void SimpleAction();
 
-    public delegate void SlashAction(string themeId);
+    public delegate void SlashAction(string slashId);
 
     public delegate void ThemeAction(string themeId);
 
@@ -561,11 +561,11 @@ public class EventManager : MonoBehaviour
     /// <summary>
     /// Raises OnSlashAssetsReady with the identifier of the selected slash.
     /// </summary>
-    public static void SlashAssetReady(string themeId)
+    public static void SlashAssetReady(string slashId)
     {
         if (OnSlashAssetsReady != null)
         {
-            OnSlashAssetsReady(themeId);
+            OnSlashAssetsReady(slashId);
         }
     }
 
