@@ -59,7 +59,7 @@ public class QualityManager {
 		_batterySaveMode = PlayerPrefs.GetString(batterySaveModeKey) == Utils.ConvertToShortString(true);
 
 		if (PlayerPrefs.HasKey(qualityPresetKey)) {
-			QualityPreset presetLevel = GetQualitySettings(PlayerPrefs.GetString(qualityPresetKey));
+			QualityPreset presetLevel = GetQualityPreset(PlayerPrefs.GetString(qualityPresetKey));
 		
 			SetQuality(presetLevel, _batterySaveMode, false);
 		}
@@ -112,7 +112,7 @@ public class QualityManager {
 	}
 
 	public static void SetQuality(string presetName) {
-		SetQuality(GetQualitySettings(presetName), _batterySaveMode);
+		SetQuality(GetQualityPreset(presetName), _batterySaveMode);
 	}
 
 	private static void SetQuality(QualityPreset preset, bool batterySaveMode, bool save = true) {
@@ -147,12 +147,12 @@ public class QualityManager {
 	}
 
 	// Helper methods
-	private static QualityPreset GetQualitySettings(string type) {
+	private static QualityPreset GetQualityPreset(string presetName) {
 		QualityPreset preset = QualityPreset.High;
 		try {
-			preset = (QualityPreset)System.Enum.Parse(typeof(QualityPreset), type);
+			preset = (QualityPreset)System.Enum.Parse(typeof(QualityPreset), presetName);
 		} catch (System.Exception e) {
-			Debug.LogWarning("Undefined Quality Presets: " + type + " - Message: " + e.Message);
+			Debug.LogWarning("Undefined Quality Presets: " + presetName + " - Message: " + e.Message);
 		}
 
 		return preset;
