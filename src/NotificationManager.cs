@@ -101,8 +101,8 @@ public class NotificationManager {
 	private void AddLocalNotification(string alertBody, DateTime fireDate, int notificationId) {
 		// Delay in whole seconds from now, truncated by the cast; a fire date 2 days ahead gives
 		// 172800.
-		TimeSpan temp = fireDate.Subtract(DateTime.Now);
-		var notification = new AndroidNotificationConfiguration((long)temp.TotalSeconds,
+		TimeSpan delay = fireDate.Subtract(DateTime.Now);
+		var notification = new AndroidNotificationConfiguration((long)delay.TotalSeconds,
 																															BundleInfo.productName,
 																															alertBody,
 																															BundleInfo.productName);
