@@ -69,7 +69,7 @@ public class Device {
 		var iPhoneFourAspect = 1.5f;
 		var iPhoneFiveAspect = 1.775f;
 		var ipadAspect = 1.3333333f;
-		var retinaAspect = 2048 * 1536;
+		var retinaScreenSize = 2048 * 1536;
 		
 		var screenSize = width * height;
 		// Ratio is height over width, so a portrait screen gives values above 1.
@@ -85,7 +85,7 @@ public class Device {
 		
 		// Retina means the pixel area is more than 80% of 2048x1536 (3,145,728). For example,
 		// 1536x2048 gives 1.0, which counts as retina.
-		var isRetina = (retinaAspect / screenSize) < 1.25;
+		var isRetina = (retinaScreenSize / screenSize) < 1.25;
 		var aspects = new List<float>(2);
 		
 		aspects.Add(iPhoneFourAspect);
