@@ -7,7 +7,7 @@ using System.Collections.Generic;
 /// </summary>
 public class Device {
 	
-	public static int GetAndoridSDKLevel() 
+	public static int GetAndroidSDKLevel() 
 	{
 		using ( var version = new AndroidJavaClass("android.os.Build$VERSION") ) {
 			return version.GetStatic<int>("SDK_INT");

@@ -74,7 +74,7 @@ public class QualityManager {
 		if (!PlayerPrefs.HasKey(qualityPresetKey)) {
 			// Set Default
 			QualityPreset preset = QualityPreset.Low;
-			if (Device.GetAndoridSDKLevel() < 23)
+			if (Device.GetAndroidSDKLevel() < 23)
 				preset = QualityPreset.Low;
 			else
 				preset = QualityPreset.High;
