@@ -109,7 +109,7 @@ public class MainController : MonoBehaviour
         {
             if (pauseStatus)
             {
-                notifManager.AddLocalNofifications();
+                notifManager.AddLocalNotifications();
             }
             else
             {
@@ -121,7 +121,7 @@ public class MainController : MonoBehaviour
     private void OnApplicationQuit()
     {
         // Unlike OnApplicationPause, this path does not check for a missing NotificationManager.
-        NotificationManager.Instance.AddLocalNofifications();
+        NotificationManager.Instance.AddLocalNotifications();
     }
 
     private void Update()

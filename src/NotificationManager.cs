@@ -52,7 +52,7 @@ public class NotificationManager {
 	/// Only runs once permission has been asked; every call replaces the whole schedule, so calling
 	/// it repeatedly never stacks reminders.
 	/// </summary>
-	public void AddLocalNofifications() {
+	public void AddLocalNotifications() {
 		if (!DataManager.Instance.notificationPermissionAsked)
 			return;
 
