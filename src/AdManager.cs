@@ -74,7 +74,7 @@ public class AdManager
 		}
 	}
 
-	public bool isAnyAddVisible
+	public bool isAnyAdVisible
 	{
 		get { return AdService.isShowing; }
 	}
@@ -159,7 +159,7 @@ public class AdManager
 	/// <summary>
 	/// Restarts the wait for the next interstitial, e.g. after the player watched a rewarded video.
 	/// </summary>
-	public void ResetIntersitialAdShowTime()
+	public void ResetInterstitialAdShowTime()
 	{
 		_lastInterstitialTime = Time.unscaledTime;
 	}

@@ -2862,7 +2862,7 @@ public class GameController : MonoBehaviour
         // The pause popup appears on app suspend only if nothing else already covers the game.
         if (pauseStatus &&
             !_isPaused &&
-            !AdManager.Instance.isAnyAddVisible &&
+            !AdManager.Instance.isAnyAdVisible &&
             popupController.visiblePopupCount == 0)
         {
             ShowPausePopup(false);

@@ -315,7 +315,7 @@ public class SaveMeContent : PopupContent {
 		if (status == AdManager.RewardedVideoStatus.Finished) {
 			_gameController.OnSaveMeUsedOnHelperPopup(popup);
 			// Close the popup
-			AdManager.Instance.ResetIntersitialAdShowTime();
+			AdManager.Instance.ResetInterstitialAdShowTime();
 			ClosePopup();
 			
 			LogEvent("RewardedVideo:Completed");
