@@ -29,11 +29,11 @@ public class GameSoundManager : SoundManager
         {
             // The hum waits until at least one working pod has reached the lower half of the
             // screen, so pods still high up stay silent.
-            float yThreadhold = Device.orthoScreenHeight * 0.5f;
+            float yThreshold = Device.orthoScreenHeight * 0.5f;
             bool hasPodBelowY = false;
             foreach (ElectricPod pod in _workingPods)
             {
-                if (pod.transform.position.y <= yThreadhold)
+                if (pod.transform.position.y <= yThreshold)
                 {
                     hasPodBelowY = true;
                     break;
