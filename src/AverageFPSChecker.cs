@@ -17,10 +17,10 @@ public class AverageFPSChecker : MonoBehaviour {
     bool isRunning;
     OnCheckCompleted onCheckMethods;
 
-    public void Init(OnCheckCompleted onCompleteFuncion) {
+    public void Init(OnCheckCompleted onCompleteFunction) {
         // Survives scene loads so that sampling continues across them.
         DontDestroyOnLoad(gameObject);
-        this.onCheckMethods = onCompleteFuncion;
+        this.onCheckMethods = onCompleteFunction;
     }
 
     void Update() {
